@@ -184,7 +184,7 @@ public class CAudioManager : MonoBehaviour
     /// <summary>
     /// Returns null, and adds nothing, when the clip cannot be loaded from Resources.
     /// </summary>
-    public CSound Add(string _resource, bool _loop, bool _autoplay, float _volume, _AudioType _type, _TimesLoaded _loaded)
+    public CSound Add(string _resource, bool _loop, bool _autoplay, float _volume = 1.0f, _AudioType _type = _AudioType.SFX, _TimesLoaded _loaded = _TimesLoaded.Multiple)
     {
         if (_loaded == _TimesLoaded.OnlyOnce)
         {

@@ -18,6 +18,14 @@ public class CBoosters : CBaseClass
 		BingoWings = 5,
 		RandomPic = 6,
 		ChooseItOrLooseIt = 7,
+		Fire = 3,
+		Autopilot = 4,
+		Random = 6,
+		Challenge1 = 7,
+		Challenge2 = 8,
+		Challenge3 = 9,
+		Challenge4 = 10,
+		Challenge5 = 11,
 	};
 	public bool IsAutoPilotEnabled { get { return m_IsTimerAutoPilotEnabled; } }
 

@@ -29,6 +29,7 @@ public class CGame_Panels : fenrolio.CBaseClass
 		SequelFacebook, 
 		EnjoyingPictureBingo,
 		NeedMoreFriends,
+		iOSPreGamePanel,
 	};
 	private _PanelType m_CurrentPanel = _PanelType.None;
 	public _PanelType CurrentPanel { get { return m_CurrentPanel; } set { m_CurrentPanel = value; } }

@@ -224,7 +224,7 @@ public class CGrid : CBaseClass
             for (int i = 0; i < m_Images.Count; ++i)
             {
                 if (m_Images[i].Picture.IsClickWithinArea(CGame_Controller.Instance.ConvertedPos) &&
-                    CGame_Controller.Instance.Touch.m_PrevState == CTouchState._TouchState._Over)
+                    CGame_Controller.Instance.Touch.m_PrevState == CGame_Controller._STATE.Pressing)
                 {
                     if (m_Images[i].Selected == false || AllowedByPassUsingBooster())
                     {

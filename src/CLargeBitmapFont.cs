@@ -335,7 +335,7 @@ public class CLargeBitmapFont : Baseitem
 		m_Material.mainTexture = Resources.Load(_resource) as Texture2D;
 	}
 
-	public void Reference(CLargeBitmapFont _font, bool _uniquematerial)
+	public void Reference(CLargeBitmapFont _font, bool _uniquematerial = false)
 	{
 		if (_uniquematerial)
 		{
@@ -875,7 +875,7 @@ public class CLargeBitmapFont : Baseitem
 		}
 	}
 	
-	public void Text(string _text, bool _forceupdate)
+	public void Text(string _text, bool _forceupdate = true)
 	{
 		// Setting the same text again does nothing, even though _forceupdate is true. ForceUpdate
 		// is the way to force a redraw.
@@ -921,7 +921,7 @@ public class CLargeBitmapFont : Baseitem
 	// +++++++++++++++++++++++++++++++++++++++++++
 	// Force a redraw of the text..
 	// +++++++++++++++++++++++++++++++++++++++++++
-	public void ForceUpdate(bool _dirty)
+	public void ForceUpdate(bool _dirty = true)
 	{
 		m_Dirty = _dirty;
 		

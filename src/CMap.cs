@@ -571,7 +571,7 @@ public class CMap : CBaseClass
 		if( Util.AllowedTouchCheck() )
 		{
 			// a new touch started
-			if( CGame_Controller.Instance.Touch.m_PrevState == CGame_Controller._STATE.Off )
+			if( CGame_Controller.Instance.Touch.m_PrevState == CGame_Controller._STATE.Pressing )
 			{
 				if( !Game.Instance.GamePanels.isPanelVisible )
 				{

@@ -397,7 +397,7 @@ public class CParse : MonoBehaviour
 	/// </summary>
 	/// <param name="_user">Used to separate the user fastest times from the faceboook friends (True = user)</param>
 	/// <param name="_packid">The pack ID to load</param>
-	public void LoadFastestTimesForPack(bool _user, int _packid, int _maxcount, bool _adduser)
+	public void LoadFastestTimesForPack(bool _user, int _packid, int _maxcount = 100, bool _adduser = true)
 	{
 		if (_user)
 		{
@@ -953,7 +953,7 @@ public class CParse : MonoBehaviour
 		}
 	}
 	
-	public void LoadWorldBestForPack(int _packid, int _maxcount)
+	public void LoadWorldBestForPack(int _packid, int _maxcount = 100)
 	{
 		m_WorldBestScoresLoaded = false;
 		Util.Log (this,"Start Loading World Best");

@@ -1091,7 +1091,7 @@ public class CPreGame : CBaseClass
 		float YOffset = 550.0f;
 		float Scale = 0.85f;
 		//128 size for the booster icons
-		switch (_selPack.Booster)
+		switch ((CBoosters._Booster)_selPack.Booster)
 		{
 			case CBoosters._Booster.None:
 				// Booster values not listed here leave the icon null before it is added to the

@@ -11,7 +11,8 @@ public class CSwiper : MonoBehaviour {
     Started,
     Dragging,
     Released,
-    CalcInertia
+    CalcInertia,
+    Off
   };
 
   private static CSwiper m_Instance = null;
@@ -169,7 +170,7 @@ public class CSwiper : MonoBehaviour {
     {
       // A new touch can interrupt coasting; the offset continues from wherever the coast had
       // reached.
-      if (CGame_Controller.Instance.Touch != null && CGame_Controller.Instance.Touch.m_PrevState == TouchPhase.Began)
+      if (CGame_Controller.Instance.Touch != null && CGame_Controller.Instance.Touch.m_PrevState == CGame_Controller._STATE.Pressing)
       {
         if (m_DragState == _DragState.None || m_DragState == _DragState.CalcInertia) {
           m_StartPosition = CGame_Controller.Instance.ConvertedPos;

@@ -613,7 +613,7 @@ public class Game_Main
                 {
                     if (CGame_Controller.Instance.Touch != null)
                     {
-                        if (CGame_Controller.Instance.Touch.m_PrevState == TouchPhase.Began)
+                        if (CGame_Controller.Instance.Touch.m_PrevState == CGame_Controller._STATE.Pressing)
                         {
                             if(Game.Instance.Main.Tutorial.State == CTutorial._State.TimerState)
                             {

@@ -65,6 +65,11 @@ public class Logging
         }
     }
 
+    public void WriteLog(string _title, string _text)
+    {
+        Message(_title + ": " + _text);
+    }
+
     public void Render()
     {
         if (m_ClickTimer > 0.0f)

@@ -214,7 +214,7 @@ public static UIQuadObject BuildQuad(Atlas_Image _image, float _zoverride, Vecto
 	return null;
 }
 
-public static UIQuadObject BuildQuad(Atlas_Image _texture, float _zoverride, CQuadBatch _batch, Vector3 _position, enums._ORIGIN _origin)
+public static UIQuadObject BuildQuad(Atlas_Image _texture, float _zoverride, CQuadBatch _batch, Vector3 _position, enums._ORIGIN _origin = enums._ORIGIN.Center)
 {	
 	if(_batch == null)
 	{
@@ -230,7 +230,7 @@ public static UIQuadObject BuildQuad(Atlas_Image _texture, float _zoverride, CQu
 	return quad;
 }
 
-public static UIQuadObject BuildQuad(string _texture, float _zoverride, CQuadBatch _batch, Vector3 _position, enums._ORIGIN _origin)
+public static UIQuadObject BuildQuad(string _texture, float _zoverride, CQuadBatch _batch = null, Vector3 _position = default(Vector3), enums._ORIGIN _origin = enums._ORIGIN.Center)
 {
 	// _texture must name an existing atlas image, since _image.Sheet is read without a null check.
 	Atlas_Image _image = fenrolio.CAtlasManager.Instance.Image(_texture, false ); 
@@ -251,7 +251,7 @@ public static UIQuadObject BuildQuad(string _texture, float _zoverride, CQuadBat
 /// Each call makes a new material. The texture is assigned to it after the quad is built, and the
 /// quad is sized to the texture's pixels.
 /// </summary>
-public static void BuildUniqueQuad(ref UIQuadObject _quad, Texture2D _texture, float _zoverride, Vector3 _position, enums._ORIGIN _origin)
+public static void BuildUniqueQuad(ref UIQuadObject _quad, Texture2D _texture, float _zoverride, Vector3 _position = default(Vector3), enums._ORIGIN _origin = enums._ORIGIN.Center)
 {
 	Material material = new Material( Shader.Find("Custom/UIShader") );
 	CQuadBatch batch = fenrolio.UIQuadBatcher.Instance.Add(_texture.name, material);
@@ -278,7 +278,7 @@ public static UIQuadObject BuildUniqueQuad(Texture2D _texture, string _materialr
 	return quad;
 }
 
-public static UIQuadObject BuildUniqueQuad(Material _material, ref CQuadBatch _batch, float _zoverride, Vector3 _position, enums._ORIGIN _origin)
+public static UIQuadObject BuildUniqueQuad(Material _material, ref CQuadBatch _batch, float _zoverride, Vector3 _position = default(Vector3), enums._ORIGIN _origin = enums._ORIGIN.Center)
 {
 	_batch = fenrolio.UIQuadBatcher.Instance.Add(_material.mainTexture.name, _material);	
 	// The material's main texture must be a non-null Texture2D, or the name lookup or the cast

@@ -166,7 +166,7 @@ namespace fenrolio
 	  /// Returns the first match in load order; with the length check off, any filename that
 	  /// contains the text matches.
 	  /// </summary>
-	  public Atlas_Image Image(string filename,bool _ignorelengthcheck)
+	  public Atlas_Image Image(string filename,bool _ignorelengthcheck = false)
 	  {
   		Atlas_Image image = null;
 

@@ -139,7 +139,7 @@ namespace fenrolio
         public void UnloadBatchTexture(CQuadBatch _batch)
         {
         }
-        public void Destroy(CQuadBatch _batch, bool _destroygameobjects)
+        public void Destroy(CQuadBatch _batch, bool _destroygameobjects = true)
         {
             if (_batch == null) return;
 

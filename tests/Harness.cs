@@ -1,0 +1,47 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+
+[assembly: Xunit.CollectionBehavior( DisableTestParallelization = true )]
+
+/// <summary>
+/// Starts the game as the start does, in a data folder of its own, and keeps the lines it logs.
+/// </summary>
+public static class Harness
+{
+	public static List<string> Lines = new List<string>();
+	public static string DataPath;
+
+	class Capture : StringWriter
+	{
+		public override void WriteLine( string value )
+		{
+			lock(Lines) Lines.Add( value );
+		}
+	}
+
+	public static void Start( int frames = 300, string dataPath = null )
+	{
+		DataPath = dataPath ?? Path.Combine( Path.GetTempPath(), "gametest-" + Guid.NewGuid().ToString( "N" ) );
+		Lines.Clear();
+		Console.SetOut( new Capture() );
+		Engine.Reset();
+		Engine.Configure( 1536, 2048, DataPath );
+		Parse.ParseClient.Reset();
+		Scene.Build();
+		Run( "wait " + frames );
+	}
+
+	/// <summary>Runs typed commands, one a line, as the start reads them.</summary>
+	public static void Run( params string[] commands )
+	{
+		foreach(string c in commands)
+			Engine.Execute( c );
+	}
+
+	public static bool Logged( string text )
+	{
+		lock(Lines) return Lines.Exists( l => l != null && l.Contains( text ) );
+	}
+}
