@@ -78,7 +78,6 @@ namespace UnityEngine
 		}
 
 		public static void UnloadUnusedAssets() { }
-		public static void UnloadAsset(Object asset) { }
 	}
 
 	// A download: local paths and file:// read at once; http(s) through one shared HttpClient.
@@ -120,7 +119,6 @@ namespace UnityEngine
 
 		public string url { get; private set; }
 		public bool isDone { get { return m_Done; } }
-		public float progress { get { return m_Done ? 1f : 0f; } }
 		public string error { get { return m_Done ? m_Error : null; } }
 		public byte[] bytes { get { return m_Done && m_Bytes != null ? m_Bytes : new byte[0]; } }
 		public string text { get { return System.Text.Encoding.UTF8.GetString(bytes); } }

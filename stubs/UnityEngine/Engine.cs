@@ -226,7 +226,7 @@ namespace UnityEngine
 		static void TouchFrame(TouchPhase phase, Vector2 position, Vector2 delta)
 		{
 			Input.s_Touches.Clear();
-			Input.s_Touches.Add(new Touch { fingerId = 0, phase = phase, position = position, deltaPosition = delta, tapCount = 1, deltaTime = Time.unscaledDeltaTime });
+			Input.s_Touches.Add(new Touch { fingerId = 0, phase = phase, position = position, deltaPosition = delta, tapCount = 1, deltaTime = Time.s_DeltaTime });
 			Input.s_MousePosition = position;
 			Input.s_MouseDown = phase == TouchPhase.Began;
 			Input.s_MouseUp = phase == TouchPhase.Ended;

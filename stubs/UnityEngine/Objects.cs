@@ -22,14 +22,12 @@ namespace UnityEngine
 		public static implicit operator bool(Object o) { return !IsNull(o); }
 		public override bool Equals(object o) { return ReferenceEquals(this, o) || (o == null && m_Destroyed); }
 		public override int GetHashCode() { return base.GetHashCode(); }
-		public int GetInstanceID() { return GetHashCode(); }
 		public override string ToString() { return m_Name + " (" + GetType().FullName + ")"; }
 
 		// Destruction is immediate: the object leaves the scene and compares equal to null at once.
 		public static void Destroy(Object obj) { if (!IsNull(obj)) obj.OnDestroyObject(); }
 		public static void Destroy(Object obj, float t) { Destroy(obj); }
 		public static void DestroyImmediate(Object obj) { Destroy(obj); }
-		public static void DontDestroyOnLoad(Object obj) { }
 		internal virtual void OnDestroyObject() { m_Destroyed = true; }
 
 		public static Object Instantiate(Object original) { return CloneObject(original); }
@@ -87,8 +85,6 @@ namespace UnityEngine
 		public bool activeSelf { get { return m_ActiveSelf; } }
 		public bool activeInHierarchy { get { return m_ActiveSelf && !m_Destroyed && (m_Transform.parent == null || m_Transform.parent.gameObject.activeInHierarchy); } }
 		public bool isStatic { get; set; }
-		public string tag { get; set; } = "Untagged";
-		public int layer { get; set; }
 
 		public void SetActive(bool value)
 		{
@@ -131,25 +127,6 @@ namespace UnityEngine
 			foreach (Component c in m_Components) if (!c.m_Destroyed && type.IsInstanceOfType(c)) return c;
 			return null;
 		}
-		public Component GetComponent(string type)
-		{
-			foreach (Component c in m_Components) if (!c.m_Destroyed && c.GetType().Name == type) return c;
-			return null;
-		}
-		public T[] GetComponents<T>() where T : class
-		{
-			List<T> list = new List<T>();
-			foreach (Component c in m_Components) if (!c.m_Destroyed && c is T) list.Add(c as T);
-			return list.ToArray();
-		}
-
-		// SendMessage: calls a method of that name on every MonoBehaviour of this object.
-		public void SendMessage(string methodName, object value)
-		{
-			foreach (Component c in m_Components.ToArray())
-				if (c is MonoBehaviour && !c.m_Destroyed) Engine.Invoke((MonoBehaviour)c, methodName, value);
-		}
-		public void SendMessage(string methodName) { SendMessage(methodName, null); }
 
 		public static GameObject Find(string name)
 		{
@@ -177,7 +154,6 @@ namespace UnityEngine
 			GameObject go = new GameObject(rename ? name + "(Clone)" : name, true);
 			go.m_ActiveSelf = m_ActiveSelf;
 			go.isStatic = isStatic;
-			go.tag = tag;
 			go.m_Transform.m_Parent = parent;
 			if (parent != null) parent.m_Children.Add(go.m_Transform);
 			go.m_Transform.m_LocalPosition = m_Transform.m_LocalPosition;
@@ -202,10 +178,8 @@ namespace UnityEngine
 		public GameObject gameObject { get { return m_GameObject; } }
 		public Transform transform { get { return m_GameObject.transform; } }
 		public override string name { get { return m_GameObject.name; } set { m_GameObject.name = value; } }
-		public string tag { get { return m_GameObject.tag; } set { m_GameObject.tag = value; } }
 		public T GetComponent<T>() where T : class { return m_GameObject.GetComponent<T>(); }
 		public Component GetComponent(Type type) { return m_GameObject.GetComponent(type); }
-		public void SendMessage(string methodName, object value) { m_GameObject.SendMessage(methodName, value); }
 		// A Transform goes only with its GameObject.
 		internal override void OnDestroyObject()
 		{
@@ -220,7 +194,6 @@ namespace UnityEngine
 	public class Behaviour : Component
 	{
 		public bool enabled { get; set; } = true;
-		public bool isActiveAndEnabled { get { return enabled && gameObject.activeInHierarchy; } }
 	}
 
 	public class MonoBehaviour : Behaviour
@@ -238,7 +211,6 @@ namespace UnityEngine
 		public void StopCoroutine(string methodName) { Engine.StopCoroutines(this, methodName); }
 		public void StopCoroutine(Coroutine routine) { if (routine != null) routine.m_Done = true; }
 		public void StopAllCoroutines() { Engine.StopCoroutines(this, null); }
-		public static void print(object message) { Debug.Log(message); }
 
 		internal void SendOnDestroy()
 		{
@@ -246,7 +218,7 @@ namespace UnityEngine
 		}
 	}
 
-	public class Transform : Component, IEnumerable
+	public class Transform : Component
 	{
 		internal Transform m_Parent;
 		internal List<Transform> m_Children = new List<Transform>();
@@ -289,7 +261,6 @@ namespace UnityEngine
 			get { return m_Parent; }
 			set { SetParent(value, true); }
 		}
-		public void SetParent(Transform p) { SetParent(p, true); }
 		public void SetParent(Transform p, bool worldPositionStays)
 		{
 			Vector3 pos = position;
@@ -299,11 +270,6 @@ namespace UnityEngine
 			if (p != null) p.m_Children.Add(this);
 			if (worldPositionStays) { position = pos; rotation = rot; }
 		}
-
-		public int childCount { get { return m_Children.Count; } }
-		public Transform GetChild(int index) { return m_Children[index]; }
-		public Transform root { get { return m_Parent == null ? this : m_Parent.root; } }
-		public IEnumerator GetEnumerator() { return m_Children.ToArray().GetEnumerator(); }
 
 		// Finds a child by name, or by a path of names split by '/'.
 		public Transform Find(string name)
@@ -341,15 +307,11 @@ namespace UnityEngine
 	}
 
 	public sealed class WaitForFixedUpdate : YieldInstruction { }
-	public sealed class WaitForEndOfFrame : YieldInstruction { }
 
 	[AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
 	[AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
 	[AttributeUsage(AttributeTargets.Field)] public class PropertyAttribute : Attribute { }
 	[AttributeUsage(AttributeTargets.Field)] public sealed class HeaderAttribute : PropertyAttribute { public HeaderAttribute(string header) { } }
 	[AttributeUsage(AttributeTargets.Field)] public sealed class TooltipAttribute : PropertyAttribute { public TooltipAttribute(string tooltip) { } }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class RangeAttribute : PropertyAttribute { public RangeAttribute(float min, float max) { } }
 	[AttributeUsage(AttributeTargets.Class)] public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menuName) { } }
-	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public sealed class RequireComponent : Attribute { public RequireComponent(Type type) { } }
-	[AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
 }

@@ -26,11 +26,8 @@ namespace UnityEngine
 		internal static int s_FrameCount;
 		public static float timeScale { get; set; } = 1f;
 		public static float deltaTime { get { return s_DeltaTime * timeScale; } }
-		public static float unscaledDeltaTime { get { return s_DeltaTime; } }
 		public static float fixedDeltaTime { get { return s_DeltaTime; } set { } }
 		public static float time { get { return s_Time; } }
-		public static float timeSinceLevelLoad { get { return s_Time; } }
-		public static float realtimeSinceStartup { get { return s_Time; } }
 		public static int frameCount { get { return s_FrameCount; } }
 	}
 
@@ -39,9 +36,7 @@ namespace UnityEngine
 		public static int width { get { return Engine.s_Width; } }
 		public static int height { get { return Engine.s_Height; } }
 		public static float dpi { get { return 264f; } }
-		public static bool fullScreen { get; set; } = true;
 		public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
-		public static int sleepTimeout { get; set; }
 	}
 
 	public struct Touch
@@ -65,15 +60,12 @@ namespace UnityEngine
 		public static Touch[] touches { get { return s_Touches.ToArray(); } }
 		public static int touchCount { get { return s_Touches.Count; } }
 		public static Touch GetTouch(int index) { return s_Touches[index]; }
-		public static bool multiTouchEnabled { get; set; } = true;
 		public static Vector3 mousePosition { get { return s_MousePosition; } }
 		public static bool GetMouseButton(int button) { return button == 0 && s_MouseHeld; }
 		public static bool GetMouseButtonDown(int button) { return button == 0 && s_MouseDown; }
 		public static bool GetMouseButtonUp(int button) { return button == 0 && s_MouseUp; }
 		public static bool GetKey(KeyCode key) { return s_KeysDown.Contains(key); }
 		public static bool GetKeyDown(KeyCode key) { return s_KeysDown.Contains(key); }
-		public static bool GetKeyUp(KeyCode key) { return false; }
-		public static bool anyKeyDown { get { return s_KeysDown.Count > 0 || s_MouseDown; } }
 
 		internal static void Clear()
 		{
@@ -97,14 +89,8 @@ namespace UnityEngine
 				return Engine.s_DataPath;
 			}
 		}
-		public static string dataPath { get { return AppContext.BaseDirectory.TrimEnd('/', '\\'); } }
-		public static string temporaryCachePath { get { return Path.GetTempPath().TrimEnd('/', '\\'); } }
 		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
-		public static bool isEditor { get { return false; } }
-		public static bool isMobilePlatform { get { return true; } }
-		public static string version { get { return "1.0"; } }
 		public static int targetFrameRate { get; set; } = -1;
-		public static bool runInBackground { get; set; }
 
 		public static SystemLanguage systemLanguage
 		{
@@ -144,8 +130,6 @@ namespace UnityEngine
 				return Convert.ToHexString(hash).ToLowerInvariant();
 			}
 		}
-		public static string deviceModel { get { return "Stand-in"; } }
-		public static string operatingSystem { get { return "Android OS (stand-in)"; } }
 	}
 
 	// String-keyed store; loaded from <persistentDataPath>/playerprefs.txt at first use, written there on Save.
@@ -194,7 +178,6 @@ namespace UnityEngine
 	// One line on standard output per message, and the message to the registered log callback.
 	public static class Debug
 	{
-		public static bool isDebugBuild { get { return true; } }
 		public static void Log(object message) { Write(message, "", LogType.Log); }
 		public static void Log(object message, Object context) { Log(message); }
 		public static void LogWarning(object message) { Write(message, "", LogType.Warning); }
@@ -202,7 +185,6 @@ namespace UnityEngine
 		public static void LogError(object message) { Write(message, "", LogType.Error); }
 		public static void LogError(object message, Object context) { LogError(message); }
 		public static void LogException(Exception e) { Write(e.GetType().Name + ": " + e.Message, e.StackTrace ?? "", LogType.Exception); }
-		public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
 
 		static bool s_InCallback;
 		static void Write(object message, string stackTrace, LogType type)

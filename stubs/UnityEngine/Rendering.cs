@@ -6,7 +6,6 @@ namespace UnityEngine
 {
 	public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
 	public enum TextureWrapMode { Repeat, Clamp }
-	public enum FilterMode { Point, Bilinear, Trilinear }
 	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
 	public enum EventType { MouseDown = 0, MouseUp = 1, MouseDrag = 3, KeyDown = 4, KeyUp = 5, Repaint = 7, Layout = 8 }
 
@@ -21,7 +20,6 @@ namespace UnityEngine
 		public virtual int width { get { return m_Width; } set { m_Width = value; } }
 		public virtual int height { get { return m_Height; } set { m_Height = value; } }
 		public TextureWrapMode wrapMode { get; set; }
-		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
 	}
 
 	public class Texture2D : Texture
@@ -64,23 +62,18 @@ namespace UnityEngine
 		Dictionary<string, Texture> m_Textures = new Dictionary<string, Texture>();
 		Dictionary<string, Color> m_Colors = new Dictionary<string, Color>();
 		public Shader shader { get; set; }
-		public int renderQueue { get; set; } = 2000;
 		public Material(Shader shader) { this.shader = shader; name = ""; }
 		public Material(Material source)
 		{
 			shader = source.shader;
 			name = source.name;
-			renderQueue = source.renderQueue;
 			m_Textures = new Dictionary<string, Texture>(source.m_Textures);
 			m_Colors = new Dictionary<string, Color>(source.m_Colors);
 		}
 		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 		public void SetTexture(string name, Texture value) { m_Textures[name] = value; }
 		public Texture GetTexture(string name) { Texture t; return m_Textures.TryGetValue(name, out t) ? t : null; }
 		public void SetColor(string name, Color value) { m_Colors[name] = value; }
-		public Color GetColor(string name) { Color c; return m_Colors.TryGetValue(name, out c) ? c : Color.white; }
-		public bool HasProperty(string name) { return true; }
 		internal override Object ShallowCopy() { return new Material(this); }
 	}
 
@@ -90,12 +83,10 @@ namespace UnityEngine
 		public Vector2[] uv { get; set; } = new Vector2[0];
 		public Color[] colors { get; set; } = new Color[0];
 		public int[] triangles { get; set; } = new int[0];
-		public Vector3[] normals { get; set; } = new Vector3[0];
 		public Bounds bounds { get; set; }
-		public int vertexCount { get { return vertices.Length; } }
 		public void Clear()
 		{
-			vertices = new Vector3[0]; uv = new Vector2[0]; colors = new Color[0]; triangles = new int[0]; normals = new Vector3[0];
+			vertices = new Vector3[0]; uv = new Vector2[0]; colors = new Color[0]; triangles = new int[0];
 		}
 		public void RecalculateBounds()
 		{
@@ -104,9 +95,6 @@ namespace UnityEngine
 			foreach (Vector3 v in vertices) b.Encapsulate(v);
 			bounds = b;
 		}
-		public void RecalculateNormals() { }
-		public void MarkDynamic() { }
-		public void Optimize() { }
 
 		// The local bounds carried through a transform, as an axis-aligned box in world space.
 		internal static Bounds WorldBounds(Bounds local, Transform t)
@@ -133,7 +121,6 @@ namespace UnityEngine
 		public bool enabled { get; set; } = true;
 		public bool castShadows { get; set; } = true;
 		public bool receiveShadows { get; set; } = true;
-		public int sortingOrder { get; set; }
 		public Material sharedMaterial { get { return m_Material; } set { m_Material = value; m_OwnMaterial = false; } }
 		// As in Unity, the first read of material makes this renderer its own copy.
 		public Material material
@@ -145,7 +132,6 @@ namespace UnityEngine
 			}
 			set { m_Material = value; m_OwnMaterial = true; }
 		}
-		public Material[] sharedMaterials { get { return new Material[] { m_Material }; } set { m_Material = value.Length > 0 ? value[0] : null; } }
 		public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
 		public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
 	}
@@ -235,25 +221,8 @@ namespace UnityEngine
 		public float orthographicSize { get; set; } = 5f;
 		public float nearClipPlane { get; set; } = 0.3f;
 		public float farClipPlane { get; set; } = 1000f;
-		public float depth { get; set; }
-		public int cullingMask { get; set; } = -1;
 		public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
 		public float aspect { get { return (float)Screen.width / Screen.height; } }
-		public int pixelWidth { get { return Screen.width; } }
-		public int pixelHeight { get { return Screen.height; } }
-
-		public static Camera main
-		{
-			get
-			{
-				foreach (GameObject go in Engine.s_Objects)
-				{
-					Camera c = go.GetComponent<Camera>();
-					if (c != null && go.tag == "MainCamera" && go.activeInHierarchy) return c;
-				}
-				return null;
-			}
-		}
 
 		// Screen pixels (origin bottom-left) to world: z is the distance in front of the camera.
 		public Vector3 ScreenToWorldPoint(Vector3 p)
@@ -261,12 +230,6 @@ namespace UnityEngine
 			float h = orthographicSize, w = h * aspect;
 			Vector3 local = new Vector3((p.x / Screen.width * 2f - 1f) * w, (p.y / Screen.height * 2f - 1f) * h, p.z);
 			return transform.position + transform.rotation * local;
-		}
-		public Vector3 WorldToScreenPoint(Vector3 p)
-		{
-			Vector3 local = Quaternion.Inverse(transform.rotation) * (p - transform.position);
-			float h = orthographicSize, w = h * aspect;
-			return new Vector3((local.x / w + 1f) * 0.5f * Screen.width, (local.y / h + 1f) * 0.5f * Screen.height, local.z);
 		}
 		public Ray ScreenPointToRay(Vector3 p)
 		{
@@ -289,60 +252,37 @@ namespace UnityEngine
 				new Plane(fwd, p + fwd * camera.nearClipPlane), new Plane(-fwd, p + fwd * camera.farClipPlane)
 			};
 		}
-		public static bool TestPlanesAABB(Plane[] planes, Bounds bounds)
-		{
-			foreach (Plane pl in planes)
-			{
-				Vector3 n = pl.normal, e = bounds.extents;
-				float r = e.x * Math.Abs(n.x) + e.y * Math.Abs(n.y) + e.z * Math.Abs(n.z);
-				if (pl.GetDistanceToPoint(bounds.center) < -r) return false;
-			}
-			return true;
-		}
 	}
 
-	public class AudioClip : Object
-	{
-		public float length { get { return 0f; } }
-	}
+	public class AudioClip : Object { }
 
 	public class AudioSource : Behaviour
 	{
 		public AudioClip clip { get; set; }
 		public float volume { get; set; } = 1f;
-		public float pitch { get; set; } = 1f;
 		public bool loop { get; set; }
-		public bool mute { get; set; }
-		public bool playOnAwake { get; set; } = true;
 		// Plays nothing: a looping clip counts as playing until stopped, a single shot ends at once.
 		bool m_Playing;
 		public bool isPlaying { get { return m_Playing && loop && clip != null; } }
 		public void Play() { m_Playing = true; }
 		public void Stop() { m_Playing = false; }
-		public void Pause() { m_Playing = false; }
-		public void PlayOneShot(AudioClip clip) { }
 	}
 
 	public class GUIStyleState
 	{
 		public Color textColor { get; set; } = Color.black;
-		public Texture2D background { get; set; }
 	}
 
 	public class GUIStyle
 	{
 		public GUIStyleState normal { get; set; } = new GUIStyleState();
 		public TextAnchor alignment { get; set; }
-		public int fontSize { get; set; }
-		public bool wordWrap { get; set; }
 	}
 
 	public static class GUI
 	{
-		public static Color color { get; set; } = Color.white;
 		public static void Label(Rect position, string text) { }
 		public static void Label(Rect position, string text, GUIStyle style) { }
-		public static bool Button(Rect position, string text) { return false; }
 	}
 
 	public class Event
