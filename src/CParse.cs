@@ -2991,8 +2991,6 @@ public class CParse : MonoBehaviour
 		
 		ParseObject _IAPData = new ParseObject("IAP");
 
-		_IAPData["packId"] = _pack.m_PackID;
-
 		if (_iapValue == 999)
 		{
 			_IAPData["packId"] = -1;

@@ -757,6 +757,7 @@ public class CPreGame : CBaseClass
 		if (Input.GetKeyDown(KeyCode.Escape))
 		{
 			Game.Instance.Main.IgnoreDataLoading = true;
+			m_PanelGroup.State = CGroup._AnimState.SlidingOff;
 			m_ModifyPanel = true;
 			m_NewPanel = CGame_Panels._PanelType.Map;
 		}

@@ -190,6 +190,7 @@ public class CTutorial : CBaseClass
 
         m_PageID = _page;
         m_State = state;
+        Util.Log(this, "Page " + _page + ": " + state);
         m_isVisible = true;
         m_Text.Text(text);
         m_Text.ForceUpdate();

@@ -9,7 +9,7 @@ using UnityEngine;
 /// </summary>
 public static class Scene
 {
-	public static void Build()
+	public static void Build( string _layout = null )
 	{
 		// Quad batches parent under this object; UIQuadManager hands out the quads.
 		GameObject batcher = new GameObject( "UIQuadBatcher" );
@@ -46,14 +46,21 @@ public static class Scene
 		AddLanguage( localization, SystemLanguage.Norwegian, "nb" );
 		AddLanguage( localization, SystemLanguage.Swedish, "sv" );
 
-		// One "NAME<tab>English text" a line.
+		// One "NAME<tab>English text[<tab>French text]" a line.
 		CLocalizedStrings strings = Add<CLocalizedStrings>();
 		foreach(string line in File.ReadAllLines( Path.Combine( AppContext.BaseDirectory, "strings.txt" ) ))
 		{
-			int tab = line.IndexOf( '\t' );
+			string[] column = line.Split( '\t' );
 			CLocalizedStrings.CTextString text = new CLocalizedStrings.CTextString();
-			text.m_StringName = line.Substring( 0, tab );
-			text.m_DefaultText = line.Substring( tab + 1 );
+			text.m_StringName = column[0];
+			text.m_DefaultText = column[1];
+			if(column.Length > 2)
+			{
+				CLocalizedStrings.CLocalisedText french = new CLocalizedStrings.CLocalisedText();
+				french.m_Language = SystemLanguage.French;
+				french.m_DefaultText = column[2];
+				text.m_Strings.Add( french );
+			}
 			strings.m_Strings.Add( text );
 		}
 
@@ -70,12 +77,20 @@ public static class Scene
 		Add<CAudioManager>();
 		Add<CGame_Controller>();
 
-		// The map scrolls up and down only; damping ends the coasting after a release.
+		// The map scrolls up and down only, following the finger (a drag down shows the packs
+		// above); damping ends the coasting after a release.
 		CSwiper swiper = Add<CSwiper>();
 		swiper.m_LockX = true;
+		swiper.m_Invert = true;
 		swiper.m_InertiaDamping = 1.0f;
 
-		Add<CScreenOffsetChanger>();
+		// One device entry, chosen by m_ForceID: the portrait design at scale 1.
+		CScreenOffsetChanger screen = Add<CScreenOffsetChanger>();
+		CScreenOffsetChanger.CDevice device = new CScreenOffsetChanger.CDevice();
+		device.m_Description = "Portrait 1536x2048";
+		device.m_DeviceOverrideScale = 1.0f;
+		screen.m_DeviceOffsets.Add( device );
+		screen.m_ForceID = 0;
 		Add<CLocalNotificationManager>();
 		Add<NetworkTest>();
 
@@ -90,11 +105,26 @@ public static class Scene
 		game.m_fDesignedHeight = 2048f;
 
 		Add<CParse>();
-		Add<CFacebookMain>().DisableFacebook = false;
+		// Facebook on, and the friends' pictures loaded once they are known.
+		CFacebookMain facebook = Add<CFacebookMain>();
+		facebook.DisableFacebook = false;
+		facebook.m_LoadFriendsImages = true;
 		Add<CUnibillMain>();
 		Add<AdManagerScript>();
 		Add<GCMInspector>();
+		// The object native iOS push code sends GetFacebookBeatenMessage to.
+		Add<iOSPushNotifications>();
 		Add<ADX>();
+
+		// The PSD layout viewer, given a layout's Resources path such as "psd/layout": its Start
+		// builds the layers as quads, which CQuadBatch places by Game's design size.
+		if(_layout != null)
+		{
+			fenrolio.CPSDViewer.CPSDDataFile file = new fenrolio.CPSDViewer.CPSDDataFile();
+			file.m_AtlasData = (TextAsset)Resources.Load( _layout, typeof(TextAsset) );
+			file.m_BaseFolder = _layout.Substring( 0, _layout.LastIndexOf( '/' ) + 1 );
+			Add<fenrolio.CPSDViewer>().m_PSDData.Add( file );
+		}
 	}
 
 	static T Add<T>() where T : MonoBehaviour

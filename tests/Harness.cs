@@ -29,6 +29,7 @@ public static class Harness
 		Engine.Reset();
 		Engine.Configure( 1536, 2048, DataPath );
 		Parse.ParseClient.Reset();
+		FB.Reset();
 		Scene.Build();
 		Run( "wait " + frames );
 	}

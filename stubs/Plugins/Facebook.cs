@@ -28,6 +28,9 @@ public static class FB
 	static bool m_IsLoggedIn;
 
 	public static bool IsLoggedIn { get { return m_IsLoggedIn; } }
+
+	/// <summary>Logs out, so a test starts with no session.</summary>
+	public static void Reset() { m_IsLoggedIn = false; }
 	public static string UserId { get { return m_IsLoggedIn ? Setting("FB_USER_ID", "100000000000001") : ""; } }
 	public static string AccessToken { get { return m_IsLoggedIn ? "local-access-token" : ""; } }
 	public static DateTime AccessTokenExpiresAt { get; private set; }
@@ -52,7 +55,7 @@ public static class FB
 		if (callback != null) callback(new FBResult("{\"is_logged_in\":true,\"user_id\":\"" + UserId + "\"}", null));
 	}
 
-	// Answers "/me?fields=..." and "/me/friends..." ; pictures and other paths answer an Error.
+	// Answers "/me?fields=...", "/me/friends..." and "/ID/picture" (an http URL that WWW fetches); other paths answer an Error.
 	public static void API(string query, HttpMethod method, FacebookDelegate callback)
 	{
 		Debug.Log("FB.API: " + method + " " + query);
@@ -65,6 +68,8 @@ public static class FB
 			result = new FBResult(JsonSerializer.Serialize(new Dictionary<string, string> { { "id", UserId }, { "name", Setting("FB_USER_NAME", "Local Player") } }), null);
 		else if (path == "/me/friends")
 			result = new FBResult(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "FacebookFriends.json")), null);
+		else if (path.EndsWith("/picture"))
+			result = new FBResult("{\"data\":{\"url\":\"http://graph.facebook.com" + path + "\"}}", null);
 		else
 			result = new FBResult("", "no answer for " + path);
 		if (callback != null) callback(result);

@@ -34,7 +34,7 @@ namespace Parse
 					{
 						foreach (JsonElement row in table.Value.EnumerateArray())
 						{
-							ParseObject obj = new ParseObject(table.Name);
+							ParseObject obj = table.Name == "_User" ? new ParseUser() : new ParseObject(table.Name);
 							foreach (JsonProperty field in row.EnumerateObject())
 								obj.m_Data[field.Name] = FromJson(field.Value);
 							Save(obj);

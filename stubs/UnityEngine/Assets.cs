@@ -65,7 +65,8 @@ namespace UnityEngine
 					asset = new AudioClip();
 					break;
 				case ".mat":
-					asset = new Material(Shader.Find("Standard"));
+					// A material asset carries its texture; a blank one stands in for it.
+					asset = new Material(Shader.Find("Standard")) { mainTexture = new Texture2D(4, 4) { name = name } };
 					break;
 				case ".prefab":
 					asset = new GameObject(name, false);
@@ -80,10 +81,12 @@ namespace UnityEngine
 		public static void UnloadUnusedAssets() { }
 	}
 
-	// A download: local paths and file:// read at once; http(s) through one shared HttpClient.
+	// A download: local paths and file:// read at once; http(s) through one shared HttpClient, which goes through
+	// HttpClient.DefaultProxy (from HTTP_PROXY / HTTPS_PROXY); a new client is made when that proxy is replaced.
 	public class WWW : IDisposable
 	{
 		static HttpClient s_Client;
+		static System.Net.IWebProxy s_Proxy;
 		volatile bool m_Done;
 		byte[] m_Bytes;
 		string m_Error;
@@ -94,7 +97,7 @@ namespace UnityEngine
 			this.url = url;
 			if (url.StartsWith("http://", StringComparison.OrdinalIgnoreCase) || url.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
 			{
-				if (s_Client == null) s_Client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+				if (s_Client == null || s_Proxy != HttpClient.DefaultProxy) { s_Proxy = HttpClient.DefaultProxy; s_Client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) }; }
 				Task.Run(() => Fetch(url));
 				return;
 			}
@@ -170,7 +173,7 @@ namespace UnityEngine
 		{
 			try
 			{
-				CultureInfo c = CultureInfo.CurrentCulture;
+				CultureInfo c = CultureInfo.CurrentUICulture;
 				if (c.Name == "" || c.IsNeutralCulture) return "";
 				return new RegionInfo(c.Name).DisplayName;
 			}

@@ -21,6 +21,10 @@ namespace UnityEngine
 		internal static int s_Height = EnvInt("GAME_SCREEN_HEIGHT", 2048);
 		internal static string s_DataPath = Environment.GetEnvironmentVariable("GAME_DATA_PATH") ?? Path.Combine(Directory.GetCurrentDirectory(), ".gamedata");
 
+		// As Unity's runtime on Android, numbers and dates are read and written in the invariant culture;
+		// the machine's culture (LANG) reaches the game as the device language only (systemLanguage, Locale).
+		static Engine() { CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture; }
+
 		static int EnvInt(string name, int fallback)
 		{
 			int v;

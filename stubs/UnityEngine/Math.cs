@@ -220,7 +220,8 @@ namespace UnityEngine
 
 	public static class Random
 	{
-		static System.Random s_Random = new System.Random();
+		// GAME_RANDOM_SEED makes a run repeat itself, so typed taps can aim at the same cells.
+		static System.Random s_Random = Environment.GetEnvironmentVariable("GAME_RANDOM_SEED") is string seed ? new System.Random(int.Parse(seed)) : new System.Random();
 		// int: max exclusive (min when max <= min); float: both ends inclusive.
 		public static int Range(int min, int max) { return max <= min ? min : s_Random.Next(min, max); }
 		public static float Range(float min, float max) { return min + (float)s_Random.NextDouble() * (max - min); }

@@ -100,6 +100,7 @@ namespace UnityEngine
 				if (c.Name == "") c = CultureInfo.CurrentCulture;
 				switch (c.TwoLetterISOLanguageName)
 				{
+					case "iv": // the invariant culture (LANG=C): a device always has a language
 					case "en": return SystemLanguage.English;
 					case "fr": return SystemLanguage.French;
 					case "de": return SystemLanguage.German;

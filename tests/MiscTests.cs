@@ -1,0 +1,180 @@
+using System;
+using System.Globalization;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+public class MiscTests
+{
+	static object Field( object _o, string _name )
+	{
+		return _o.GetType().GetField( _name, BindingFlags.NonPublic | BindingFlags.Instance ).GetValue( _o );
+	}
+
+	static T Component<T>() where T : Component
+	{
+		return GameObject.Find( typeof(T).Name ).GetComponent<T>();
+	}
+
+	// A French device: the pack only in English is left off the map, pack 2 carries its French
+	// title, and strings with French text give it.
+	[Fact]
+	public void AFrenchDeviceGetsFrenchTitlesAndTextsAndOnlyThePacksAvailableInFrench()
+	{
+		CultureInfo ui = CultureInfo.CurrentUICulture;
+		try
+		{
+			CultureInfo.CurrentUICulture = new CultureInfo( "fr-FR" );
+			Harness.Start( 300 );
+		}
+		finally { CultureInfo.CurrentUICulture = ui; }
+		Assert.True( Harness.Logged( "Current Language: French" ) );
+		Assert.True( Harness.Logged( "Buttons: 5" ) );
+		Assert.Null( CParse.Instance.FindPack( 6 ) );
+		Assert.Equal( "Paquet 2", CParse.Instance.FindPack( 2 ).GetCorrectTitleFromLanguage() );
+		Assert.Contains( Game.Instance.Main.m_Map.Buttons, b => b.m_LabelText.m_TextString == "Paquet 2" );
+		Assert.Equal( "Ton bonus gratuit est prêt !", CLocalizedStrings.Instance.Get( "STRING_FREE_BOOSTER1" ) );
+		Assert.False( Harness.Logged( "Exception" ) );
+	}
+
+	// A forced language wins over the device's; without a German text or title the default
+	// English ones are used, and the English-only pack is still left out.
+	[Fact]
+	public void AForcedLanguageWithoutTranslationsFallsBackToTheDefaultTexts()
+	{
+		Harness.Start( 0 );
+		Component<CLocalization>().m_ForcedLanguage = SystemLanguage.German;
+		Harness.Run( "wait 300" );
+		Assert.True( Harness.Logged( "Current Language: German" ) );
+		Assert.Equal( "de", CLocalization.Instance.CurrentCode );
+		Assert.Null( CParse.Instance.FindPack( 6 ) );
+		Assert.Equal( "Pack 2", CParse.Instance.FindPack( 2 ).GetCorrectTitleFromLanguage() );
+		Assert.Equal( "Your free booster is ready!", CLocalizedStrings.Instance.Get( "STRING_FREE_BOOSTER1" ) );
+		Assert.Equal( "NONE", CLocalizedStrings.Instance.Get( "STRING_NO_SUCH_TEXT" ) );
+	}
+
+	// The start's scene with a layout: its layers become quads (from a texture or the atlas) under
+	// the GameObject groups of its folders.
+	[Fact]
+	public void TheLayoutViewerBuildsTheLayersAsQuadsInTheirGroups()
+	{
+		Harness.Start( 0 );
+		Engine.Reset();
+		Parse.ParseClient.Reset();
+		Scene.Build( "psd/layout" );
+		Harness.Run( "wait 60" );
+		Transform root = GameObject.Find( "UIQuadBatcher" ).transform.Find( "PSD" );
+		Assert.NotNull( root.Find( "menu/art" ) );
+		fenrolio.CPSDViewer viewer = fenrolio.CPSDViewer.Instance;
+		Assert.Equal( new Vector3( 768.0f, 1024.0f, 0.0f ), viewer.GetLayer( "menu", "play.png" ).Quad.Position );
+		Assert.Equal( new Vector2( 1536.0f, 2048.0f ), viewer.GetLayer( "", "background.png" ).Quad.Size );
+		Assert.NotNull( viewer.GetLayer( "menu/art", "mapbutton.png" ).Quad.QuadBatch );
+		Assert.Same( viewer.GetGroup( "menu/art" ), root.Find( "menu/art" ).gameObject );
+		Assert.False( Harness.Logged( "Exception" ) );
+	}
+
+	// Home locks the on-screen log, End shows the newest line, PageUp and PageDown move one line,
+	// F1 turns it off; the quad batch counter and the frame timer run.
+	[Fact]
+	public void TheOnScreenLogScrollsWithItsKeysAndTheCountersRun()
+	{
+		Harness.Start( 120 );
+		Logging log = Game.Instance.Log;
+		Harness.Run( "key Home", "wait 30", "key End" );
+		int end = (int)Field( log, "m_TextOffset" );
+		Assert.Equal( ((System.Collections.IList)Field( log, "m_LogText" )).Count - 1, end );
+		Harness.Run( "key PageUp" );
+		Assert.Equal( end - 1, (int)Field( log, "m_TextOffset" ) );
+		Harness.Run( "key PageDown", "key F1" );
+		Assert.Equal( end, (int)Field( log, "m_TextOffset" ) );
+		Assert.False( Game.Instance.AllowOnScreenLogging );
+		Assert.True( Game.Instance.DebugInfo.m_QuadBatchesRebuiltPerFrame > 0 );
+		Assert.InRange( (int)Field( Game.Instance, "m_FPS" ), 59, 60 );
+		Assert.False( Harness.Logged( "Exception" ) );
+	}
+
+	// On a 1080x1920 screen with the device entry's scale at 0.9, the 2D camera takes that scale
+	// and a tap on the first grid cell (design 284,602) where it now shows turns the tutorial page.
+	[Fact]
+	public void AnotherScreenSizeAndDeviceScaleStillMapTapsOntoTheGrid()
+	{
+		Harness.Start( 0 );
+		Engine.Configure( 1080, 1920, Harness.DataPath );
+		Component<CScreenOffsetChanger>().m_DeviceOffsets[0].m_DeviceOverrideScale = 0.9f;
+		Harness.Run( "wait 300" );
+		Assert.True( Harness.Logged( "Look Up Rescale Override: 0.9" ) );
+		Assert.Equal( 1920.0f * 1536.0f / 1080.0f / 2.0f * 0.9f, Game.Instance.Camera2DComponent.orthographicSize, 2 );
+		Assert.Equal( 1, Game.Instance.Main.Tutorial.PageID );
+		Harness.Run( "tap 162 1290", "wait 2" );
+		Assert.Equal( 2, Game.Instance.Main.Tutorial.PageID );
+	}
+
+	// The analytics session runs from the start and stops while paused; AdX reports the app open;
+	// ad views and purchases are Facebook app events.
+	[Fact]
+	public void AnalyticsSessionsFollowPauseAndAdViewsAndPurchasesAreAppEvents()
+	{
+		Harness.Start( 300 );
+		Assert.True( Harness.Logged( "AdXTracking.reportAppOpen" ) );
+		Assert.Single( Harness.Lines, l => l == "GoogleAnalyticsV4.StartSession" );
+		Harness.Run( "pause" );
+		Assert.True( Harness.Logged( "GoogleAnalyticsV4.StopSession" ) );
+		Harness.Run( "resume" );
+		Assert.Equal( 2, Harness.Lines.FindAll( l => l == "GoogleAnalyticsV4.StartSession" ).Count );
+		AdManagerScript.Instance.showRewardedInterstitial();
+		Assert.True( Harness.Logged( "FB.AppEvents.LogEvent: fb_mobile_spent_credits" ) );
+		Unibiller.TestAnswersPaid = true;
+		try { Unibiller.initiatePurchase( Unibiller.AllPurchasableItems[1], string.Empty ); }
+		finally { Unibiller.TestAnswersPaid = false; }
+		Assert.True( Harness.Logged( "FB.AppEvents.LogPurchase" ) );
+	}
+
+	// Ten days after the install date in prefs the 1- and 7-day retention flags are set once.
+	[Fact]
+	public void TheInstallDateSetsTheRetentionFlagsItHasReachedOnce()
+	{
+		Harness.Start( 0 );
+		PlayerPrefs.SetString( "installdata", DateTime.Now.AddDays( -10 ).ToString() );
+		PlayerPrefs.SetString( "installdatacounter", "0" );
+		Harness.Run( "wait 5" );
+		Assert.True( Harness.Logged( "FlurryUIManager.m_Trigger1DRetention: True" ) );
+		Assert.True( Harness.Logged( "FlurryUIManager.m_Trigger7DRetention: True" ) );
+		Assert.False( Harness.Logged( "m_Trigger28DRetention" ) );
+		Assert.Equal( "2", PlayerPrefs.GetString( "installdatacounter" ) );
+	}
+
+	// AtlasGraphicImage takes the atlas image at an index and ignores one out of range; HotSpot
+	// flips areas to a bottom-left origin; CLinear interpolates its keys and loops.
+	[Fact]
+	public void TheImagePickerHotSpotAndLinearTrackDoWhatTheySay()
+	{
+		Harness.Start( 5 );
+		AtlasGraphicImage image = new GameObject( "image" ).AddComponent<AtlasGraphicImage>();
+		image.UpdateData( 1 );
+		Assert.Equal( fenrolio.CAtlasManager.Instance.Filenames[1], image.ImageData.Filename );
+		image.UpdateData( -1 );
+		Assert.Equal( fenrolio.CAtlasManager.Instance.Filenames[1], image.ImageData.Filename );
+
+		HotSpot rect = new HotSpot();
+		rect.AddArea( new Rect( 100, 200, 50, 100 ), false );
+		Assert.True( rect.Check( 120, 2048 - 250, false ) );
+		Assert.False( rect.Check( 120, 250, false ) );
+		HotSpot circle = new HotSpot();
+		circle.AddCircle( 500, 100, 40 );
+		Assert.True( circle.Check( 530, 1948, false ) );
+		Assert.False( circle.Check( 500, 100, false ) );
+
+		Graph.CLinear track = new Graph.CLinear();
+		track.Add( new Vector4( 0, 0, 0, 0 ), 0 );
+		track.Add( new Vector4( 10, 0, 0, 0 ), 0.5 );
+		track.Add( new Vector4( 20, 0, 0, 0 ), 2 );
+		track.CalculatePercentages();
+		Vector4 value = Vector4.zero;
+		track.Update( 1.25f, ref value );
+		Assert.Equal( 15.0f, value.x, 3 );
+		Assert.Equal( 1, track.CurrentKeyID() );
+		track.Update( 1.0f, ref value );
+		Assert.Equal( 0.0f, value.x, 3 );
+		Assert.Equal( 0.0, track.TimeThroughAnim );
+	}
+}
