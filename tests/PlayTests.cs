@@ -89,6 +89,28 @@ public class PlayTests
 		Assert.Equal( 120.0f, Main.LevelTimer );
 	}
 
+	// A marked cell's found overlay bounces in: from small, over its size, then it settles.
+	[Fact]
+	public void AMarkedCellsOverlayBouncesAndSettles()
+	{
+		Harness.Start( 300 );
+		TapCell( Other() );
+		int cell = Matching();
+		Harness.Run( "tap " + (284 + 240 * (cell % 5)) + " " + (2048 - 602 - 240 * (cell / 5)) );
+		UIQuadObject overlay = (UIQuadObject)typeof( CGrid.CImage ).GetField( "m_Overlay", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance ).GetValue( Main.Grid.Images[cell] );
+		float low = overlay.GlobalScale, high = low;
+		for(int i = 0; i < 240; i++)
+		{
+			Harness.Run( "wait 1" );
+			low = System.Math.Min( low, overlay.GlobalScale );
+			high = System.Math.Max( high, overlay.GlobalScale );
+		}
+		Assert.InRange( low, 0.5f, 0.7f );
+		Assert.True( high > 1.1f );
+		Assert.Equal( 1.0f, overlay.GlobalScale, 3 );
+		Assert.True( overlay.isVisible );
+	}
+
 	[Fact]
 	public void AWrongTapCostsTimeAndAFullChargerAddsIt()
 	{
