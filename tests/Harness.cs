@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 
 [assembly: Xunit.CollectionBehavior( DisableTestParallelization = true )]
@@ -26,6 +27,13 @@ public static class Harness
 		DataPath = dataPath ?? Path.Combine( Path.GetTempPath(), "gametest-" + Guid.NewGuid().ToString( "N" ) );
 		Lines.Clear();
 		Console.SetOut( new Capture() );
+		// The SDKs' static events and ids outlive a scene, as they would a Unity scene: drop an
+		// earlier scene's handlers.
+		foreach(FieldInfo f in typeof( Unibiller ).GetFields( BindingFlags.Static | BindingFlags.NonPublic ))
+			if(typeof( Delegate ).IsAssignableFrom( f.FieldType )) f.SetValue( null, null );
+		foreach(FieldInfo f in typeof( MoPubManager ).GetFields())
+			f.SetValue( null, null );
+		ELANManager.currentNotificationIDs.Clear();
 		Engine.Reset();
 		Engine.Configure( 1536, 2048, DataPath );
 		Parse.ParseClient.Reset();

@@ -152,8 +152,9 @@ public class PlayTests
 		StartPack2();
 		Harness.Run( "wait 7300", "tap 800 1048", "wait 60" );
 		Assert.True( Harness.Logged( "Unibiller.initiatePurchase: Picture Bingo - Continue (not paid)" ) );
-		Assert.True( Harness.Logged( "Purchase Failed: NotPaid" ) );
+		Assert.True( Harness.Logged( "Purchase Failed: UserCancelled" ) );
 		Assert.Equal( 0.0f, Main.LevelTimer );
+		Assert.Equal( CGame_Panels._PanelType.Map, Main.PanelType );
 	}
 
 	[Fact]

@@ -1,4 +1,4 @@
-// Stand-in for Unibill (in-app billing): items from Resources "unibillInventory.json"; a purchase answers unpaid unless a test sets Unibiller.TestAnswersPaid.
+// Stand-in for Unibill (in-app billing): items from Resources "unibillInventory.json"; a purchase answers unpaid (the player cancels the store's dialog) unless a test sets Unibiller.TestAnswersPaid.
 using System;
 using System.Collections.Generic;
 using System.Text.Json;
@@ -11,7 +11,7 @@ namespace Unibill
 
 public enum UnibillState { SUCCESS }
 
-public enum PurchaseFailureReason { UserCancelled, NotPaid }
+public enum PurchaseFailureReason { UserCancelled }
 
 public class PurchasableItem
 {
@@ -73,7 +73,7 @@ public static class Unibiller
 		Debug.Log("Unibiller.initiatePurchase: " + item.Id + (TestAnswersPaid ? " (paid)" : " (not paid)"));
 		if (!TestAnswersPaid)
 		{
-			if (onPurchaseFailed != null) onPurchaseFailed(new PurchaseFailedEvent { PurchasedItem = item, Reason = PurchaseFailureReason.NotPaid });
+			if (onPurchaseFailed != null) onPurchaseFailed(new PurchaseFailedEvent { PurchasedItem = item, Reason = PurchaseFailureReason.UserCancelled });
 			return;
 		}
 		m_PaidCounts[item.Id] = GetPurchaseCount(item) + 1;
