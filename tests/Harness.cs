@@ -14,6 +14,13 @@ public static class Harness
 	public static List<string> Lines = new List<string>();
 	public static string DataPath;
 
+	// Offline by default: the network check goes to a port on this machine where nothing listens.
+	[System.Runtime.CompilerServices.ModuleInitializer]
+	internal static void Offline()
+	{
+		System.Net.Http.HttpClient.DefaultProxy = new System.Net.WebProxy( "http://127.0.0.1:9" );
+	}
+
 	class Capture : StringWriter
 	{
 		public override void WriteLine( string value )
