@@ -1912,6 +1912,7 @@ public class CParse : MonoBehaviour
 		StopCoroutine("PicturePackUpdates");
 
 		m_CheckPicturePacksEverySeconds = _timer;
+		StartCoroutine("PicturePackUpdates");
 	}
 	
 	public void Update()
@@ -1991,6 +1992,7 @@ public class CParse : MonoBehaviour
 			!m_CoRoutineStarted)
 		{
 			m_CoRoutineStarted = true;
+			StartCoroutine("PicturePackUpdates");
 		}
 
         if (m_NeedLogin)

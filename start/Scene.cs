@@ -104,7 +104,8 @@ public static class Scene
 		game.m_fDesignedWidth = 1536f;
 		game.m_fDesignedHeight = 2048f;
 
-		Add<CParse>();
+		// Packs 1-3 come embedded in Resources/data: the pack-update check starts after them.
+		Add<CParse>().m_SkipPacksToCheck = 3;
 		// Facebook on, and the friends' pictures loaded once they are known.
 		CFacebookMain facebook = Add<CFacebookMain>();
 		facebook.DisableFacebook = false;

@@ -169,12 +169,24 @@ public class OnlineTests : IDisposable
 		Assert.Contains( "count=\"30\"", File.ReadAllText( Path.Combine( Harness.DataPath, "packs/4.xml" ) ) );
 		Assert.False( File.Exists( Path.Combine( Harness.DataPath, "packs/1004.xml" ) ) );
 
-		Run( "tap 593 834", "wait 60", "tap 768 908", "wait 30" );
+		Run( "drag 768 400 768 1646 40", "wait 120", "tap 593 1810", "wait 60", "tap 768 908", "wait 30" );
 		Assert.True( Logged( "Missing Embedded Picture Pack: 4" ) );
 		Assert.Equal( CGame_Panels._PanelType.None, Game.Instance.Main.PanelType );
 
 		Run( "wait 3600" );
 		WaitUntil( () => File.Exists( Path.Combine( Harness.DataPath, "store.xml" ) ) );
+	}
+
+	// Packs 5, 6, 4, 7 come down (1-3 are embedded); then the map opens pack 5.
+	[Fact]
+	public void TheRefreshDownloadsTheMissingPacksWhileTheUpdatePanelCountsThem()
+	{
+		StartOnline( Player( "1,2,3" ) );
+		Run( "tap 900 1964" );
+		WaitUntil( () => ((CLargeBitmapFont)Own( Game.Instance.GamePanels.UpdatePanel, "m_TotalPicturePacks" )).m_TextString == "3 / 4 Packs Downloaded" );
+		WaitUntil( () => CParse.Instance.m_CheckPicturePacksEverySeconds == 60 );
+		Run( "wait 60", "tap 576 1344", "wait 30" );
+		Assert.Equal( CGame_Panels._PanelType.PreGame, Game.Instance.Main.PanelType );
 	}
 
 	[Fact]

@@ -208,6 +208,7 @@ namespace UnityEngine
 		}
 
 		public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
+		public Coroutine StartCoroutine(string methodName) { return StartCoroutine((IEnumerator)GetType().GetMethod(methodName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).Invoke(this, null)); }
 		public void StopCoroutine(string methodName) { Engine.StopCoroutines(this, methodName); }
 		public void StopCoroutine(Coroutine routine) { if (routine != null) routine.m_Done = true; }
 		public void StopAllCoroutines() { Engine.StopCoroutines(this, null); }
