@@ -31,7 +31,7 @@ public static class Harness
 
 	public static void Start( int frames = 300, string dataPath = null )
 	{
-		DataPath = dataPath ?? Path.Combine( Path.GetTempPath(), "gametest-" + Guid.NewGuid().ToString( "N" ) );
+		DataPath = dataPath ?? NewDevice();
 		Lines.Clear();
 		Console.SetOut( new Capture() );
 		// The SDKs' static events and ids outlive a scene, as they would a Unity scene: drop an
@@ -47,6 +47,19 @@ public static class Harness
 		FB.Reset();
 		Scene.Build();
 		Run( "wait " + frames );
+	}
+
+	/// <summary>
+	/// A new data folder; with silver packs, its user.xml holds them, so the map opens without the
+	/// tutorial.
+	/// </summary>
+	public static string NewDevice( string silver = null )
+	{
+		string dir = Path.Combine( Path.GetTempPath(), "gametest-" + Guid.NewGuid().ToString( "N" ) );
+		Directory.CreateDirectory( dir );
+		if(silver != null)
+			File.WriteAllText( Path.Combine( dir, "user.xml" ), "<user><silverPacks silverPacks=\"[" + silver + "]\" /></user>" );
+		return dir;
 	}
 
 	/// <summary>Runs typed commands, one a line, as the start reads them.</summary>

@@ -42,14 +42,7 @@ public class OnlineTests : IDisposable
 
 	static void FacebookUser( string _id, string _name ) { Environment.SetEnvironmentVariable( "FB_USER_ID", _id ); Environment.SetEnvironmentVariable( "FB_USER_NAME", _name ); }
 
-	// A device whose user.xml holds these silver packs, so the map opens without the tutorial.
-	static string Player( string _silver )
-	{
-		string dir = Path.Combine( Path.GetTempPath(), "gametest-" + Guid.NewGuid().ToString( "N" ) );
-		Directory.CreateDirectory( dir );
-		File.WriteAllText( Path.Combine( dir, "user.xml" ), "<user><silverPacks silverPacks=\"[" + _silver + "]\" /></user>" );
-		return dir;
-	}
+	static string Player( string _silver ) { return Harness.NewDevice( _silver ); }
 
 	static void WaitUntil( Func<bool> _done )
 	{

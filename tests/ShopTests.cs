@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using Xunit;
 using B = CBoosters._Booster;
 using P = CGame_Panels._PanelType;
@@ -23,10 +22,7 @@ public class ShopTests
 	// A returning player has silver on pack 1: no tutorial, and pack 2 (free line booster) open.
 	static void Start( bool _returning = false )
 	{
-		string dir = Path.Combine( Path.GetTempPath(), "gametest-" + Guid.NewGuid().ToString( "N" ) );
-		Directory.CreateDirectory( dir );
-		if(_returning) File.WriteAllText( Path.Combine( dir, "user.xml" ), "<user><silverPacks silverPacks=\"[1]\" /></user>" );
-		Harness.Start( 300, dir );
+		Harness.Start( 300, Harness.NewDevice( _returning ? "1" : null ) );
 		// The sign-up runs off the main thread: wait for the map, or for a new player's first level.
 		for(int i = 0; i < 200 && !(Main != null && (_returning ? Main.PanelType == P.Map : Main.PanelType == P.None && Main.m_Map.SelectedPack != null)); i++)
 			Run( "wait 5" );
