@@ -115,6 +115,7 @@ public class CMap : CBaseClass
 	public bool							m_SequelButtonClicked;
 
 	public float						m_DisableSideMapTimer;
+	private CEdgeStalk					m_EdgeStalk;
     #endregion
 	#region get/set
     public bool AllowedAdvertising
@@ -255,6 +256,8 @@ public class CMap : CBaseClass
 		}
 
 		m_Dragging 				= true;
+
+		m_EdgeStalk 			= (CEdgeStalk)Util.InitialiseClass( new CEdgeStalk() );
 
 		Debug.LogError("Init Map");
 	}
@@ -834,6 +837,14 @@ public class CMap : CBaseClass
 	#region UpdateSideMap
 	public void UpdateSideMap()
 	{
+		// The strip slides in while the map itself is dragged far enough, and out otherwise.
+		if( m_Dragging && Game.Instance.Main.PanelType == CGame_Panels._PanelType.Map && !Game.Instance.GamePanels.isPanelVisible
+			&& CSwiper.Instance.TotalMoved > CMetaData.Instance.m_DistanceBeforeSideMap && m_DisableSideMapTimer <= 0.0f )
+			m_EdgeStalk.m_State = CEdgeStalk._State.SlideIn;
+		else
+			m_EdgeStalk.m_State = CEdgeStalk._State.SlideOut;
+
+		Util.FixedUpdateClass( m_EdgeStalk );
 	}
 	#endregion
 	#region destroy
@@ -843,6 +854,7 @@ public class CMap : CBaseClass
 
 		DestroyLeafs();
 		DestroyButtons();
+		Util.DestroyClass( m_EdgeStalk );
 
 		for( int i = 0; i < 4; ++i )
 		{

@@ -28,6 +28,8 @@ public static class Scene
 		meta.m_LinesForBronzeStar = 1;
 		meta.m_LinesForSilverStar = 4;
 		meta.m_LinesForGoldStar = 12;
+		// The side map with the friends' pictures slides in while the map is dragged.
+		meta.m_AllowSideMap = true;
 		// GetPackTime reads this list; each pack gets the 120 s its store entry gives.
 		foreach(int packId in new int[] { 1, 2, 3, 4, 5, 6 })
 		{

@@ -210,4 +210,21 @@ public class OnlineTests : IDisposable
 		WaitUntil( () => CParse.Instance.FriendData.Count == 2 );
 		Assert.Equal( "Alice Walker,Ben Carter", string.Join( ",", CParse.Instance.FriendData.Select( f => f.Name ).OrderBy( n => n ) ) );
 	}
+
+	[Fact]
+	public void DraggingTheMapSlidesTheSideMapInWithTheFriendsAtTheirLevelsAndReleasingSlidesItOut()
+	{
+		StartOnline( Player( "1" ) );
+		LogInToFacebook();
+		WaitUntil( () => CParse.Instance.FriendData.Count == 2 );
+		Transform strip = GameObject.Find( "SideMap" ).transform;
+		Run( "wait 90", "drag 768 1000 768 1040 30" );
+		Assert.Equal( 600f, strip.position.x );
+		Run( "drag 768 600 768 1400 30" );
+		Assert.Equal( 305f, strip.position.x );
+		object sideMap = Own( Game.Instance.Main.m_Map, "m_EdgeStalk" );
+		Assert.Equal( "1,2", string.Join( ",", ((List<CEdgeStalkFriend>)Own( sideMap, "m_FriendPictures" )).Select( f => f.m_LevelPosition ).OrderBy( l => l ) ) );
+		Run( "wait 30" );
+		Assert.Equal( 600f, strip.position.x );
+	}
 }
