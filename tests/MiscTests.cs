@@ -29,7 +29,7 @@ public class MiscTests
 		}
 		finally { CultureInfo.CurrentUICulture = ui; }
 		Assert.True( Harness.Logged( "Current Language: French" ) );
-		Assert.True( Harness.Logged( "Buttons: 14" ) );
+		Assert.True( Harness.Logged( "Buttons: 24" ) );
 		Assert.Null( CParse.Instance.FindPack( 6 ) );
 		Assert.Equal( "Paquet 2", CParse.Instance.FindPack( 2 ).GetCorrectTitleFromLanguage() );
 		Assert.Contains( Game.Instance.Main.m_Map.Buttons, b => b.m_LabelText.m_TextString == "Paquet 2" );

@@ -9,7 +9,7 @@ public class StartTests
 		Assert.True( Harness.Logged( "Set State: TitleScreen" ) );
 		Assert.True( Harness.Logged( "Set State: MainGame" ) );
 		Assert.True( Harness.Logged( "Show Map" ) );
-		Assert.True( Harness.Logged( "Buttons: 15" ) );
+		Assert.True( Harness.Logged( "Buttons: 25" ) );
 		Assert.False( Harness.Logged( "Exception" ) );
 	}
 }
