@@ -1011,7 +1011,8 @@ public class CMap : CBaseClass
 			// Containment plus equal length means a case-insensitive exact title match.
 			if( title.IndexOf( check, StringComparison.OrdinalIgnoreCase ) != -1 && title.Length == check.Length )
 			{
-				m_SelectedPack = CParse.Instance.m_CompletePackList[i+1];
+				// The last pack has no next one: a blank pack, with no pictures, sends Next back to the map.
+				m_SelectedPack = i+1 < CParse.Instance.m_CompletePackList.Count ? CParse.Instance.m_CompletePackList[i+1] : new CPackData();
 				return;
 			}
 		}

@@ -157,6 +157,44 @@ public class PlayTests
 		Assert.Equal( CGame_Panels._PanelType.Map, Main.PanelType );
 	}
 
+	// A device that has played up to _silver, and a downloaded pack's pictures (the embedded pack 1's).
+	static void Device( int _silver, int _downloaded )
+	{
+		string device = Harness.NewDevice( string.Join( ",", System.Linq.Enumerable.Range( 1, _silver ) ) );
+		Directory.CreateDirectory( Path.Combine( device, "packs" ) );
+		File.Copy( Path.Combine( System.AppContext.BaseDirectory, "Resources/data/1.xml" ), Path.Combine( device, "packs", _downloaded + ".xml" ) );
+		Harness.Start( 300, device );
+	}
+
+	// The level-20 pack (933,794 on the map) asks for gold on every pack before it; its panel closes at 1334,430.
+	[Fact]
+	public void TheLevel20PackNeedsGoldOnThePacksBefore()
+	{
+		Device( 19, 20 );
+		Harness.Run( "tap 933 794", "wait 60" );
+		Assert.Equal( CGame_Panels._PanelType.CompletePreviousLevels, Panel );
+		for(int i = 1; i < 20; i++)
+			CParse.Instance.UserData.AddToGoldPack( i );
+		Harness.Run( "tap 1334 1618", "wait 60", "tap 933 794", "wait 60" );
+		Assert.Equal( CGame_Panels._PanelType.PreGame, Main.PanelType );
+	}
+
+	// Next (1030,1145) on the post-game of the store's last pack (848,768 on the map) goes back to the map.
+	[Fact]
+	public void NextAfterTheLastPackGoesBackToTheMap()
+	{
+		Device( 24, 25 );
+		Harness.Run( "tap 848 768", "wait 120", "tap 768 908", "wait 180" );
+		for(int i = 0; i < 40 && Main.PanelType == CGame_Panels._PanelType.None; i++)
+		{
+			if(Matching() < 0) Harness.Run( "tap 300 170", "wait 5" );
+			else TapCell( Matching() );
+		}
+		Harness.Run( "wait 60", "tap 1030 903", "wait 120" );
+		Assert.Equal( CGame_Panels._PanelType.Map, Main.PanelType );
+		Assert.False( Harness.Logged( "Exception" ) );
+	}
+
 	[Fact]
 	public void PostGameSavesTheLevelAndASecondStartKeepsPrefsAndPerformance()
 	{

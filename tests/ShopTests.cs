@@ -30,6 +30,9 @@ public class ShopTests
 		if(!_returning) Main.Tutorial.HideTutorial( true );
 	}
 
+	// The booster a pack has in the store, as the level's booster, used by a tap on the full charger.
+	static void Use( int _pack ) { Main.SelectedLevelBooster = (B)CParse.Instance.FindPack( _pack ).Booster; Main.AddToCharger( 100.0f ); Run( PowerBar, "wait 2" ); }
+
 	// The level clock is put at its last half second.
 	static void TimeRunsOut() { Main.LevelTimer = 0.5f; Run( "wait 90" ); }
 
@@ -67,40 +70,43 @@ public class ShopTests
 	[Fact]
 	public void EachBoosterDoesItsWorkInTheLevel()
 	{
-		Start();
+		// The charger runs outside the tutorial: a returning player plays pack 2.
+		Start( true );
+		Run( Pack2, "wait 120", LetsGo, "wait 120" );
 		CBoosters boosters = Main.Boosters;
 		Func<int> selected = () => Main.Grid.Images.FindAll( c => c.Selected ).Count;
-		boosters.UseBooster( B.FreeLine );
+		// Free line (pack 2).
+		Use( 2 );
 		Assert.Equal( 1, Main.Grid.TotalLines );
-		// Ring of fire: a tap on the bottom right cell marks the three around it.
-		boosters.UseBooster( B.RingOfFire );
+		// Ring of fire (pack 11): a tap on the bottom right cell marks the three around it.
+		Use( 11 );
 		Run( "tap 1244 486", "wait 2" );
 		Assert.True( Main.Grid.Images[18].Selected && Main.Grid.Images[19].Selected && Main.Grid.Images[23].Selected );
 		Assert.Equal( 8, selected() );
-		boosters.UseBooster( B.RandomPic );
+		// Random pictures (pack 4), then choose it or lose it (pack 7): the clock stops and any free cell can be taken.
+		Use( 4 );
 		Assert.Equal( 12, selected() );
-		// Choose it or lose it: the clock stops and any free cell can be taken.
-		boosters.UseBooster( B.ChooseItOrLooseIt );
+		Use( 7 );
 		int cell = Main.Grid.Images.FindIndex( c => !c.Selected );
 		float clock = Main.LevelTimer;
 		Run( "wait 30" );
 		Assert.Equal( clock, Main.LevelTimer );
 		Run( "tap " + (284 + 240 * (cell % 5)) + " " + (1446 - 240 * (cell / 5)), "wait 2" );
 		Assert.True( Main.Grid.Images[cell].Selected );
-		// Freeze stops the clock for a while, then it runs again.
-		boosters.UseBooster( B.Freeze );
+		// Freeze (pack 3) stops the clock for a while, then it runs again.
+		Use( 3 );
 		clock = Main.LevelTimer;
 		Run( "wait 120" );
 		Assert.Equal( clock, Main.LevelTimer );
 		Run( "wait 600" );
 		Assert.True( Main.LevelTimer < clock );
-		// Autopilot picks the called pictures by itself for a few seconds.
+		// Autopilot (pack 5) picks the called pictures by itself for a few seconds; then bingo wings (pack 6).
 		int before = selected();
-		boosters.UseBooster( B.AutoPilot );
+		Use( 5 );
 		Run( "wait 330" );
 		Assert.False( boosters.IsAutoPilotEnabled );
 		Assert.True( selected() >= before + 3 );
-		boosters.UseBooster( B.BingoWings );
+		Use( 6 );
 		Assert.True( boosters.IsBingoWingsEnabled );
 	}
 
