@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Threading;
 using UnityEngine;
 
 [assembly: Xunit.CollectionBehavior( DisableTestParallelization = true )]
@@ -13,12 +16,28 @@ public static class Harness
 {
 	public static List<string> Lines = new List<string>();
 	public static string DataPath;
+	static TcpListener s_Internet;
+	static readonly byte[] s_Png = Convert.FromBase64String( "iVBORw0KGgoAAAANSUhEUgAAAAIAAAACCAIAAAD91JpzAAAADklEQVR4nGP4DwYMEAoAU7oL9ZisIGcAAAAASUVORK5CYII=" );
 
-	// Offline by default: the network check goes to a port on this machine where nothing listens.
-	[System.Runtime.CompilerServices.ModuleInitializer]
-	internal static void Offline()
+	/// <summary>
+	/// The internet is a proxy on 127.0.0.1 answering any GET with 200 and a PNG (as .ci/proxy.py):
+	/// the network check, the Parse server and the ad server are reached. Offline, a port where
+	/// nothing listens. No outside address is called.
+	/// </summary>
+	public static void Online( bool _online )
 	{
-		System.Net.Http.HttpClient.DefaultProxy = new System.Net.WebProxy( "http://127.0.0.1:9" );
+		if(s_Internet == null)
+		{
+			s_Internet = new TcpListener( IPAddress.Loopback, 0 );
+			s_Internet.Start();
+			new Thread( () => { while(true) using(TcpClient client = s_Internet.AcceptTcpClient()) {
+				NetworkStream stream = client.GetStream();
+				for(StreamReader reader = new StreamReader( stream ); !string.IsNullOrEmpty( reader.ReadLine() ); ) { }
+				stream.Write( System.Text.Encoding.ASCII.GetBytes( "HTTP/1.1 200 OK\r\nContent-Length: " + s_Png.Length + "\r\nConnection: close\r\n\r\n" ) );
+				stream.Write( s_Png );
+			} } ) { IsBackground = true }.Start();
+		}
+		System.Net.Http.HttpClient.DefaultProxy = new WebProxy( "http://127.0.0.1:" + (_online ? ((IPEndPoint)s_Internet.LocalEndpoint).Port : 9) );
 	}
 
 	class Capture : StringWriter
@@ -29,8 +48,9 @@ public static class Harness
 		}
 	}
 
-	public static void Start( int frames = 300, string dataPath = null )
+	public static void Start( int frames = 300, string dataPath = null, bool online = false )
 	{
+		Online( online );
 		DataPath = dataPath ?? NewDevice();
 		Lines.Clear();
 		Console.SetOut( new Capture() );
@@ -67,6 +87,13 @@ public static class Harness
 	{
 		foreach(string c in commands)
 			Engine.Execute( c );
+	}
+
+	/// <summary>Runs frames until the answers from other threads are in, for 4 s at most.</summary>
+	public static void WaitUntil( Func<bool> _done )
+	{
+		for(DateTime end = DateTime.Now.AddSeconds( 4 ); DateTime.Now < end && !_done(); Thread.Sleep( 2 )) Run( "wait 2" );
+		Xunit.Assert.True( _done() );
 	}
 
 	public static bool Logged( string text )

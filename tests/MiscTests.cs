@@ -114,13 +114,15 @@ public class MiscTests
 	[Fact]
 	public void AnalyticsSessionsFollowPauseAndAdViewsAndPurchasesAreAppEvents()
 	{
-		Harness.Start( 300 );
+		// Online: the video comes from the ad server.
+		Harness.Start( 300, null, true );
+		Harness.WaitUntil( () => Harness.Logged( "onRewardedVideoLoadedEvent" ) );
 		Assert.True( Harness.Logged( "AdXTracking.reportAppOpen" ) );
-		Assert.Single( Harness.Lines, l => l == "GoogleAnalyticsV4.StartSession" );
+		lock(Harness.Lines) Assert.Single( Harness.Lines, l => l == "GoogleAnalyticsV4.StartSession" );
 		Harness.Run( "pause" );
 		Assert.True( Harness.Logged( "GoogleAnalyticsV4.StopSession" ) );
 		Harness.Run( "resume" );
-		Assert.Equal( 2, Harness.Lines.FindAll( l => l == "GoogleAnalyticsV4.StartSession" ).Count );
+		lock(Harness.Lines) Assert.Equal( 2, Harness.Lines.FindAll( l => l == "GoogleAnalyticsV4.StartSession" ).Count );
 		AdManagerScript.Instance.showRewardedInterstitial();
 		Assert.True( Harness.Logged( "FB.AppEvents.LogEvent: fb_mobile_spent_credits" ) );
 		Unibiller.TestAnswersPaid = true;

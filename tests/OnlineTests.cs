@@ -2,41 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Http;
-using System.Net.Sockets;
 using System.Reflection;
-using System.Threading;
 using Parse;
 using UnityEngine;
 using Xunit;
 
-// The jobs that start once NetworkTest sees the network. The internet is a proxy on 127.0.0.1 answering
-// 200 with a PNG (as .ci/proxy.py); offline, a port where nothing listens: no outside address is called.
+// The jobs that start once NetworkTest sees the network (Harness.Online: a proxy on this machine).
 public class OnlineTests : IDisposable
 {
-	static TcpListener s_Internet;
-	static readonly byte[] s_Png = Convert.FromBase64String( "iVBORw0KGgoAAAANSUhEUgAAAAIAAAACCAIAAAD91JpzAAAADklEQVR4nGP4DwYMEAoAU7oL9ZisIGcAAAAASUVORK5CYII=" );
-
-	static void Proxy( bool _online )
-	{
-		if(s_Internet == null)
-		{
-			s_Internet = new TcpListener( IPAddress.Loopback, 0 );
-			s_Internet.Start();
-			new Thread( () => { while(true) using(TcpClient client = s_Internet.AcceptTcpClient()) {
-				NetworkStream stream = client.GetStream();
-				for(StreamReader reader = new StreamReader( stream ); !string.IsNullOrEmpty( reader.ReadLine() ); ) { }
-				stream.Write( System.Text.Encoding.ASCII.GetBytes( "HTTP/1.1 200 OK\r\nContent-Length: " + s_Png.Length + "\r\nConnection: close\r\n\r\n" ) );
-				stream.Write( s_Png );
-			} } ) { IsBackground = true }.Start();
-		}
-		HttpClient.DefaultProxy = new WebProxy( "http://127.0.0.1:" + (_online ? ((IPEndPoint)s_Internet.LocalEndpoint).Port : 9) );
-	}
-
 	public void Dispose()
 	{
-		Proxy( false );
 		FacebookUser( null, null );
 	}
 
@@ -44,16 +19,11 @@ public class OnlineTests : IDisposable
 
 	static string Player( string _silver ) { return Harness.NewDevice( _silver ); }
 
-	static void WaitUntil( Func<bool> _done )
-	{
-		for(DateTime end = DateTime.Now.AddSeconds( 4 ); DateTime.Now < end && !_done(); Thread.Sleep( 2 )) Run( "wait 2" );
-		Assert.True( _done() );
-	}
+	static void WaitUntil( Func<bool> _done ) { Harness.WaitUntil( _done ); }
 
 	static void StartOnline( string _dataPath )
 	{
-		Proxy( true );
-		Harness.Start( 30, _dataPath );
+		Harness.Start( 30, _dataPath, true );
 		WaitUntil( () => NetworkTest.Instance.DoWeHaveInternetAccess && CFacebookMain.Instance.FaceBook.IsInitialised );
 	}
 
@@ -83,7 +53,6 @@ public class OnlineTests : IDisposable
 	[Fact]
 	public void NetworkTestIsOnlineThroughTheProxyAndOfflineWithoutIt()
 	{
-		Proxy( false );
 		Harness.Start( 300, Player( "1" ) );
 		Run( "tap 1235 1964", "wait 30", "tap 576 1344", "wait 30" );
 		Assert.False( NetworkTest.Instance.DoWeHaveInternetAccess || FB.IsLoggedIn || Logged( "We have Internet" ) );
@@ -109,16 +78,45 @@ public class OnlineTests : IDisposable
 		Assert.Equal( "Nora|Newman|Nora Newman", saved.Get<string>( "first_name" ) + "|" + saved.Get<string>( "last_name" ) + "|" + saved.Get<string>( "name" ) );
 	}
 
+	// The device keeps its Parse user: a second start is that user, with no sign-up.
+	[Fact]
+	public void ASecondStartIsTheSameParseUser()
+	{
+		string device = Player( "1" );
+		StartOnline( device );
+		WaitUntil( () => LoggedInAfterSignUp( 1 ) );
+		string user = ParseUser.CurrentUser.Username;
+		StartOnline( device );
+		Run( "wait 60" );
+		Assert.False( Logged( "Parse not logged in" ) );
+		Assert.Equal( user, ParseUser.CurrentUser.Username );
+	}
+
+	// Without its saved session the device signs up with its advertising id again.
 	[Fact]
 	public void ASignUpWithATakenNameLogsInWithTheDeviceIdInstead()
 	{
-		StartOnline( Player( "1" ) );
+		string device = Player( "1" );
+		StartOnline( device );
 		WaitUntil( () => LoggedInAfterSignUp( 1 ) );
 		string taken = ParseUser.CurrentUser.Username;
-		CParse.Instance.GetType().GetMethod( "SignUp", BindingFlags.NonPublic | BindingFlags.Instance ).Invoke( CParse.Instance, new object[] { taken, taken, "again" } );
-		WaitUntil( () => LoggedInAfterSignUp( 2 ) );
+		File.Delete( Path.Combine( device, "ParseUser.json" ) );
+		StartOnline( device );
+		WaitUntil( () => Logged( "ProcessParseAuthLogin | Login Success" ) );
 		Assert.True( Logged( "Error code: UsernameTaken" ) );
 		Assert.Equal( taken, ParseUser.CurrentUser.Username );
+	}
+
+	// Offline, Parse fails as the SDK does and so do the ad requests: AdManagerScript asks again after retryTimeout.
+	[Fact]
+	public void OfflineParseFailsAndTheAdsAreRequestedAgainAfterRetryTimeout()
+	{
+		Harness.Start( 300 );
+		WaitUntil( () => Logged( "Error code: ConnectionFailed" ) && Logged( "onInterstitialFailedEvent" ) && Logged( "onRewardedVideoFailedEvent" ) );
+		Assert.Null( ParseUser.CurrentUser );
+		Run( "wait 600" );
+		lock(Harness.Lines)
+			Assert.Equal( "2,2", Harness.Lines.Count( l => (l ?? "").StartsWith( "MoPub.requestInterstitialAd" ) ) + "," + Harness.Lines.Count( l => (l ?? "").StartsWith( "MoPub.requestRewardedVideo" ) ) );
 	}
 
 	[Fact]
@@ -149,7 +147,7 @@ public class OnlineTests : IDisposable
 		WaitUntil( () => ParseObject.GetQuery( "Performance" ).WhereEqualTo( "facebookId", FB.UserId ).WhereEqualTo( "lines", 12 ).CountAsync().Result == 1 );
 		Assert.Contains( 1, ParseUser.Query.WhereEqualTo( "facebookId", FB.UserId ).FindAsync().Result.First().Get<List<int>>( "goldPacks" ) );
 
-		Harness.Start( 30, device );
+		Harness.Start( 30, device, true );
 		Assert.Equal( "Local Player", CParse.Instance.UserData.Name );
 		Assert.True( CParse.Instance.UserData.DoWeHaveGoldPack( 1 ) );
 	}
@@ -186,9 +184,9 @@ public class OnlineTests : IDisposable
 	public void APushMessageFillsTheBeatenMessageAndTheMapOpensItsPack()
 	{
 		Harness.Start( 300, Player( "1" ) );
-		Run( "send GCMInspector GetFacebookBeatenMessage content_text=Alice beat you, pack_id=99", "pause", "resume", "wait 30" );
+		Run( "send GCMReceiver OnMessage {\"content_text\":\"Alice beat you\",\"pack_id\":\"99\"}", "pause", "resume", "wait 30" );
 		Assert.Equal( CGame_Panels._PanelType.Map, Game.Instance.Main.PanelType );
-		Run( "send GCMInspector GetFacebookBeatenMessage content_text=Alice beat you, pack_id=2", "pause", "resume", "wait 30" );
+		Run( "pause", "send GCMReceiver OnMessage {\"content_text\":\"Alice beat you\",\"pack_id\":\"2\"}", "resume", "wait 30" );
 		Assert.Equal( "Alice beat you", Game.Instance.m_BeatenMessage.m_Message );
 		Assert.Equal( 2, Game.Instance.Main.m_Map.SelectedPack.m_PackID );
 		Assert.Equal( CGame_Panels._PanelType.PreGame, Game.Instance.Main.PanelType );

@@ -20,9 +20,11 @@ public class ShopTests
 	static void Online( bool _online = true ) { NetworkTest.Instance.gameObject.SetActive( false ); NetworkTest.Instance.m_DoWeHaveInternetAccess = _online; }
 
 	// A returning player has silver on pack 1: no tutorial, and pack 2 (free line booster) open.
-	static void Start( bool _returning = false )
+	static void Start( bool _returning = false, bool _online = false )
 	{
-		Harness.Start( 300, Harness.NewDevice( _returning ? "1" : null ) );
+		Harness.Start( 300, Harness.NewDevice( _returning ? "1" : null ), _online );
+		// Online, the ads come from the ad server.
+		if(_online) Harness.WaitUntil( () => Harness.Logged( "onInterstitialLoadedEvent" ) && Harness.Logged( "onRewardedVideoLoadedEvent" ) );
 		// The sign-up runs off the main thread: wait for the map, or for a new player's first level.
 		for(int i = 0; i < 200 && !(Main != null && (_returning ? Main.PanelType == P.Map : Main.PanelType == P.None && Main.m_Map.SelectedPack != null)); i++)
 			Run( "wait 5" );
@@ -41,7 +43,7 @@ public class ShopTests
 	[Fact]
 	public void BuyLifeOpensWithNoLives_RefillIsUnpaid_VideoGivesALife_TimerClosesIt()
 	{
-		Start();
+		Start( false, true );
 		for(int i = 0; i < 5; i++)
 		{
 			TimeRunsOut();
@@ -177,24 +179,17 @@ public class ShopTests
 		}
 	}
 
+	// A failed request's retry is OnlineTests' offline test.
 	[Fact]
-	public void AdsRequestedAtStart_ShownAndRequestedAgain_FailedOneRetried()
+	public void AdsRequestedAtStart_ShownAndRequestedAgain()
 	{
-		Start();
+		Start( false, true );
 		Assert.Equal( 1, Count( "MoPub.requestInterstitialAd" ) );
 		Assert.Equal( 1, Count( "MoPub.requestRewardedVideo" ) );
 		TimeRunsOut();
 		Run( Continue, "wait 90", PreGameClose, "wait 60" );
 		Assert.Equal( 1, Count( "MoPub.showInterstitialAd" ) );
 		Assert.Equal( 2, Count( "MoPub.requestInterstitialAd" ) );
-		MoPubManager.onInterstitialFailedEvent();
-		MoPubManager.onRewardedVideoFailedEvent( "" );
-		Run( "wait 590" );
-		Assert.Equal( 2, Count( "MoPub.requestInterstitialAd" ) );
-		Assert.Equal( 1, Count( "MoPub.requestRewardedVideo" ) );
-		Run( "wait 20" );
-		Assert.Equal( 3, Count( "MoPub.requestInterstitialAd" ) );
-		Assert.Equal( 2, Count( "MoPub.requestRewardedVideo" ) );
 	}
 
 	[Fact]

@@ -1,5 +1,7 @@
-// Stand-in for the MoPub Unity SDK (ads): requests raise the loaded events, shows raise shown/reward/closed, banners are logged.
+// Stand-in for the MoPub Unity SDK (ads): a request asks the ad server through WWW and raises the loaded event, or the failed
+// event when the server cannot be reached (offline); shows raise shown/reward/closed, banners are logged.
 using System;
+using System.Collections;
 using UnityEngine;
 
 public enum MoPubAdPosition { TopCenter }
@@ -24,8 +26,29 @@ public static class MoPubManager
 	public static Action<RewardedVideoData> onRewardedVideoReceivedRewardEvent;
 }
 
+// The object the native side's answers reach, as the plugin's MoPubManager; it runs the requests.
+class MoPubReceiver : MonoBehaviour
+{
+}
+
 public static class MoPub
 {
+	static MoPubReceiver s_Receiver;
+
+	// A GET on the SDK's ad host, through WWW and so the machine's proxy; the answer comes back on the main thread.
+	static void Request(string adUnitId, Action<bool> answer)
+	{
+		if (s_Receiver == null)
+			s_Receiver = new GameObject("MoPubManager").AddComponent<MoPubReceiver>();
+		s_Receiver.StartCoroutine(Fetch(new WWW("http://ads.mopub.com/m/ad?id=" + Uri.EscapeDataString(adUnitId)), answer));
+	}
+
+	static IEnumerator Fetch(WWW www, Action<bool> answer)
+	{
+		yield return www;
+		answer(www.error == null);
+	}
+
 	public static void reportApplicationOpen() { Debug.Log("MoPub.reportApplicationOpen"); }
 	public static void initializeRewardedVideo() { Debug.Log("MoPub.initializeRewardedVideo"); }
 
@@ -36,7 +59,11 @@ public static class MoPub
 	public static void requestInterstitialAd(string adUnitId)
 	{
 		Debug.Log("MoPub.requestInterstitialAd: " + adUnitId);
-		if (MoPubManager.onInterstitialLoadedEvent != null) MoPubManager.onInterstitialLoadedEvent();
+		Request(adUnitId, loaded =>
+		{
+			Action raise = loaded ? MoPubManager.onInterstitialLoadedEvent : MoPubManager.onInterstitialFailedEvent;
+			if (raise != null) raise();
+		});
 	}
 
 	public static void showInterstitialAd(string adUnitId)
@@ -49,7 +76,11 @@ public static class MoPub
 	public static void requestRewardedVideo(string adUnitId)
 	{
 		Debug.Log("MoPub.requestRewardedVideo: " + adUnitId);
-		if (MoPubManager.onRewardedVideoLoadedEvent != null) MoPubManager.onRewardedVideoLoadedEvent(adUnitId);
+		Request(adUnitId, loaded =>
+		{
+			Action<string> raise = loaded ? MoPubManager.onRewardedVideoLoadedEvent : MoPubManager.onRewardedVideoFailedEvent;
+			if (raise != null) raise(adUnitId);
+		});
 	}
 
 	public static void showRewardedVideo(string adUnitId)

@@ -1,10 +1,12 @@
-// Stand-in for the Parse Unity SDK 1.x (namespace Parse): an in-process store of objects by class name, filled at first use from ParseSeed.json; tasks finish off the main thread.
+// Stand-in for the Parse Unity SDK 1.x (namespace Parse): an in-process store of objects by class name, kept in a file (filled from ParseSeed.json
+// when there is none); the logged-in user is kept on the device; each call first reaches the SDK's API host through HttpClient, and tasks finish off the main thread.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using System.Text.Json;
 using System.Threading.Tasks;
 using UnityEngine;
@@ -17,9 +19,24 @@ namespace Parse
 		internal static readonly object s_Lock = new object();
 		static Dictionary<string, List<ParseObject>> s_Classes;
 		static int s_NextId;
+		static HttpClient s_Http;
+		static System.Net.IWebProxy s_HttpProxy;
+
+		// The server's rows: under persistentDataPath, or in the folder GAME_SERVER_PATH names.
+		static string ServerFile
+		{
+			get { return Path.Combine(Environment.GetEnvironmentVariable("GAME_SERVER_PATH") ?? Application.persistentDataPath, "ParseServer.json"); }
+		}
+
+		// The logged-in user, kept on the device as the SDK does.
+		static string UserFile
+		{
+			get { return Path.Combine(Application.persistentDataPath, "ParseUser.json"); }
+		}
 
 		/// <summary>
-		/// Empties the store, reloads ParseSeed.json (beside the program) and clears CurrentUser, so a test starts clean.
+		/// Opens the server of this run: its rows file, or ParseSeed.json (beside the program) when there is none;
+		/// CurrentUser is the user saved on the device, if any.
 		/// </summary>
 		public static void Reset()
 		{
@@ -27,20 +44,131 @@ namespace Parse
 			{
 				s_Classes = new Dictionary<string, List<ParseObject>>();
 				s_NextId = 0;
-				ParseUser.m_CurrentUser = null;
-				using (JsonDocument seed = JsonDocument.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ParseSeed.json"))))
+				foreach (ParseObject obj in Read(File.Exists(ServerFile) ? ServerFile : Path.Combine(AppContext.BaseDirectory, "ParseSeed.json")))
 				{
-					foreach (JsonProperty table in seed.RootElement.EnumerateObject())
+					if (obj.ObjectId == null)
 					{
-						foreach (JsonElement row in table.Value.EnumerateArray())
+						obj.ObjectId = (s_NextId + 1).ToString("D10");
+						obj.CreatedAt = obj.UpdatedAt = DateTime.UtcNow;
+					}
+					s_NextId = Math.Max(s_NextId, int.Parse(obj.ObjectId));
+					Rows(obj.m_ClassName).Add(obj);
+				}
+				ParseUser.m_CurrentUser = File.Exists(UserFile) ? (ParseUser)Read(UserFile).First() : null;
+			}
+		}
+
+		internal static void Open()
+		{
+			lock (s_Lock)
+				if (s_Classes == null)
+					Reset();
+		}
+
+		// A file of rows by class name; "_id", "_created_at", "_updated_at", "_password" and "_auth_data_facebook" hold what is not a field.
+		static List<ParseObject> Read(string _path)
+		{
+			List<ParseObject> objects = new List<ParseObject>();
+			using (JsonDocument file = JsonDocument.Parse(File.ReadAllText(_path)))
+			{
+				foreach (JsonProperty table in file.RootElement.EnumerateObject())
+				{
+					foreach (JsonElement row in table.Value.EnumerateArray())
+					{
+						ParseObject obj = table.Name == "_User" ? new ParseUser() : new ParseObject(table.Name);
+						foreach (JsonProperty field in row.EnumerateObject())
+							obj.m_Data[field.Name] = FromJson(field.Value);
+						obj.ObjectId = (string)Take(obj, "_id");
+						obj.CreatedAt = Date(Take(obj, "_created_at"));
+						obj.UpdatedAt = Date(Take(obj, "_updated_at"));
+						ParseUser user = obj as ParseUser;
+						if (user != null)
 						{
-							ParseObject obj = table.Name == "_User" ? new ParseUser() : new ParseObject(table.Name);
-							foreach (JsonProperty field in row.EnumerateObject())
-								obj.m_Data[field.Name] = FromJson(field.Value);
-							Save(obj);
+							user.m_Password = (string)Take(obj, "_password");
+							user.m_FacebookId = (string)Take(obj, "_auth_data_facebook");
 						}
+						objects.Add(obj);
 					}
 				}
+			}
+			return objects;
+		}
+
+		static object Take(ParseObject _obj, string _key)
+		{
+			object value = _obj.Value(_key);
+			_obj.m_Data.Remove(_key);
+			return value;
+		}
+
+		static DateTime? Date(object _value)
+		{
+			return _value == null ? (DateTime?)null : DateTime.Parse((string)_value, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
+		}
+
+		static Dictionary<string, object> ToRow(ParseObject _obj)
+		{
+			Dictionary<string, object> row = new Dictionary<string, object>(_obj.m_Data);
+			row["_id"] = _obj.ObjectId;
+			row["_created_at"] = _obj.CreatedAt;
+			row["_updated_at"] = _obj.UpdatedAt;
+			ParseUser user = _obj as ParseUser;
+			if (user != null)
+			{
+				row["_password"] = user.m_Password;
+				row["_auth_data_facebook"] = user.m_FacebookId;
+			}
+			return row;
+		}
+
+		static void Write(string _path, Dictionary<string, IEnumerable<Dictionary<string, object>>> _tables)
+		{
+			Directory.CreateDirectory(Path.GetDirectoryName(_path));
+			File.WriteAllText(_path, JsonSerializer.Serialize(_tables));
+		}
+
+		// Saves the user on the device and makes it CurrentUser.
+		internal static ParseUser KeepUser(ParseUser _user)
+		{
+			lock (s_Lock)
+			{
+				Write(UserFile, new Dictionary<string, IEnumerable<Dictionary<string, object>>> { { "_User", new[] { ToRow(_user) } } });
+				return ParseUser.m_CurrentUser = _user;
+			}
+		}
+
+		// A call reaches the SDK's API host first, through HttpClient and so the machine's proxy, as WWW does; when it cannot,
+		// the task faults with ConnectionFailed, as the SDK's does offline.
+		internal static Task Call(Action _work)
+		{
+			return Task.Run(async () => { await Reach(); _work(); });
+		}
+
+		internal static Task<T> Call<T>(Func<T> _work)
+		{
+			return Task.Run(async () => { await Reach(); return _work(); });
+		}
+
+		static async Task Reach()
+		{
+			HttpClient http;
+			lock (s_Lock)
+			{
+				if (s_Http == null || s_HttpProxy != HttpClient.DefaultProxy)
+				{
+					s_HttpProxy = HttpClient.DefaultProxy;
+					s_Http = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+				}
+				http = s_Http;
+			}
+			try
+			{
+				using (HttpResponseMessage answer = await http.GetAsync("http://api.parse.com/1/"))
+					answer.EnsureSuccessStatusCode();
+			}
+			catch (Exception e)
+			{
+				throw new ParseException(ParseException.ErrorCode.ConnectionFailed, "connection failed: " + e.Message);
 			}
 		}
 
@@ -62,8 +190,7 @@ namespace Parse
 		{
 			lock (s_Lock)
 			{
-				if (s_Classes == null)
-					Reset();
+				Open();
 				List<ParseObject> rows;
 				if (!s_Classes.TryGetValue(_className, out rows))
 					s_Classes[_className] = rows = new List<ParseObject>();
@@ -86,6 +213,9 @@ namespace Parse
 					rows.RemoveAll(o => o.ObjectId == _obj.ObjectId);
 				_obj.UpdatedAt = now;
 				rows.Add(_obj.Copy());
+				Write(ServerFile, s_Classes.ToDictionary(t => t.Key, t => t.Value.Select(ToRow)));
+				if (_obj == ParseUser.m_CurrentUser)
+					KeepUser((ParseUser)_obj);
 			}
 		}
 
@@ -220,7 +350,7 @@ namespace Parse
 
 		public Task SaveAsync()
 		{
-			return Task.Run(() => ParseClient.Save(this));
+			return ParseClient.Call(() => ParseClient.Save(this));
 		}
 
 		public static ParseQuery<ParseObject> GetQuery(string className)
@@ -301,12 +431,12 @@ namespace Parse
 
 		public Task<IEnumerable<T>> FindAsync()
 		{
-			return Task.Run(() => (IEnumerable<T>)Find(true));
+			return ParseClient.Call(() => (IEnumerable<T>)Find(true));
 		}
 
 		public Task<int> CountAsync()
 		{
-			return Task.Run(() => Find(false).Count);
+			return ParseClient.Call(() => Find(false).Count);
 		}
 	}
 
@@ -322,7 +452,11 @@ namespace Parse
 
 		public static ParseUser CurrentUser
 		{
-			get { return m_CurrentUser; }
+			get
+			{
+				ParseClient.Open();
+				return m_CurrentUser;
+			}
 		}
 
 		public static ParseQuery<ParseUser> Query
@@ -353,26 +487,26 @@ namespace Parse
 		// Fails with UsernameTaken when a user has the name; otherwise stores the user and makes it CurrentUser.
 		public Task SignUpAsync()
 		{
-			return Task.Run(() =>
+			return ParseClient.Call(() =>
 			{
 				lock (ParseClient.s_Lock)
 				{
 					if (Find(u => u.Username == Username) != null)
 						throw new ParseException(ParseException.ErrorCode.UsernameTaken, "username " + Username + " already taken");
 					ParseClient.Save(this);
-					m_CurrentUser = this;
+					ParseClient.KeepUser(this);
 				}
 			});
 		}
 
 		public static Task<ParseUser> LogInAsync(string username, string password)
 		{
-			return Task.Run(() =>
+			return ParseClient.Call(() =>
 			{
 				ParseUser user = Find(u => u.Username == username && u.m_Password == password);
 				if (user == null)
 					throw new ParseException(ParseException.ErrorCode.ObjectNotFound, "invalid login parameters");
-				return m_CurrentUser = user;
+				return ParseClient.KeepUser(user);
 			});
 		}
 	}
@@ -382,7 +516,7 @@ namespace Parse
 		// Logs in as the user linked to that Facebook id, or makes one (a random username, no fields), and makes it CurrentUser.
 		public static Task<ParseUser> LogInAsync(string facebookId, string accessToken, DateTime expiration)
 		{
-			return Task.Run(() =>
+			return ParseClient.Call(() =>
 			{
 				lock (ParseClient.s_Lock)
 				{
@@ -394,7 +528,7 @@ namespace Parse
 						user.m_FacebookId = facebookId;
 						ParseClient.Save(user);
 					}
-					return ParseUser.m_CurrentUser = user;
+					return ParseClient.KeepUser(user);
 				}
 			});
 		}
@@ -407,7 +541,7 @@ namespace Parse
 		{
 			Debug.Log("ParseCloud." + name + ": " + string.Join(", ", parameters.Select(p =>
 				p.Key + "=" + (p.Value is IEnumerable && !(p.Value is string) ? "[" + string.Join(", ", ((IEnumerable)p.Value).Cast<object>()) + "]" : p.Value))));
-			return Task.Run(() => default(T));
+			return ParseClient.Call(() => default(T));
 		}
 	}
 
@@ -415,7 +549,7 @@ namespace Parse
 	{
 		public static Task<T> FetchAsync<T>(this T obj) where T : ParseObject
 		{
-			return Task.Run(() =>
+			return ParseClient.Call(() =>
 			{
 				ParseClient.Fetch(obj);
 				return obj;
@@ -425,7 +559,7 @@ namespace Parse
 		public static Task SaveAllAsync<T>(this IEnumerable<T> objects) where T : ParseObject
 		{
 			List<T> list = objects.ToList();
-			return Task.Run(() =>
+			return ParseClient.Call(() =>
 			{
 				foreach (T obj in list)
 					ParseClient.Save(obj);
@@ -437,6 +571,7 @@ namespace Parse
 	{
 		public enum ErrorCode
 		{
+			ConnectionFailed = 100,
 			ObjectNotFound = 101,
 			UsernameTaken = 202
 		}

@@ -136,25 +136,29 @@ namespace UnityEngine
 		public void Dispose() { }
 	}
 
-	// No device here: java.util.Locale answers from the machine's culture; any other class answers "" for strings,
-	// an empty Java object for objects (so chained calls such as getAdvertisingIdInfo(..).getId() give ""), else default.
+	// No device here: java.util.Locale answers from the machine's culture; AdvertisingIdClient's getAdvertisingIdInfo(..).getId()
+	// answers the device's advertising id, made once and kept under persistentDataPath; any other class answers "" for strings,
+	// an empty Java object for objects, else default.
 	public class AndroidJavaObject : IDisposable
 	{
 		internal string m_ClassName;
 
 		public AndroidJavaObject(string className, params object[] args) { m_ClassName = className.Replace('/', '.'); }
 
+		const string AdIdClient = "com.google.android.gms.ads.identifier.AdvertisingIdClient";
 		bool IsLocale { get { return m_ClassName == "java.util.Locale"; } }
 
 		public T Call<T>(string methodName, params object[] args)
 		{
 			if (IsLocale && methodName == "getDisplayCountry" && typeof(T) == typeof(string)) return (T)(object)DisplayCountry();
+			if (m_ClassName == AdIdClient + "$Info" && methodName == "getId" && typeof(T) == typeof(string)) return (T)(object)AdvertisingId();
 			return Default<T>();
 		}
 		public void Call(string methodName, params object[] args) { }
 		public T CallStatic<T>(string methodName, params object[] args)
 		{
 			if (IsLocale && methodName == "getDefault" && typeof(T) == typeof(AndroidJavaObject)) return (T)(object)new AndroidJavaObject("java.util.Locale");
+			if (m_ClassName == AdIdClient && methodName == "getAdvertisingIdInfo" && typeof(T) == typeof(AndroidJavaObject)) return (T)(object)new AndroidJavaObject(AdIdClient + "$Info");
 			return Default<T>();
 		}
 		public void CallStatic(string methodName, params object[] args) { }
@@ -167,6 +171,13 @@ namespace UnityEngine
 			if (typeof(T) == typeof(string)) return (T)(object)"";
 			if (typeof(T) == typeof(AndroidJavaObject)) return (T)(object)new AndroidJavaObject("java.lang.Object");
 			return default(T);
+		}
+
+		static string AdvertisingId()
+		{
+			string path = Path.Combine(Application.persistentDataPath, "advertising-id.txt");
+			if (!File.Exists(path)) File.WriteAllText(path, Guid.NewGuid().ToString());
+			return File.ReadAllText(path);
 		}
 
 		static string DisplayCountry()
