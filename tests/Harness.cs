@@ -66,6 +66,14 @@ public static class Harness
 		Parse.ParseClient.Reset();
 		FB.Reset();
 		Scene.Build();
+		// Online, the store comes down while the title shows, as on a device, so that its reload (which
+		// marks the packs in error for a frame) is done before the map opens a new player's first level.
+		if(online)
+		{
+			Run( "wait 1" );
+			for(DateTime end = DateTime.Now.AddSeconds( 4 ); DateTime.Now < end && !StoreAnswered(); ) Thread.Sleep( 2 );
+			frames--;
+		}
 		Run( "wait " + frames );
 	}
 
@@ -94,6 +102,12 @@ public static class Harness
 	{
 		for(DateTime end = DateTime.Now.AddSeconds( 4 ); DateTime.Now < end && !_done(); Thread.Sleep( 2 )) Run( "wait 2" );
 		Xunit.Assert.True( _done() );
+	}
+
+	// The store's answer is saved, or dropped when it comes before CParse.Update sets the store's path.
+	static bool StoreAnswered()
+	{
+		lock(Lines) return Lines.Contains( "CParse:SaveLocalStoreData:" ) || Lines.Exists( l => l != null && l.EndsWith( "Finished Saving LocalStore Data Out" ) );
 	}
 
 	public static bool Logged( string text )

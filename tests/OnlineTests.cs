@@ -27,8 +27,10 @@ public class OnlineTests : IDisposable
 		WaitUntil( () => NetworkTest.Instance.DoWeHaveInternetAccess && CFacebookMain.Instance.FaceBook.IsInitialised );
 	}
 
+	// After the device's own sign-up and log-in, which would otherwise end after Facebook's and load its user over it.
 	static void LogInToFacebook()
 	{
+		WaitUntil( () => Logged( "ProcessParseAuthLogin | Login Success" ) );
 		Run( "wait 30", "tap 1235 1964" );
 		WaitUntil( () => CParse.Instance.SuccessfullLogin && CParse.Instance.UserData.FacebookID == FB.UserId );
 	}
