@@ -198,24 +198,28 @@ namespace Parse
 			}
 		}
 
-		internal static void Save(ParseObject _obj)
+		// Stores the objects, then writes the server's rows file once.
+		internal static void Save(params ParseObject[] _objs)
 		{
 			lock (s_Lock)
 			{
-				List<ParseObject> rows = Rows(_obj.m_ClassName);
 				DateTime now = DateTime.UtcNow;
-				if (_obj.ObjectId == null)
+				foreach (ParseObject obj in _objs)
 				{
-					_obj.ObjectId = (++s_NextId).ToString("D10");
-					_obj.CreatedAt = now;
+					List<ParseObject> rows = Rows(obj.m_ClassName);
+					if (obj.ObjectId == null)
+					{
+						obj.ObjectId = (++s_NextId).ToString("D10");
+						obj.CreatedAt = now;
+					}
+					else
+						rows.RemoveAll(o => o.ObjectId == obj.ObjectId);
+					obj.UpdatedAt = now;
+					rows.Add(obj.Copy());
+					if (obj == ParseUser.m_CurrentUser)
+						KeepUser((ParseUser)obj);
 				}
-				else
-					rows.RemoveAll(o => o.ObjectId == _obj.ObjectId);
-				_obj.UpdatedAt = now;
-				rows.Add(_obj.Copy());
 				Write(ServerFile, s_Classes.ToDictionary(t => t.Key, t => t.Value.Select(ToRow)));
-				if (_obj == ParseUser.m_CurrentUser)
-					KeepUser((ParseUser)_obj);
 			}
 		}
 
@@ -558,12 +562,8 @@ namespace Parse
 
 		public static Task SaveAllAsync<T>(this IEnumerable<T> objects) where T : ParseObject
 		{
-			List<T> list = objects.ToList();
-			return ParseClient.Call(() =>
-			{
-				foreach (T obj in list)
-					ParseClient.Save(obj);
-			});
+			ParseObject[] list = objects.ToArray();
+			return ParseClient.Call(() => ParseClient.Save(list));
 		}
 	}
 
