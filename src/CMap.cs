@@ -1579,7 +1579,7 @@ public class CMap : CBaseClass
                 {
                     m_TempButton.Hide();
                 }
-                else if( !m_TempButton.m_Button.isVisible )
+                else if( !hideit && !m_TempButton.m_Button.isVisible )
                 {
                     m_TempButton.Show();
                 }

@@ -96,7 +96,7 @@ public class CParse : MonoBehaviour
         }
 
         List<string> m_DownloadIDs = new List<string>();
-        for (int _cnt = 0; _cnt < m_DefaultDownloadAmount / 2; _cnt++)
+        for (int _cnt = 0; _cnt < m_DefaultDownloadAmount / 2 && _cnt + CMetaData.Instance.MaxLevelReached < m_CompletePackList.Count; _cnt++)
         {
             //Normal Pack
             if (m_CompletePackList[_cnt + CMetaData.Instance.MaxLevelReached].m_PackID < 1000)

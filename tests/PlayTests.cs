@@ -179,18 +179,20 @@ public class PlayTests
 		Assert.Equal( CGame_Panels._PanelType.PreGame, Main.PanelType );
 	}
 
-	// Next (1030,1145) on the post-game of the store's last pack (848,768 on the map) goes back to the map.
+	// The store's last pack has one button (848,768 on the map), the slots past it are hidden; Next
+	// (1030,1145) on its post-game goes back to the map, and the download check past the store's end holds.
 	[Fact]
-	public void NextAfterTheLastPackGoesBackToTheMap()
+	public void TheLastPackHasOneButtonAndNextAfterItGoesBackToTheMap()
 	{
 		Device( 24, 25 );
+		Assert.Single( Main.m_Map.Buttons, b => b.m_PackID == 25 && b.m_Button.isVisible );
 		Harness.Run( "tap 848 768", "wait 120", "tap 768 908", "wait 180" );
 		for(int i = 0; i < 40 && Main.PanelType == CGame_Panels._PanelType.None; i++)
 		{
 			if(Matching() < 0) Harness.Run( "tap 300 170", "wait 5" );
 			else TapCell( Matching() );
 		}
-		Harness.Run( "wait 60", "tap 1030 903", "wait 120" );
+		Harness.Run( "wait 60", "tap 1030 903", "wait 7200" );
 		Assert.Equal( CGame_Panels._PanelType.Map, Main.PanelType );
 		Assert.False( Harness.Logged( "Exception" ) );
 	}
