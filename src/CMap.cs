@@ -1579,10 +1579,6 @@ public class CMap : CBaseClass
                 {
                     m_TempButton.Hide();
                 }
-                else if( !hideit && !m_TempButton.m_Button.isVisible )
-                {
-                    m_TempButton.Show();
-                }
 
 				CheckAndHideMapObject( m_TempButton.m_Button, false );
 				CheckAndHideMapObject( m_TempButton.m_Picture, false );
