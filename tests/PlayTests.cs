@@ -180,7 +180,7 @@ public class PlayTests
 	}
 
 	// The store's last pack has one button (848,768 on the map), the slots past it are hidden; Next
-	// (1030,1145) on its post-game goes back to the map, and the download check past the store's end holds.
+	// (1030,903) on its post-game goes back to the map, and the download check past the store's end holds.
 	[Fact]
 	public void TheLastPackHasOneButtonAndNextAfterItGoesBackToTheMap()
 	{
