@@ -120,6 +120,11 @@ public class CGrid : CBaseClass
 
         DestroyLineGraphics();
 
+        for (int i = 0; i < m_Images.Count; ++i)
+        {
+            m_Images[i].Delete();
+        }
+
         fenrolio.UIQuadBatcher.Instance.Destroy(m_OverlayBatch, true);
     }
 
@@ -654,7 +659,7 @@ public class CGrid : CBaseClass
                         m_Images[imagenum[i]].PictureData.Used = true;
                         m_Images[imagenum[i]].IsPartOfLine = true;
 
-                        if (m_Images[imagenum[i]].Name.Length == Game.Instance.Main.CurrentPicture.Name.Length && m_Images[imagenum[i]].Name.IndexOf(Game.Instance.Main.CurrentPicture.Name, StringComparison.OrdinalIgnoreCase) != -1)
+                        if (Game.Instance.Main.CurrentPicture != null && m_Images[imagenum[i]].Name.Length == Game.Instance.Main.CurrentPicture.Name.Length && m_Images[imagenum[i]].Name.IndexOf(Game.Instance.Main.CurrentPicture.Name, StringComparison.OrdinalIgnoreCase) != -1)
                         {
                             m_WasCurrentImagePartOfLine = true;
                         }
