@@ -156,18 +156,18 @@ public class CPackData
         {
             case "English":
                 string code = CLocalization.Instance.CurrentCode.ToLower();
-                // Under en-us the _name column is the one checked, and under any other English
-                // code the _us column; the two are swapped compared to the title lookup.
+                // Under en-us the _us column is the one checked, and under any other English
+                // code the _name column, as in the title lookup.
                 if (code == "en-us")
                 {
-                    if (_name == "+")
+                    if (_us == "+")
                     {
                         return false;
                     }
                 }
                 else
                 {
-                    if (_us == "+")
+                    if (_name == "+")
                     {
                         return false;
                     }
