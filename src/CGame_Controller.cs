@@ -412,7 +412,7 @@ public class TouchInput                                                         
 
                     // Only an active slot can be released, so an Ended phase without a prior press
                     // is ignored.
-                    if (touch.phase == TouchPhase.Ended)
+                    if (touch.phase == TouchPhase.Ended || touch.phase == TouchPhase.Canceled)
                     {
                         if (touchcheck.m_State == CGame_Controller._STATE.Pressing || touchcheck.m_State == CGame_Controller._STATE.Swiping)
                         {
