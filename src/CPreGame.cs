@@ -795,6 +795,7 @@ public class CPreGame : CBaseClass
 		// The large panel is taken out of the group first, so DestroyGroupAssets below does not
 		// handle it.
 		m_PanelGroup.Remove(m_LargePanel);
+		fenrolio.UIQuadBatcher.Instance.Destroy(m_Panel);
 
 		//destroy the booster icon
 		if (m_BoosterIcon != null)
@@ -1372,12 +1373,12 @@ public class CPreGame : CBaseClass
 					if (i > 0)
 					{
 						// The target is the friend just above, limited to the visible top five. A
-						// player at index 2 targets index 1. A player at index 7 targets index 3,
+						// player at index 2 targets index 1. A player at index 7 targets index 4,
 						// the last of the five shown.
 						int _max = i;
-						if (i > 4)
+						if (i > 5)
 						{
-							_max = 4;
+							_max = 5;
 						}
 						Game.Instance.Main.FriendAboveYou = CParse.Instance.FastestFriends[_max - 1];
 						Game.Instance.Main.UserPreviousPerformance = CParse.Instance.FastestFriends[i];
