@@ -378,7 +378,8 @@ public class CContinue : CBaseClass
 			m_ContinueText.Text(CLocalizedStrings.Instance.Get("STRING_CONTINUE"));
 			m_GiveUpText.Text(CLocalizedStrings.Instance.Get("STRING_GIVE_UP"));
 
-			m_BrokenHeart.Show();
+			if (CMetaData.Instance.Lives >= 1)
+				m_BrokenHeart.Show();
 			m_Value.Show();
 		}
 		else
