@@ -94,7 +94,10 @@ public class CEdgeStalk : CBaseClass
 
                 // Uses the count of packs as an index into the button positions, so that list must
                 // hold at least m_MaxButtonCount + 1 entries. If no pack has an ID from 1 to 999
-                // the count stays zero and this whole block runs again on every fixed update.
+                // the count stays zero and nothing is built until one is listed.
+                if(m_MaxButtonCount == 0)
+                    return;
+
                 m_MaxButtonPositionHeight = Game.Instance.Main.m_Map.ButtonLoaderScroll.m_AllButtonPositions[m_MaxButtonCount].y;
                 Util.Log(this, "[BANNER] Max Button Height Position: " + m_MaxButtonPositionHeight);
 
@@ -256,9 +259,9 @@ public class CEdgeStalk : CBaseClass
     {
         float heightScale      = (Game.Instance.CameraHeight/m_MaxButtonPositionHeight);
 
+        m_FriendPictures[0].m_LevelPosition = CMetaData.Instance.MaxLevelReached;
         Vector2 position = (Vector2)m_FriendPictures[0].m_FriendBackground.Position;
-        // MaxLevelReached was stored when the picture was built, so this line only moves it to the
-        // position it already had.
+        // The stored level follows MaxLevelReached, so the picture moves up as the player does.
         position.y = (Game.Instance.Main.m_Map.ButtonLoaderScroll.m_AllButtonPositions[m_FriendPictures[0].m_LevelPosition].y * heightScale * 0.98f) - 4;
         m_FriendPictures[0].m_FriendBackground.Position = position;
 
@@ -379,14 +382,23 @@ public class CEdgeStalk : CBaseClass
     {   // Destroy main methods
         base.Destroy();
 
-        // Only clouds and stalks are released here. m_StalkID is then reset in FixedUpdate
-        // whenever the stalks are rebuilt.
+        // Clouds, stalks, the white box, the screen outline and the pictures are released here.
         for(int i = 0; i < m_SideClouds.Length; i++)                // Destroy all of our seperate clouds
         	UIQuadBatcher.Instance.Destroy(m_SideClouds[i].QuadBatch);
         for(int i = 0; i < m_Stalks.Count; i++)                     // Destroy all of our seperate stalks
         	UIQuadBatcher.Instance.Destroy(m_Stalks[i].QuadBatch);
 
         m_Stalks.Clear();                                           // Clear out our collection of stalk quads
+
+        UIQuadBatcher.Instance.Destroy(m_WhiteBox.QuadBatch);
+        if(m_ScreenOverlay != null)                                 // Built once a pack is listed
+        	UIQuadBatcher.Instance.Destroy(m_ScreenOverlay.QuadBatch);
+        for(int i = 0; i < m_FriendPictures.Count; i++)             // Destroy our own or our friends' pictures
+        {
+        	UIQuadBatcher.Instance.Destroy(m_FriendPictures[i].m_FriendBackground.QuadBatch);
+        	UIQuadBatcher.Instance.Destroy(m_FriendPictures[i].m_FriendPicture.QuadBatch);
+        }
+        m_FriendPictures.Clear();
     }
     public void Hide()
     {   // Hide the element
