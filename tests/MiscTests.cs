@@ -179,4 +179,26 @@ public class MiscTests
 		Assert.Equal( 0.0f, value.x, 3 );
 		Assert.Equal( 0.0, track.TimeThroughAnim );
 	}
+
+	// A US device leaves out the pictures marked "+" in the en_us column of a pack, and only those.
+	[Fact]
+	public void AUSDeviceLeavesOutThePicturesExcludedForTheUS()
+	{
+		CultureInfo ui = CultureInfo.CurrentUICulture;
+		try
+		{
+			CultureInfo.CurrentUICulture = new CultureInfo( "en-US" );
+			Harness.Start( 300 );
+		}
+		finally { CultureInfo.CurrentUICulture = ui; }
+		Assert.Equal( "en-us", CLocalization.Instance.CurrentCode );
+		string pack = System.IO.File.ReadAllText( System.IO.Path.Combine( AppContext.BaseDirectory, "Resources/data/1.xml" ) );
+		pack = new System.Text.RegularExpressions.Regex( "en_us=\"\"" ).Replace( pack, "en_us=\"+\"", 5 );
+		System.IO.Directory.CreateDirectory( System.IO.Path.Combine( Harness.DataPath, "packs" ) );
+		System.IO.File.WriteAllText( System.IO.Path.Combine( Harness.DataPath, "packs", "40.xml" ), pack );
+		CParse.Instance.PackData.Clear();
+		Assert.True( CParse.Instance.LoadOfflinePicturesFromDevice( 40 ) );
+		Assert.Equal( 25, CParse.Instance.PackData.PictureCount );
+		Assert.DoesNotContain( CParse.Instance.PackData.PictureData, p => p.Name == "Picture 5" );
+	}
 }

@@ -216,4 +216,116 @@ public class PlayTests
 		Assert.Equal( CGame_Panels._PanelType.PreGame, Panel );
 		Assert.Contains( CParse.Instance.UserData.Performance, p => p.PackID == 1 && p.Lines == 12 );
 	}
+
+	static object Own( object _of, string _field )
+	{
+		return _of.GetType().GetField( _field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance ).GetValue( _of );
+	}
+
+	// The touches the engine hands the game in the next frame (its typed commands know only Began, Moved and Ended).
+	static void Touch( UnityEngine.TouchPhase _phase )
+	{
+		var touches = (System.Collections.Generic.List<UnityEngine.Touch>)typeof( UnityEngine.Input ).GetField( "s_Touches", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static ).GetValue( null );
+		touches.Clear();
+		touches.Add( new UnityEngine.Touch { fingerId = 0, phase = _phase, position = new UnityEngine.Vector2( 768, 100 ), tapCount = 1 } );
+		Harness.Run( "wait 1" );
+		touches.Clear();
+	}
+
+	// A touch the system cancels is let go, so the next tap still reaches the grid.
+	[Fact]
+	public void ACanceledTouchIsLetGoAndTheNextTapCounts()
+	{
+		Harness.Start( 300 );
+		Touch( UnityEngine.TouchPhase.Began );
+		Touch( UnityEngine.TouchPhase.Canceled );
+		Harness.Run( "wait 5" );
+		Assert.Null( CGame_Controller.Instance.Touch );
+		TapCell( Other() );
+		Assert.True( Harness.Logged( "Page 2: PictureState" ) );
+	}
+
+	// A tap while no picture is called and a line is marked; the grid's teardown releases its cells.
+	[Fact]
+	public void ALineCountsWithNoCalledPictureAndTheGridReleasesItsCells()
+	{
+		StartPack2();
+		typeof( Game_Main ).GetField( "m_CurrentPictureData", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance ).SetValue( Main, null );
+		for(int i = 0; i < 5; i++)
+			Main.Grid.Images[i].Selected = true;
+		TapCell( 10 );
+		Assert.False( Harness.Logged( "NullReferenceException" ) );
+		Assert.Equal( 1, Main.Grid.TotalLines );
+		Main.Grid.Destroy();
+		Assert.All( Main.Grid.Images, c => Assert.True( c.Picture.QuadBatch.ObjectPtr == null && c.Overlay.QuadBatch.ObjectPtr == null ) );
+	}
+
+	// Out of time with the last life: the no-lives layout has no broken heart.
+	[Fact]
+	public void ContinueWithNoLivesLeftShowsNoBrokenHeart()
+	{
+		OpenPack2();
+		CMetaData.Instance.Lives = 1;
+		Harness.Run( "tap 768 908", "wait 7330" );
+		Assert.Equal( CGame_Panels._PanelType.Continue, Panel );
+		Assert.Equal( 0, CMetaData.Instance.Lives );
+		Assert.False( ((UIQuadObject)Own( Own( Game.Instance.GamePanels, "m_ContinuePanel" ), "m_BrokenHeart" )).isVisible );
+	}
+
+	// The friend to beat is the one just above the player, at most the fifth shown; the pre-game's
+	// teardown releases its large panel.
+	[Fact]
+	public void TheFriendToBeatIsTheOneAboveWithinTheFiveShownAndPreGameReleasesItsPanel()
+	{
+		OpenPack2();
+		FB.Login( "", null );
+		CPreGame preGame = Game.Instance.GamePanels.PreGame;
+		System.Collections.Generic.List<CPerformance> friends = CParse.Instance.FastestFriends;
+		foreach(int player in new[] { 5, 6 })
+		{
+			friends.Clear();
+			for(int i = 0; i < 7; i++)
+				friends.Add( new CPerformance { FaceBookID = i == player ? FB.UserId : "friend" + i } );
+			typeof( CPreGame ).GetMethod( "CheckUserAboveYourTime", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance ).Invoke( preGame, null );
+			Assert.Same( friends[4], Main.FriendAboveYou );
+		}
+		fenrolio.CQuadBatch panel = (fenrolio.CQuadBatch)Own( preGame, "m_Panel" );
+		Assert.NotNull( panel );
+		preGame.Destroy();
+		Assert.True( panel.ObjectPtr == null );
+	}
+
+	// Without friends the side map shows the player's own picture, which climbs to the level reached.
+	[Fact]
+	public void TheSideMapsOwnPictureClimbsToTheLevelReached()
+	{
+		PlayFirstLevel();
+		Harness.Run( "tap 1334 1930", "wait 120" );
+		object sideMap = Own( Main.m_Map, "m_EdgeStalk" );
+		CEdgeStalkFriend own = ((System.Collections.Generic.List<CEdgeStalkFriend>)Own( sideMap, "m_FriendPictures" ))[0];
+		Assert.Equal( 2, CMetaData.Instance.MaxLevelReached );
+		Assert.Equal( 2, own.m_LevelPosition );
+	}
+
+	// Before any pack is listed the side map builds no stalks; its teardown releases all it built.
+	[Fact]
+	public void TheSideMapWaitsForThePacksAndReleasesAllItBuilt()
+	{
+		Harness.Start( 300 );
+		System.Collections.Generic.List<CPackData> packs = CParse.Instance.m_CompletePackList;
+		CEdgeStalk early = new CEdgeStalk();
+		CParse.Instance.m_CompletePackList = new System.Collections.Generic.List<CPackData>();
+		early.FixedUpdate();
+		early.FixedUpdate();
+		Assert.Empty( (System.Collections.Generic.List<UIQuadObject>)Own( early, "m_Stalks" ) );
+		CParse.Instance.m_CompletePackList = packs;
+
+		CEdgeStalk sideMap = (CEdgeStalk)Own( Main.m_Map, "m_EdgeStalk" );
+		System.Collections.Generic.List<UIQuadObject> quads = new System.Collections.Generic.List<UIQuadObject> { (UIQuadObject)Own( sideMap, "m_WhiteBox" ), (UIQuadObject)Own( sideMap, "m_ScreenOverlay" ) };
+		foreach(CEdgeStalkFriend f in (System.Collections.Generic.List<CEdgeStalkFriend>)Own( sideMap, "m_FriendPictures" ))
+			quads.AddRange( new[] { f.m_FriendBackground, f.m_FriendPicture } );
+		Assert.Equal( 4, quads.Count );
+		sideMap.Destroy();
+		Assert.All( quads, q => Assert.True( q.QuadBatch.ObjectPtr == null ) );
+	}
 }
