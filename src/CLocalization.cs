@@ -58,6 +58,8 @@ public class CLocalization : MonoBehaviour
 			
 			// Country Name ( getDisplayCountry() ) ;
 			string countrycode = defaultLocal.Call<string>("getDisplayCountry", defaultLocal);
+			defaultLocal.Dispose();
+			unityLocalClass.Dispose();
 			Util.Log(this,"SystemLanguage: "+countrycode);
 		
 			// These strings are cached before GetCurrentLanguage runs, because it compares them
@@ -84,7 +86,7 @@ public class CLocalization : MonoBehaviour
 				Util.Log(this,"[ ACTUALSYSTEMLANGUAGE ] : United States English");
 				
 			}
-			if(countrycode == "en-GB")
+			if(countrycode == "United Kingdom")
 			{
 				m_CurrentCode = "en";
 				Util.Log(this,"[ ACTUALSYSTEMLANGUAGE ] : UK English");
@@ -101,9 +103,12 @@ public class CLocalization : MonoBehaviour
 			if(m_ForcedLanguage != SystemLanguage.Unknown)
 			{
 				m_CurrentLanguage = m_ForcedLanguage.ToString();
-				// A forced language missing from m_Languages makes the lookup return null and this
-				// line throw, leaving m_Initialised false so it retries every step.
-				m_CurrentCode = GetLanguageDataFromSystemLanguage(m_CurrentLanguage).m_Abbreviation;
+				// A forced language missing from m_Languages keeps the system language's code.
+				_languages = GetLanguageDataFromSystemLanguage(m_CurrentLanguage);
+				if( _languages != null)
+				{
+					m_CurrentCode = _languages.m_Abbreviation;
+				}
 			}
 			// Initialisation runs once, in the first FixedUpdate after Start, since the Android
 			// locale call is only made here.

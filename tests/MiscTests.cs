@@ -179,4 +179,24 @@ public class MiscTests
 		Assert.Equal( 0.0f, value.x, 3 );
 		Assert.Equal( 0.0, track.TimeThroughAnim );
 	}
+
+	// A British device is told apart by its country; a forced language missing from the list
+	// keeps the device's code and initialisation ends.
+	[Fact]
+	public void ABritishDeviceIsFoundAndAForcedLanguageOffTheListKeepsItsCode()
+	{
+		CultureInfo ui = CultureInfo.CurrentUICulture;
+		try
+		{
+			CultureInfo.CurrentUICulture = new CultureInfo( "en-GB" );
+			Harness.Start( 0 );
+			Component<CLocalization>().m_ForcedLanguage = SystemLanguage.Japanese;
+			Harness.Run( "wait 300" );
+		}
+		finally { CultureInfo.CurrentUICulture = ui; }
+		Assert.True( Harness.Logged( "[ ACTUALSYSTEMLANGUAGE ] : UK English" ) );
+		Assert.Equal( "Japanese", CLocalization.Instance.CurrentLanguage );
+		Assert.Equal( "en", CLocalization.Instance.CurrentCode );
+		Assert.False( Harness.Logged( "Exception" ) );
+	}
 }
