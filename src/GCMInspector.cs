@@ -62,14 +62,14 @@ public class GCMInspector : MonoBehaviour
 		});
 	
 
-		// Flattens the message into "key=value, " pairs, which GetFacebookBeatenMessage splits
-		// back on ',' and '='.
+		// Flattens the message into "key=value" lines, which GetFacebookBeatenMessage splits
+		// back on new lines and the first '='; a comma in a value stays in it.
 		GCM.SetMessageCallback( ( Dictionary<string, object> table ) => {
 
 			string _values = string.Empty;
 			foreach(string key in table.Keys)
 			{
-				_values += key + "=" + table[key] + ", ";
+				_values += key + "=" + table[key] + "\n";
 			}
 
 			Game.Instance.OnScreenMessageLog( "GCM.SetMessageCallback" );
@@ -130,19 +130,19 @@ public class GCMInspector : MonoBehaviour
 
 	/// <summary>
 	/// Keys match by case-insensitive substring, and later matches overwrite earlier ones. The
-	/// value is the part after the first '=' up to the next '=' or ','. A part with no '=' throws,
-	/// and int.Parse throws on a non-integer pack_id.
+	/// message is the rest of its line after the first '=', the pack id the part up to any next '='.
+	/// A part with no '=' throws, and int.Parse throws on a non-integer pack_id.
 	/// </summary>
 	public void
 		GetFacebookBeatenMessage(string _message)
 	{
 		// Android Version
-		string[] _tsplit = _message.Split( new char[] { ',' } );
+		string[] _tsplit = _message.Split( new char[] { '\n' } );
 		for(int i = 0; i < _tsplit.Length; ++i)
 		{
 			if(_tsplit[i].IndexOf( "content_text", System.StringComparison.OrdinalIgnoreCase ) != -1)
 			{
-				string[] _mesg = _tsplit[i].Split( new char[] { '=' } );
+				string[] _mesg = _tsplit[i].Split( new char[] { '=' }, 2 );
 				Game.Instance.m_BeatenMessage.m_Message = _mesg[1];
 				Util.Log( this, "Found Message: " + Game.Instance.m_BeatenMessage.m_Message );
 			}

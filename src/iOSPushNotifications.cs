@@ -16,7 +16,7 @@ public class iOSPushNotifications : MonoBehaviour
 		{
 			if(_messageparts[i].IndexOf("content_text",System.StringComparison.OrdinalIgnoreCase) != -1)
 			{
-				string[] _messages = _messageparts[i].Split('=');
+				string[] _messages = _messageparts[i].Split(new char[] { '=' }, 2);
 				Game.Instance.m_BeatenMessage.m_Message = _messages[1];
 				Util.Log(this,"Found Message: "+Game.Instance.m_BeatenMessage.m_Message);
 			}

@@ -188,13 +188,13 @@ public class OnlineTests : IDisposable
 		Harness.Start( 300, Player( "1" ) );
 		Run( "send GCMReceiver OnMessage {\"content_text\":\"Alice beat you\",\"pack_id\":\"99\"}", "pause", "resume", "wait 30" );
 		Assert.Equal( CGame_Panels._PanelType.Map, Game.Instance.Main.PanelType );
-		Run( "pause", "send GCMReceiver OnMessage {\"content_text\":\"Alice beat you\",\"pack_id\":\"2\"}", "resume", "wait 30" );
-		Assert.Equal( "Alice beat you", Game.Instance.m_BeatenMessage.m_Message );
+		Run( "pause", "send GCMReceiver OnMessage {\"content_text\":\"Alice beat you, 12 lines = gold\",\"pack_id\":\"2\"}", "resume", "wait 30" );
+		Assert.Equal( "Alice beat you, 12 lines = gold", Game.Instance.m_BeatenMessage.m_Message );
 		Assert.Equal( 2, Game.Instance.Main.m_Map.SelectedPack.m_PackID );
 		Assert.Equal( CGame_Panels._PanelType.PreGame, Game.Instance.Main.PanelType );
 
-		Run( "key Escape", "wait 60", "send iOSPushNotifications GetFacebookBeatenMessage content_text=Ben beat you,pack_id=1", "pause", "resume", "wait 30" );
-		Assert.Equal( "Ben beat you", Game.Instance.m_BeatenMessage.m_Message );
+		Run( "key Escape", "wait 60", "send iOSPushNotifications GetFacebookBeatenMessage content_text=Ben beat you: 12 = gold,pack_id=1", "pause", "resume", "wait 30" );
+		Assert.Equal( "Ben beat you: 12 = gold", Game.Instance.m_BeatenMessage.m_Message );
 		Assert.Equal( 1, Game.Instance.Main.m_Map.SelectedPack.m_PackID );
 	}
 
@@ -227,4 +227,5 @@ public class OnlineTests : IDisposable
 		Run( "wait 30" );
 		Assert.Equal( 600f, strip.position.x );
 	}
+
 }
