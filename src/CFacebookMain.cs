@@ -132,6 +132,7 @@ public class CFacebookMain : MonoBehaviour
 		if(www.error != null) 
 		{
 			Util.Log( this, "Facebook: Loading user image ERROR: " + www.error );
+			www.Dispose();
 			yield break;
 		}
 
@@ -142,8 +143,9 @@ public class CFacebookMain : MonoBehaviour
 			m_FaceBook.UserTexture = 
 				new Texture2D(256, 256, TextureFormat.RGB24, false);
 
-			m_FaceBook.UserTexture = www.texture;
+			m_FaceBook.UserTexture.LoadImage( www.bytes );
 		}
+		www.Dispose();
 	}
 
 	public IEnumerator GetFriendTextureUsingWWW( string _url, string _facebookid )
@@ -158,14 +160,15 @@ public class CFacebookMain : MonoBehaviour
 		if(www.error != null) 
 		{
 			Util.Log( this, "Facebook: Loading user image ERROR: " + www.error );
+			www.Dispose();
 			yield break;
 		}
 
 		Util.Log( this, "Checking friend data: [Count: " + m_FaceBook.FriendData.Count + "]" );
 		foreach(CFacebook.CFriendData _frienddata in m_FaceBook.FriendData)
 		{
-			// Matches by substring of UserID. Only the first matching friend gets the texture.
-			if(_frienddata.UserID.IndexOf( _facebookid, System.StringComparison.OrdinalIgnoreCase ) != -1)
+			// Matches the whole UserID. Only the first matching friend gets the texture.
+			if(string.Equals( _frienddata.UserID, _facebookid, System.StringComparison.OrdinalIgnoreCase ))
 			{
 				Util.Log( this, "We have found the facebook friend image" );
 				_frienddata.FacebookImage = www.texture;
@@ -173,6 +176,7 @@ public class CFacebookMain : MonoBehaviour
 				break;
 			}
 		}
+		www.Dispose();
 	}
 
 	/// <summary>

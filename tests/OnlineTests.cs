@@ -228,4 +228,20 @@ public class OnlineTests : IDisposable
 		Assert.Equal( 600f, strip.position.x );
 	}
 
+	// A friend's picture goes to the friend with that very id, not to an earlier one whose id
+	// holds it.
+	[Fact]
+	public void AFriendsPictureGoesToThatFriendOnly()
+	{
+		StartOnline( Player( "1" ) );
+		LogInToFacebook();
+		CFacebook facebook = CFacebookMain.Instance.FaceBook;
+		WaitUntil( () => facebook.FriendData.All( f => f.FacebookImage != null ) );
+		CFacebook.CFriendData friend = new CFacebook.CFriendData( "00000000000003" );
+		facebook.FriendData.Add( friend );
+		CFacebookMain.Instance.SingleFaceBookFriendImageLoaded = false;
+		CFacebookMain.Instance.LoadFriendPicture( Path.Combine( AppContext.BaseDirectory, "Resources", "psd", "play.png" ), friend.UserID );
+		WaitUntil( () => CFacebookMain.Instance.SingleFaceBookFriendImageLoaded );
+		Assert.NotNull( friend.FacebookImage );
+	}
 }
