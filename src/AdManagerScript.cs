@@ -19,8 +19,8 @@ public class AdManagerScript : MonoBehaviour
     }
 
     /// <summary>
-    /// Set true by the loaded callbacks and false by the failed callbacks. The show methods only
-    /// display an ad while the matching flag is true.
+    /// Set true by the loaded callbacks and false by the failed, shown and expired callbacks. The
+    /// show methods only display an ad while the matching flag is true.
     /// </summary>
     private bool isInterstitialReady = false;
     private bool isRewardedReady = false;
@@ -338,7 +338,8 @@ public class AdManagerScript : MonoBehaviour
         {
             interstitialShownEvent();
         }
-        // Requests the next interstitial as soon as one is shown.
+        // The shown ad is spent; the next interstitial is requested as soon as one is shown.
+        isInterstitialReady = false;
         loadInterstitial();
         CGame_Controller.Instance.ClearTouch();
     }
@@ -353,6 +354,9 @@ public class AdManagerScript : MonoBehaviour
 
     private void onInterstitialExpiredEvent() {
         Debug.Log("AdMangerScript | onInterstitialExpiredEvent");
+        // The expired ad cannot be shown; a new one is requested.
+        isInterstitialReady = false;
+        loadInterstitial();
     }
 #endregion
 
@@ -386,7 +390,8 @@ public class AdManagerScript : MonoBehaviour
         {
             videoRewardedShownEvent();
         }
-        // Requests the next rewarded video as soon as one is shown.
+        // The shown video is spent; the next one is requested as soon as one is shown.
+        isRewardedReady = false;
         loadRewardedInterstitial();
     }
 

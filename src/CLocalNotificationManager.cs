@@ -371,8 +371,10 @@ public class CLocalNotificationManager : MonoBehaviour
 			if(_data.Value.Length > 0)
 			{
 				string[] _splitnotification = _data.Value.Split(',');
+				string[] _delay = _splitnotification[2].Split(':');
 				string _datestring = _splitnotification[3].Substring(5);
-				DateTime _messagedatetime = DateTime.Parse(_datestring);
+				// The refill finishes at the saved date plus the delay read as minutes.
+				DateTime _messagedatetime = DateTime.Parse(_datestring).AddMinutes(int.Parse(_delay[1]));
 				TimeSpan _timer_gone = _messagedatetime - DateTime.Now;
 				if(_timer_gone > _greatesttimespan)
 				{

@@ -220,4 +220,37 @@ public class ShopTests
 		Assert.Equal( "4", Pref( "lives" ) );
 		Assert.Equal( "", Pref( "notification_1" ) );
 	}
+
+	// A shown or expired ad is not shown again: the next show, before a new ad loads, requests one.
+	[Fact]
+	public void AShownOrExpiredAdIsNotShownAgainBeforeTheNextLoads()
+	{
+		Start( false, true );
+		AdManagerScript.Instance.showInterstitial();
+		AdManagerScript.Instance.showInterstitial();
+		Assert.Equal( 1, Count( "MoPub.showInterstitialAd" ) );
+		AdManagerScript.Instance.showRewardedInterstitial();
+		AdManagerScript.Instance.showRewardedInterstitial();
+		Assert.Equal( 1, Count( "MoPub.showRewardedVideo" ) );
+		Assert.Equal( 1, Count( "fb_mobile_spent_credits" ) );
+		// The first ad, the one the show asks for and the one the second show asks for.
+		Harness.WaitUntil( () => Count( "onInterstitialLoadedEvent" ) == 3 );
+		int requests = Count( "MoPub.requestInterstitialAd" );
+		MoPubManager.onInterstitialExpiredEvent();
+		Assert.Equal( requests + 1, Count( "MoPub.requestInterstitialAd" ) );
+		AdManagerScript.Instance.showInterstitial();
+		Assert.Equal( 1, Count( "MoPub.showInterstitialAd" ) );
+	}
+
+	// The furthest refill is the one whose saved date plus its delay (5 minutes) is latest.
+	[Fact]
+	public void TheFurthestRefillIsItsSavedDatePlusItsDelay()
+	{
+		Start( true );
+		Prefs.SetValue( "notification_1", CPlayerPrefs._Type.eString, "id:0,delaytype:1,delay:5,date:" + DateTime.Now.AddMinutes( -2 ) );
+		Prefs.SetValue( "notification_2", CPlayerPrefs._Type.eString, "id:0,delaytype:1,delay:5,date:" + DateTime.Now.AddMinutes( -1 ) );
+		DateTime furthest = DateTime.MinValue;
+		CLocalNotificationManager.Instance.GetFurthestFinishedUserDataTimeForNotificationType( ref furthest );
+		Assert.InRange( furthest, DateTime.Now.AddMinutes( 3.9 ), DateTime.Now.AddMinutes( 4 ) );
+	}
 }
