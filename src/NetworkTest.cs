@@ -39,6 +39,7 @@ public class NetworkTest : MonoBehaviour
         {
             m_DoWeHaveInternetAccess = true;
         }
+        www.Dispose();
     }
 
     public void Start()
