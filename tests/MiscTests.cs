@@ -201,4 +201,24 @@ public class MiscTests
 		Assert.Equal( 25, CParse.Instance.PackData.PictureCount );
 		Assert.DoesNotContain( CParse.Instance.PackData.PictureData, p => p.Name == "Picture 5" );
 	}
+
+	// A British device is told apart by its country; a forced language missing from the list
+	// keeps the device's code and initialisation ends.
+	[Fact]
+	public void ABritishDeviceIsFoundAndAForcedLanguageOffTheListKeepsItsCode()
+	{
+		CultureInfo ui = CultureInfo.CurrentUICulture;
+		try
+		{
+			CultureInfo.CurrentUICulture = new CultureInfo( "en-GB" );
+			Harness.Start( 0 );
+			Component<CLocalization>().m_ForcedLanguage = SystemLanguage.Japanese;
+			Harness.Run( "wait 300" );
+		}
+		finally { CultureInfo.CurrentUICulture = ui; }
+		Assert.True( Harness.Logged( "[ ACTUALSYSTEMLANGUAGE ] : UK English" ) );
+		Assert.Equal( "Japanese", CLocalization.Instance.CurrentLanguage );
+		Assert.Equal( "en", CLocalization.Instance.CurrentCode );
+		Assert.False( Harness.Logged( "Exception" ) );
+	}
 }

@@ -188,13 +188,13 @@ public class OnlineTests : IDisposable
 		Harness.Start( 300, Player( "1" ) );
 		Run( "send GCMReceiver OnMessage {\"content_text\":\"Alice beat you\",\"pack_id\":\"99\"}", "pause", "resume", "wait 30" );
 		Assert.Equal( CGame_Panels._PanelType.Map, Game.Instance.Main.PanelType );
-		Run( "pause", "send GCMReceiver OnMessage {\"content_text\":\"Alice beat you\",\"pack_id\":\"2\"}", "resume", "wait 30" );
-		Assert.Equal( "Alice beat you", Game.Instance.m_BeatenMessage.m_Message );
+		Run( "pause", "send GCMReceiver OnMessage {\"content_text\":\"Alice beat you, 12 lines = gold\",\"pack_id\":\"2\"}", "resume", "wait 30" );
+		Assert.Equal( "Alice beat you, 12 lines = gold", Game.Instance.m_BeatenMessage.m_Message );
 		Assert.Equal( 2, Game.Instance.Main.m_Map.SelectedPack.m_PackID );
 		Assert.Equal( CGame_Panels._PanelType.PreGame, Game.Instance.Main.PanelType );
 
-		Run( "key Escape", "wait 60", "send iOSPushNotifications GetFacebookBeatenMessage content_text=Ben beat you,pack_id=1", "pause", "resume", "wait 30" );
-		Assert.Equal( "Ben beat you", Game.Instance.m_BeatenMessage.m_Message );
+		Run( "key Escape", "wait 60", "send iOSPushNotifications GetFacebookBeatenMessage content_text=Ben beat you: 12 = gold,pack_id=1", "pause", "resume", "wait 30" );
+		Assert.Equal( "Ben beat you: 12 = gold", Game.Instance.m_BeatenMessage.m_Message );
 		Assert.Equal( 1, Game.Instance.Main.m_Map.SelectedPack.m_PackID );
 	}
 
@@ -226,5 +226,22 @@ public class OnlineTests : IDisposable
 		Assert.Equal( "1,2", string.Join( ",", ((List<CEdgeStalkFriend>)Own( sideMap, "m_FriendPictures" )).Select( f => f.m_LevelPosition ).OrderBy( l => l ) ) );
 		Run( "wait 30" );
 		Assert.Equal( 600f, strip.position.x );
+	}
+
+	// A friend's picture goes to the friend with that very id, not to an earlier one whose id
+	// holds it.
+	[Fact]
+	public void AFriendsPictureGoesToThatFriendOnly()
+	{
+		StartOnline( Player( "1" ) );
+		LogInToFacebook();
+		CFacebook facebook = CFacebookMain.Instance.FaceBook;
+		WaitUntil( () => facebook.FriendData.All( f => f.FacebookImage != null ) );
+		CFacebook.CFriendData friend = new CFacebook.CFriendData( "00000000000003" );
+		facebook.FriendData.Add( friend );
+		CFacebookMain.Instance.SingleFaceBookFriendImageLoaded = false;
+		CFacebookMain.Instance.LoadFriendPicture( Path.Combine( AppContext.BaseDirectory, "Resources", "psd", "play.png" ), friend.UserID );
+		WaitUntil( () => CFacebookMain.Instance.SingleFaceBookFriendImageLoaded );
+		Assert.NotNull( friend.FacebookImage );
 	}
 }
