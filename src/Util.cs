@@ -124,7 +124,7 @@ public static UIQuadObject BuildQuad(string _name, Material _material, string _i
 	Atlas_Image _image = fenrolio.CAtlasManager.Instance.Image(_imagename, false );
 	if(_image != null)
 	{
-		UIQuadObject quad = UIQuadManager.Instance.Add( _image.Sheet.MaterialPtr, _image.Sheet.TexturePtr, _zoverride );
+		UIQuadObject quad = UIQuadManager.Instance.Add( _material, _image.Sheet.TexturePtr, _zoverride );
 		quad.AllowScreenPositionCalculation = true;
 		quad.SetUV( _image.UV.xMin, _image.UV.yMin, _image.UV.xMax, _image.UV.yMax );
 		quad.Size = _image.TrimSize;
@@ -206,7 +206,8 @@ public static UIQuadObject BuildQuad(Atlas_Image _image, float _zoverride, Vecto
 			quad.DirtyRotation = true;
 		}
 		
-		UIQuadBatcher.Instance.Add( _image.Filename, _image.Sheet.MaterialPtr );
+		UIQuadBatcher.Instance.Add( _image.Filename, _image.Sheet.MaterialPtr ).Add( quad );
+		quad.Position = _position;
 		
 		return quad;
 	}

@@ -66,9 +66,7 @@ namespace fenrolio
         public UnityEngine.GameObject ObjectPtr
         {
             get { return m_Object; }
-            // The setter ignores the value and only clears the field, so the batch stops finding
-            // its own object in click tests and Destroy.
-            set { m_Object = null; }
+            set { m_Object = value; }
         }
 
         private MeshFilter m_Filter;
@@ -138,6 +136,7 @@ namespace fenrolio
 
             if (m_Object != null)
             {
+                MonoBehaviour.Destroy(m_Filter.sharedMesh);
                 MonoBehaviour.Destroy(m_Object);
             }
         }
@@ -258,7 +257,7 @@ namespace fenrolio
                         {
                             float TempHeight = 0.0f - (m_GameInstance.m_CameraHeight - m_GameInstance.m_fDesignedHeight) / 2.0f;
                             m_QuadPos.y = m_ScrOffset.y - TempHeight - m_TempQuad.m_Position.y;
-                            m_QuadPos.x = 0.0f + Screen.width + m_TempQuad.m_Position.x;
+                            m_QuadPos.x = m_ScrOffset.x + m_TempQuad.m_Position.x;
                         }
                         break;
                     case enums._ORIGIN.BottomLeft:
@@ -270,7 +269,7 @@ namespace fenrolio
                         {
                             float TempHeight = 0.0f - (m_GameInstance.m_CameraHeight - m_GameInstance.m_fDesignedHeight) / 2.0f;
                             m_QuadPos.y = -m_ScrOffset.y + TempHeight + m_TempQuad.m_Position.y;
-                            m_QuadPos.x = 0.0f + Screen.width + m_TempQuad.m_Position.x;
+                            m_QuadPos.x = m_ScrOffset.x + m_TempQuad.m_Position.x;
                         }
                         break;
                     case enums._ORIGIN.BottomCenter:
@@ -438,7 +437,7 @@ namespace fenrolio
 
         public void AddMeshCollider()
         {
-            if (m_Collider == null)
+            if (!(m_Collider is MeshCollider))
             {
                 m_Collider = m_Object.AddComponent<MeshCollider>();
             }
@@ -458,13 +457,14 @@ namespace fenrolio
         }
 
         /// <summary>
-        /// Refreshes each quad's bounds and adds vertices to the list, but no mesh is set and no
-        /// colours, UVs or indices are added, so vertices pile up until the next Clear or Rebuild.
+        /// Refreshes each quad's bounds and refills the vertex list, but no mesh is set and no
+        /// colours, UVs or indices are added.
         /// </summary>
         public void RecalculateBounds()
         {
             if (m_SharedMesh != null)
             {
+                m_Vertices.Clear();
                 int quadamount = m_Quads.Count;
                 for (int i = 0; i < quadamount; i++)
                 {
@@ -486,6 +486,10 @@ namespace fenrolio
                     {
                         m_ScrOffset = m_BlankVector;
                     }
+
+                    m_QuadPos.x = m_TempQuad.m_Position.x - m_ScrOffset.x;
+                    m_QuadPos.y = m_ScrOffset.y - m_TempQuad.m_Position.y;
+                    m_QuadPos.z = m_TempQuad.m_ZOverride;
 
                     switch (m_TempQuad.m_Anchor)
                     {
