@@ -155,6 +155,15 @@ public class CSwiper : MonoBehaviour {
             else
               m_OffsetPosition = m_OffsetStartPosition + (m_StartPosition - m_CurrentPosition);
 
+            if (m_LockX == true)
+              m_OffsetPosition.x = m_OffsetStartPosition.x;
+
+            if (m_LockY == true)
+              m_OffsetPosition.y = m_OffsetStartPosition.y;
+
+            if (m_LockZ == true)
+              m_OffsetPosition.z = m_OffsetStartPosition.z;
+
             CheckMovementClamp();
             m_DragState = _DragState.Dragging;
           }
@@ -216,7 +225,7 @@ public class CSwiper : MonoBehaviour {
       m_OffsetPosition.y = Mathf.Clamp(m_OffsetPosition.y, m_MinPosition.y, m_MaxPosition.y - scaleDiff);
     }
 
-    if (m_MaxPosition.z != 0.0f)
+    if (m_MinPosition.z != 0.0f || m_MaxPosition.z != 0.0f)
       m_OffsetPosition.z = Mathf.Clamp(m_OffsetPosition.z, m_MinPosition.z, m_MaxPosition.z);
   }
 

@@ -216,4 +216,19 @@ public class PlayTests
 		Assert.Equal( CGame_Panels._PanelType.PreGame, Panel );
 		Assert.Contains( CParse.Instance.UserData.Performance, p => p.PackID == 1 && p.Lines == 12 );
 	}
+
+	// The map's swiper locks x: a drag off the screen's middle moves the offset on y alone. A z
+	// minimum without a z maximum still clamps z.
+	[Fact]
+	public void TheSwiperKeepsItsLockedAxisAndClampsZByAMinimumAlone()
+	{
+		Harness.Start( 300 );
+		Harness.Run( "drag 400 1000 400 600 20" );
+		Assert.Equal( 0.0f, CSwiper.Instance.OffsetPosition.x );
+		Assert.NotEqual( 0.0f, CSwiper.Instance.OffsetPosition.y );
+		CSwiper.Instance.m_MinPosition.z = -10.0f;
+		CSwiper.Instance.OffsetPosition = new UnityEngine.Vector3( 0.0f, 0.0f, -20.0f );
+		Harness.Run( "wait 1" );
+		Assert.Equal( -10.0f, CSwiper.Instance.OffsetPosition.z );
+	}
 }
