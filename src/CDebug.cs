@@ -28,11 +28,14 @@ public class CDebug {
         GUI.Label(m_QuadBatchRebuilds, "Quad Batches Rebuilt Per Frame: " + m_QuadBatchesRebuiltPerFrame, m_RightAligned);
         GUI.Label(m_QuadsReservedAndUsedRect, "Quads Used And Reserved: " + m_QuadsReservedAndUsed +" / " + UIQuadManager.Instance.m_ReserveQuads, m_RightAligned);
 
-        // Counters build up between draws and reset here, so each value covers only the period
-        // since the last Render.
-        m_QuadRebuildsPerFrame = 0;
-        m_QuadBatchesRebuiltPerFrame = 0;
-        m_QuadsReservedAndUsed = 0;
+        // Counters build up between draws and reset after the repaint pass, so each value covers
+        // only the period since the last drawn Render.
+        if (Event.current.type == EventType.Repaint)
+        {
+            m_QuadRebuildsPerFrame = 0;
+            m_QuadBatchesRebuiltPerFrame = 0;
+            m_QuadsReservedAndUsed = 0;
+        }
     }
 
     public void Destroy()

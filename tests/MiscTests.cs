@@ -179,4 +179,22 @@ public class MiscTests
 		Assert.Equal( 0.0f, value.x, 3 );
 		Assert.Equal( 0.0, track.TimeThroughAnim );
 	}
+
+	// OnGUI's layout pass draws nothing, so the counters are kept for the repaint pass, which
+	// shows them and starts them again.
+	[Fact]
+	public void TheDebugCountersResetOnlyAfterTheRepaintPass()
+	{
+		Harness.Start( 5 );
+		CDebug debug = Game.Instance.DebugInfo;
+		debug.m_QuadBatchesRebuiltPerFrame = 3;
+		PropertyInfo current = typeof( Event ).GetProperty( "current" );
+		current.SetValue( null, new Event { type = EventType.Layout } );
+		debug.Render();
+		Assert.Equal( 3, debug.m_QuadBatchesRebuiltPerFrame );
+		current.SetValue( null, new Event { type = EventType.Repaint } );
+		debug.Render();
+		current.SetValue( null, null );
+		Assert.Equal( 0, debug.m_QuadBatchesRebuiltPerFrame );
+	}
 }
