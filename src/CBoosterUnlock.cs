@@ -178,10 +178,11 @@ public class CBoosterUnlock : CBaseClass
             m_ModifyPanel = true;
         }
         
-        // The back key only marks the panel for closing. The actual close still happens in
-        // FixedUpdate once the group state is Finished.
+        // The back key starts the slide-off and marks the panel for closing. The actual close still
+        // happens in FixedUpdate once the group state is Finished.
         if (Input.GetKeyDown(KeyCode.Escape))
         {
+            m_PanelGroup.State = CGroup._AnimState.SlidingOff;
             m_ModifyPanel = true;
         }
     }
@@ -193,6 +194,9 @@ public class CBoosterUnlock : CBaseClass
         // Remove the reference we currently have
         //
         m_PanelGroup.Remove(m_LargePanel);
+        m_PanelMaterial = null;
+        fenrolio.UIQuadBatcher.Instance.Destroy(m_Panel, true);
+        m_Panel = null;
         
         // Destroy
         //
@@ -290,10 +294,11 @@ public class CBoosterUnlock : CBaseClass
     
     void ModifyBoosterIcon()
     {
-        // The previous icon's batch is destroyed before a new one is built, so repeated showings
-        // do not pile up quads.
+        // The previous icon is taken out of the group and its batch destroyed before a new one is
+        // built, so repeated showings do not pile up quads.
         if (m_BoosterIcon != null)
         {
+            m_PanelGroup.Remove(m_BoosterIcon);
             fenrolio.UIQuadBatcher.Instance.Destroy(m_BoosterIcon.QuadBatch, true);
             m_BoosterIcon = null;
         }

@@ -245,6 +245,9 @@ public class CBuyBoosters : CBaseClass
 		base.Destroy();
 			
 		m_PanelGroup.Remove(m_LargePanel);
+		m_PanelMaterial = null;
+		fenrolio.UIQuadBatcher.Instance.Destroy(m_Panel, true);
+		m_Panel = null;
 			
 		Util.Destroy	(ref m_Price);
 		Util.Destroy	(ref m_BoosterName);
@@ -374,6 +377,7 @@ public class CBuyBoosters : CBaseClass
 	{
 		if( m_BoosterIcon != null )
 		{
+			m_PanelGroup.Remove(m_BoosterIcon);
 			fenrolio.UIQuadBatcher.Instance.Destroy(m_BoosterIcon.QuadBatch, true);
 			m_BoosterIcon = null;	
 		}

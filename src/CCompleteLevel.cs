@@ -88,10 +88,18 @@ public class CCompleteLevel : CBaseClass
 	{
 		base.Destroy ();
 
+		UIQuadBatcher.Instance.Destroy(m_CloseButton.QuadBatch, true);
 		Util.Destroy(m_CloseButton);
 		Util.Destroy(ref m_CompleteLevels);
 
 		m_PanelGroup.Remove(m_LargePanel);
+		m_PanelMaterial = null;
+
+		UIQuadBatcher.Instance.Destroy(m_Panel, true);
+		m_Panel = null;
+
+		m_PanelGroup.DestroyGroupAssets();
+		Util.DestroyClass(m_PanelGroup);
 	}
 	
 	//--------------------------------------------------------------

@@ -214,6 +214,9 @@ public class CUpdate : CBaseClass
         Util.Destroy(m_PackBackground);
 
         m_PanelGroup.Remove(m_LargePanel);
+        m_PanelMaterial                              = null;
+        fenrolio.UIQuadBatcher.Instance.Destroy(m_Panel, true);
+        m_Panel                                      = null;
 
         return;
     }

@@ -227,4 +227,16 @@ public class OnlineTests : IDisposable
 		Run( "wait 30" );
 		Assert.Equal( 600f, strip.position.x );
 	}
+
+	// The quit, with the update panel shown by the refresh, frees its panel's batch.
+	[Fact]
+	public void TheQuitFreesTheShownUpdatePanel()
+	{
+		StartOnline( Player( "1,2,3" ) );
+		Run( "tap 900 1964" );
+		WaitUntil( () => Own( Game.Instance.GamePanels.UpdatePanel, "m_Panel" ) != null );
+		fenrolio.CQuadBatch panel = (fenrolio.CQuadBatch)Own( Game.Instance.GamePanels.UpdatePanel, "m_Panel" );
+		Engine.Quit();
+		Assert.DoesNotContain( panel, fenrolio.UIQuadBatcher.Instance.Batches );
+	}
 }

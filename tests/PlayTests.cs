@@ -216,4 +216,18 @@ public class PlayTests
 		Assert.Equal( CGame_Panels._PanelType.PreGame, Panel );
 		Assert.Contains( CParse.Instance.UserData.Performance, p => p.PackID == 1 && p.Lines == 12 );
 	}
+
+	// The quit, with the level-20 pack's complete-previous-levels panel shown, frees the panel's batches.
+	[Fact]
+	public void TheQuitFreesTheShownCompletePreviousLevelsPanel()
+	{
+		Device( 19, 20 );
+		Harness.Run( "tap 933 794", "wait 60" );
+		Assert.Equal( CGame_Panels._PanelType.CompletePreviousLevels, Panel );
+		object complete = typeof( CGame_Panels ).GetField( "m_CompleteLevel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance ).GetValue( Game.Instance.GamePanels );
+		System.Func<string, object> own = f => typeof( CCompleteLevel ).GetField( f, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance ).GetValue( complete );
+		object[] batches = { own( "m_Panel" ), ((UIQuadObject)own( "m_CloseButton" )).QuadBatch, ((UIQuadObject)own( "m_Fairy" )).QuadBatch };
+		UnityEngine.Engine.Quit();
+		Assert.DoesNotContain( fenrolio.UIQuadBatcher.Instance.Batches, b => System.Array.IndexOf( batches, b ) >= 0 );
+	}
 }

@@ -220,4 +220,47 @@ public class ShopTests
 		Assert.Equal( "4", Pref( "lives" ) );
 		Assert.Equal( "", Pref( "notification_1" ) );
 	}
+
+	static object Own( object _of, string _field ) { return _of.GetType().GetField( _field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance ).GetValue( _of ); }
+	static object Popup( string _field ) { return Own( Game.Instance.GamePanels, _field ); }
+	static int GroupQuads( object _popup ) { return ((System.Collections.Generic.List<UIQuadObject>)Own( Own( _popup, "m_PanelGroup" ), "m_Quads" )).Count; }
+
+	// Shown again, the buy-booster panel holds one booster icon; the quit, with it shown, frees its panel's batch.
+	[Fact]
+	public void BuyBoostersShownAgainKeepsOneIcon_QuitFreesItsPanel()
+	{
+		Start( true );
+		Run( Pack2, "wait 120", BoosterIcon, "wait 90" );
+		object buy = Popup( "m_BuyBoosterPanel" );
+		int quads = GroupQuads( buy );
+		Run( "tap 1329 1611", "wait 90", BoosterIcon, "wait 90" );
+		Assert.Equal( P.BuyBooster, Panel );
+		Assert.Equal( quads, GroupQuads( buy ) );
+		fenrolio.CQuadBatch panel = (fenrolio.CQuadBatch)Own( buy, "m_Panel" );
+		UnityEngine.Engine.Quit();
+		Assert.DoesNotContain( panel, fenrolio.UIQuadBatcher.Instance.Batches );
+	}
+
+	// The back key leaves the booster unlock for the pre-game; shown again it holds one icon; the quit frees its panel's batch.
+	[Fact]
+	public void BackKeyLeavesTheBoosterUnlock_ShownAgainItKeepsOneIcon_QuitFreesItsPanel()
+	{
+		Start( true );
+		Online();
+		CMetaData.Instance.FreeBooster = true;
+		Run( Pack2, "wait 120", BoosterIcon, "wait 90", Price, "wait 120" );
+		object unlock = Popup( "m_BoosterUnlockPanel" );
+		int quads = GroupQuads( unlock );
+		Run( "key Escape", "wait 120" );
+		Assert.Equal( P.PreGame, Panel );
+		CMetaData.Instance.FreeBooster = true;
+		Main.SetState( P.BuyBooster );
+		Run( "wait 90", Price, "wait 120" );
+		Assert.Equal( P.BoosterUnlock, Panel );
+		Assert.Equal( quads, GroupQuads( unlock ) );
+		fenrolio.CQuadBatch panel = (fenrolio.CQuadBatch)Own( unlock, "m_Panel" );
+		UnityEngine.Engine.Quit();
+		Assert.DoesNotContain( panel, fenrolio.UIQuadBatcher.Instance.Batches );
+	}
+
 }
