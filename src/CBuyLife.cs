@@ -90,13 +90,15 @@ public class CBuyLife : CBaseClass
 			m_PanelGroup.State = CGroup._AnimState.SlidingOff;
 		}
 		
-		// The handler is attached just before the video starts and detaches itself when called, so
-		// each video grants at most one life.
+		// The handler is attached just before the video starts and detaches itself when called; one
+		// left from a tap whose video never played is detached first, so each video grants at most
+		// one life.
 		if( (Util.CheckPrevClickState( ref m_VideoRefill, CGame_Controller._STATE.Pressing ) == true ) || 
 			(Util.CheckPrevClickState( ref m_VideoCircle, CGame_Controller._STATE.Pressing) == true ))
 		{
 			CAudioManager.Instance.Add("audio/ingame/ButtonPress",false,true, 1.0f, CAudioManager._AudioType.SFX, CAudioManager._TimesLoaded.Multiple);		
 			m_PanelGroup.State = CGroup._AnimState.SlidingOff;
+			AdManagerScript.Instance.videoRewardedShownEvent -= UpdatedLives;
 			AdManagerScript.Instance.videoRewardedShownEvent += UpdatedLives;
 			AdManagerScript.Instance.showRewardedInterstitial();
 			

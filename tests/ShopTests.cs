@@ -263,4 +263,20 @@ public class ShopTests
 		Assert.DoesNotContain( panel, fenrolio.UIQuadBatcher.Instance.Batches );
 	}
 
+	// A free-life video tapped before one has loaded plays nothing; the next one watched grants one life.
+	[Fact]
+	public void AVideoTappedBeforeOneLoadsLeavesTheNextToGrantOneLife()
+	{
+		Start( true );
+		CMetaData.Instance.Lives = 0;
+		for(int i = 1; i <= 5; i++)
+			Prefs.SetValue( "notification_" + i, CPlayerPrefs._Type.eString, "id:0,delaytype:1,delay:5,date:" + DateTime.Now );
+		Run( Pack1, "wait 60", Video, "wait 90" );
+		Assert.Equal( 0, Lives );
+		// Online, the video is asked for again after retryTimeout (10 s).
+		Harness.Online( true );
+		Run( "wait 720", Pack1, "wait 60", Video, "wait 90" );
+		Assert.Equal( 1, Count( "MoPub.showRewardedVideo" ) );
+		Assert.Equal( 1, Lives );
+	}
 }
