@@ -1076,9 +1076,11 @@ public class CPreGame : CBaseClass
 	//-------------------------------------------------------------------------
 	private void ModifyBoosterIcon()
 	{
-		// The previous icon is destroyed so icons do not accumulate when Show is repeated.
+		// The previous icon is taken out of the group and destroyed so icons do not accumulate when
+		// Show is repeated.
 		if (m_BoosterIcon != null)
 		{
+			m_PanelGroup.Remove(m_BoosterIcon);
 			fenrolio.UIQuadBatcher.Instance.Destroy(m_BoosterIcon.QuadBatch);
 			m_BoosterIcon = null;
 		}

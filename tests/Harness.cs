@@ -110,6 +110,12 @@ public static class Harness
 		lock(Lines) return Lines.Contains( "CParse:SaveLocalStoreData:" ) || Lines.Exists( l => l != null && l.EndsWith( "Finished Saving LocalStore Data Out" ) );
 	}
 
+	/// <summary>A private field of the game's object, by name.</summary>
+	public static object Own( object _of, string _field )
+	{
+		return _of.GetType().GetField( _field, BindingFlags.NonPublic | BindingFlags.Instance ).GetValue( _of );
+	}
+
 	public static bool Logged( string text )
 	{
 		lock(Lines) return Lines.Exists( l => l != null && l.Contains( text ) );

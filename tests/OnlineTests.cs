@@ -44,8 +44,6 @@ public class OnlineTests : IDisposable
 
 	static void Run( params string[] _commands ) { Harness.Run( _commands ); }
 	static bool Logged( string _text ) { return Harness.Logged( _text ); }
-	static object Own( object _of, string _field ) { return _of.GetType().GetField( _field, BindingFlags.NonPublic | BindingFlags.Instance ).GetValue( _of ); }
-
 	static void Tap( UIQuadObject _quad )
 	{
 		Vector3 at = _quad.m_RenderBounds.center + _quad.QuadBatch.ObjectPtr.transform.position;
@@ -59,7 +57,7 @@ public class OnlineTests : IDisposable
 		Run( "tap 1235 1964", "wait 30", "tap 576 1344", "wait 30" );
 		Assert.False( NetworkTest.Instance.DoWeHaveInternetAccess || FB.IsLoggedIn || Logged( "We have Internet" ) );
 		Assert.Equal( CGame_Panels._PanelType.MissingPackData, Game.Instance.GamePanels.CurrentPanel );
-		Assert.Equal( "Go online to get more packs.", ((CLargeBitmapFont)Own( Own( Game.Instance.GamePanels, "m_MoreStarsNeeded" ), "m_Description1" )).m_TextString );
+		Assert.Equal( "Go online to get more packs.", ((CLargeBitmapFont)Harness.Own( Harness.Own( Game.Instance.GamePanels, "m_MoreStarsNeeded" ), "m_Description1" )).m_TextString );
 
 		StartOnline( Player( "1" ) );
 		Assert.True( Logged( "We have Internet Connection" ) );
@@ -176,7 +174,7 @@ public class OnlineTests : IDisposable
 	{
 		StartOnline( Player( "1,2,3" ) );
 		Run( "tap 900 1964" );
-		WaitUntil( () => ((CLargeBitmapFont)Own( Game.Instance.GamePanels.UpdatePanel, "m_TotalPicturePacks" )).m_TextString == "3 / 4 Packs Downloaded" );
+		WaitUntil( () => ((CLargeBitmapFont)Harness.Own( Game.Instance.GamePanels.UpdatePanel, "m_TotalPicturePacks" )).m_TextString == "3 / 4 Packs Downloaded" );
 		WaitUntil( () => CParse.Instance.m_CheckPicturePacksEverySeconds == 60 );
 		Run( "wait 60", "tap 576 1344", "wait 30" );
 		Assert.Equal( CGame_Panels._PanelType.PreGame, Game.Instance.Main.PanelType );
@@ -222,8 +220,8 @@ public class OnlineTests : IDisposable
 		Assert.Equal( 600f, strip.position.x );
 		Run( "drag 768 600 768 1400 30" );
 		Assert.Equal( 305f, strip.position.x );
-		object sideMap = Own( Game.Instance.Main.m_Map, "m_EdgeStalk" );
-		Assert.Equal( "1,2", string.Join( ",", ((List<CEdgeStalkFriend>)Own( sideMap, "m_FriendPictures" )).Select( f => f.m_LevelPosition ).OrderBy( l => l ) ) );
+		object sideMap = Harness.Own( Game.Instance.Main.m_Map, "m_EdgeStalk" );
+		Assert.Equal( "1,2", string.Join( ",", ((List<CEdgeStalkFriend>)Harness.Own( sideMap, "m_FriendPictures" )).Select( f => f.m_LevelPosition ).OrderBy( l => l ) ) );
 		Run( "wait 30" );
 		Assert.Equal( 600f, strip.position.x );
 	}
@@ -251,8 +249,8 @@ public class OnlineTests : IDisposable
 	{
 		StartOnline( Player( "1,2,3" ) );
 		Run( "tap 900 1964" );
-		WaitUntil( () => Own( Game.Instance.GamePanels.UpdatePanel, "m_Panel" ) != null );
-		fenrolio.CQuadBatch panel = (fenrolio.CQuadBatch)Own( Game.Instance.GamePanels.UpdatePanel, "m_Panel" );
+		WaitUntil( () => Harness.Own( Game.Instance.GamePanels.UpdatePanel, "m_Panel" ) != null );
+		fenrolio.CQuadBatch panel = (fenrolio.CQuadBatch)Harness.Own( Game.Instance.GamePanels.UpdatePanel, "m_Panel" );
 		Engine.Quit();
 		Assert.DoesNotContain( panel, fenrolio.UIQuadBatcher.Instance.Batches );
 	}

@@ -64,9 +64,13 @@ public class PlayTests
 		OpenPack2();
 		Assert.True( Harness.Logged( "Pack Name: Pack 2 [ 2 ]" ) );
 		Assert.NotNull( Game.Instance.GamePanels.PreGame.BoosterIcon );
+		System.Collections.IList group = (System.Collections.IList)Harness.Own( Harness.Own( Game.Instance.GamePanels.PreGame, "m_PanelGroup" ), "m_Quads" );
+		int quads = group.Count;
 		Harness.Run( "tap 1334 1930", "wait 60" );
 		Assert.Equal( CGame_Panels._PanelType.Map, Main.PanelType );
-		Harness.Run( "tap 576 554", "wait 60", "key Escape", "wait 60" );
+		Harness.Run( "tap 576 554", "wait 60" );
+		Assert.Equal( quads, group.Count );
+		Harness.Run( "key Escape", "wait 60" );
 		Assert.Equal( CGame_Panels._PanelType.Map, Main.PanelType );
 		Harness.Run( "tap 576 554", "wait 60", "tap 768 908", "wait 30" );
 		Assert.Equal( CGame_Panels._PanelType.None, Main.PanelType );
@@ -217,11 +221,6 @@ public class PlayTests
 		Assert.Contains( CParse.Instance.UserData.Performance, p => p.PackID == 1 && p.Lines == 12 );
 	}
 
-	static object Own( object _of, string _field )
-	{
-		return _of.GetType().GetField( _field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance ).GetValue( _of );
-	}
-
 	// The touches the engine hands the game in the next frame (its typed commands know only Began, Moved and Ended).
 	static void Touch( UnityEngine.TouchPhase _phase )
 	{
@@ -269,7 +268,7 @@ public class PlayTests
 		Harness.Run( "tap 768 908", "wait 7330" );
 		Assert.Equal( CGame_Panels._PanelType.Continue, Panel );
 		Assert.Equal( 0, CMetaData.Instance.Lives );
-		Assert.False( ((UIQuadObject)Own( Own( Game.Instance.GamePanels, "m_ContinuePanel" ), "m_BrokenHeart" )).isVisible );
+		Assert.False( ((UIQuadObject)Harness.Own( Harness.Own( Game.Instance.GamePanels, "m_ContinuePanel" ), "m_BrokenHeart" )).isVisible );
 	}
 
 	// The friend to beat is the one just above the player, at most the fifth shown; the pre-game's
@@ -289,7 +288,7 @@ public class PlayTests
 			typeof( CPreGame ).GetMethod( "CheckUserAboveYourTime", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance ).Invoke( preGame, null );
 			Assert.Same( friends[4], Main.FriendAboveYou );
 		}
-		fenrolio.CQuadBatch panel = (fenrolio.CQuadBatch)Own( preGame, "m_Panel" );
+		fenrolio.CQuadBatch panel = (fenrolio.CQuadBatch)Harness.Own( preGame, "m_Panel" );
 		Assert.NotNull( panel );
 		preGame.Destroy();
 		Assert.True( panel.ObjectPtr == null );
@@ -301,8 +300,8 @@ public class PlayTests
 	{
 		PlayFirstLevel();
 		Harness.Run( "tap 1334 1930", "wait 120" );
-		object sideMap = Own( Main.m_Map, "m_EdgeStalk" );
-		CEdgeStalkFriend own = ((System.Collections.Generic.List<CEdgeStalkFriend>)Own( sideMap, "m_FriendPictures" ))[0];
+		object sideMap = Harness.Own( Main.m_Map, "m_EdgeStalk" );
+		CEdgeStalkFriend own = ((System.Collections.Generic.List<CEdgeStalkFriend>)Harness.Own( sideMap, "m_FriendPictures" ))[0];
 		Assert.Equal( 2, CMetaData.Instance.MaxLevelReached );
 		Assert.Equal( 2, own.m_LevelPosition );
 	}
@@ -317,12 +316,12 @@ public class PlayTests
 		CParse.Instance.m_CompletePackList = new System.Collections.Generic.List<CPackData>();
 		early.FixedUpdate();
 		early.FixedUpdate();
-		Assert.Empty( (System.Collections.Generic.List<UIQuadObject>)Own( early, "m_Stalks" ) );
+		Assert.Empty( (System.Collections.Generic.List<UIQuadObject>)Harness.Own( early, "m_Stalks" ) );
 		CParse.Instance.m_CompletePackList = packs;
 
-		CEdgeStalk sideMap = (CEdgeStalk)Own( Main.m_Map, "m_EdgeStalk" );
-		System.Collections.Generic.List<UIQuadObject> quads = new System.Collections.Generic.List<UIQuadObject> { (UIQuadObject)Own( sideMap, "m_WhiteBox" ), (UIQuadObject)Own( sideMap, "m_ScreenOverlay" ) };
-		foreach(CEdgeStalkFriend f in (System.Collections.Generic.List<CEdgeStalkFriend>)Own( sideMap, "m_FriendPictures" ))
+		CEdgeStalk sideMap = (CEdgeStalk)Harness.Own( Main.m_Map, "m_EdgeStalk" );
+		System.Collections.Generic.List<UIQuadObject> quads = new System.Collections.Generic.List<UIQuadObject> { (UIQuadObject)Harness.Own( sideMap, "m_WhiteBox" ), (UIQuadObject)Harness.Own( sideMap, "m_ScreenOverlay" ) };
+		foreach(CEdgeStalkFriend f in (System.Collections.Generic.List<CEdgeStalkFriend>)Harness.Own( sideMap, "m_FriendPictures" ))
 			quads.AddRange( new[] { f.m_FriendBackground, f.m_FriendPicture } );
 		Assert.Equal( 4, quads.Count );
 		sideMap.Destroy();

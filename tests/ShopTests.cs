@@ -254,9 +254,8 @@ public class ShopTests
 		Assert.InRange( furthest, DateTime.Now.AddMinutes( 3.9 ), DateTime.Now.AddMinutes( 4 ) );
 	}
 
-	static object Own( object _of, string _field ) { return _of.GetType().GetField( _field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance ).GetValue( _of ); }
-	static object Popup( string _field ) { return Own( Game.Instance.GamePanels, _field ); }
-	static int GroupQuads( object _popup ) { return ((System.Collections.Generic.List<UIQuadObject>)Own( Own( _popup, "m_PanelGroup" ), "m_Quads" )).Count; }
+	static object Popup( string _field ) { return Harness.Own( Game.Instance.GamePanels, _field ); }
+	static int GroupQuads( object _popup ) { return ((System.Collections.Generic.List<UIQuadObject>)Harness.Own( Harness.Own( _popup, "m_PanelGroup" ), "m_Quads" )).Count; }
 
 	// Shown again, the buy-booster panel holds one booster icon; the quit, with it shown, frees its panel's batch.
 	[Fact]
@@ -269,7 +268,7 @@ public class ShopTests
 		Run( "tap 1329 1611", "wait 90", BoosterIcon, "wait 90" );
 		Assert.Equal( P.BuyBooster, Panel );
 		Assert.Equal( quads, GroupQuads( buy ) );
-		fenrolio.CQuadBatch panel = (fenrolio.CQuadBatch)Own( buy, "m_Panel" );
+		fenrolio.CQuadBatch panel = (fenrolio.CQuadBatch)Harness.Own( buy, "m_Panel" );
 		UnityEngine.Engine.Quit();
 		Assert.DoesNotContain( panel, fenrolio.UIQuadBatcher.Instance.Batches );
 	}
@@ -291,7 +290,7 @@ public class ShopTests
 		Run( "wait 90", Price, "wait 120" );
 		Assert.Equal( P.BoosterUnlock, Panel );
 		Assert.Equal( quads, GroupQuads( unlock ) );
-		fenrolio.CQuadBatch panel = (fenrolio.CQuadBatch)Own( unlock, "m_Panel" );
+		fenrolio.CQuadBatch panel = (fenrolio.CQuadBatch)Harness.Own( unlock, "m_Panel" );
 		UnityEngine.Engine.Quit();
 		Assert.DoesNotContain( panel, fenrolio.UIQuadBatcher.Instance.Batches );
 	}
