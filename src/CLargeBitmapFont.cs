@@ -3,6 +3,7 @@ using fenrolio;
 using enums;
 using System;
 using System.IO;
+using System.Globalization;
 using System.Xml;
 using System.Collections.Generic;
 using UnityEngine;
@@ -307,18 +308,18 @@ public class CLargeBitmapFont : Baseitem
 			float flyoffset = 0;
 			if (character.Attributes["offset"] != null)
 			{
-				flyoffset = float.Parse(character.Attributes["offset"].InnerText);
+				flyoffset = float.Parse(character.Attributes["offset"].InnerText, CultureInfo.InvariantCulture);
 			}
 			
 			// UV..
 			string uv = character.Attributes["uv"].InnerText;
 			string[] split = uv.Split(',');
-			Get.Left = float.Parse(split[0]);
+			Get.Left = float.Parse(split[0], CultureInfo.InvariantCulture);
 			// V values are flipped (1 − v) because the XML stores them from the top of the sheet
 			// while Unity UVs count from the bottom.
-			Get.Top = 1f - float.Parse(split[1]);
-			Get.Right = float.Parse(split[2]);
-			Get.Bottom = 1f - float.Parse(split[3]);
+			Get.Top = 1f - float.Parse(split[1], CultureInfo.InvariantCulture);
+			Get.Right = float.Parse(split[2], CultureInfo.InvariantCulture);
+			Get.Bottom = 1f - float.Parse(split[3], CultureInfo.InvariantCulture);
 			
 			Get.Offset = new Vector2(0, flyoffset);
 			Get.Graphic = null;
@@ -331,7 +332,7 @@ public class CLargeBitmapFont : Baseitem
 
 	public void SetMaterial(Material _material, string _resource)
 	{
-		m_Material = new Material(Shader.Find("Custom/UIShader"));
+		m_Material = _material;
 		m_Material.mainTexture = Resources.Load(_resource) as Texture2D;
 	}
 
@@ -495,12 +496,15 @@ public class CLargeBitmapFont : Baseitem
 		{
 			scale_reset = m_Scale;
 		}
+
+		float wrap_reset = m_MaxWordWrapWidth;
 		
 		do
 		{
 			// Once a word has run past the wrap width, the wrap width is widened by 10 and the
 			// same character is tried again without advancing i. The fail counter below stops this
-			// from looping forever on a long word.
+			// from looping forever on a long word. The widening holds for this layout only: the
+			// configured width is put back after the loop.
 			if (stringwidth_tot > m_MaxWordWrapWidth && m_MaxWordWrapWidth > 0)
 			{
 				m_MaxWordWrapWidth += 10;
@@ -558,8 +562,9 @@ public class CLargeBitmapFont : Baseitem
 
 				// A line breaks when the current word still fits (stringwidth_tot) but the running
 				// line width (stringwidth) has reached the wrap width. A break is never taken at
-				// index 0.
-				if (stringwidth_tot <= m_MaxWordWrapWidth && m_MaxWordWrapWidth > 0 && stringwidth >= m_MaxWordWrapWidth)
+				// index 0, nor inside a word that starts the line (wordcount not past laststart):
+				// such a word stays whole on its line.
+				if (stringwidth_tot <= m_MaxWordWrapWidth && m_MaxWordWrapWidth > 0 && stringwidth >= m_MaxWordWrapWidth && wordcount > laststart)
 				{
 					if (m_TextString[i] != ' ' && i > 0)
 					{
@@ -607,6 +612,8 @@ public class CLargeBitmapFont : Baseitem
 				i = m_TextString.Length;
 			}
 		} while (i < m_TextString.Length);
+
+		m_MaxWordWrapWidth = wrap_reset;
 		
 		// Rest of string..
 		CStringData StringData2 = new CStringData();
@@ -732,7 +739,9 @@ public class CLargeBitmapFont : Baseitem
 					width = (float)bmLetter.Size.x;
 				}
 				
-				bool failed = false;
+				// Without the font image (a missing one is only logged at load) no letter quad
+				// can be built.
+				bool failed = (m_FontTexture == null);
 
 				if (m_Strings[count].m_Text[i] == ' ')
 				{
@@ -1096,7 +1105,7 @@ public class CLargeBitmapFont : Baseitem
 
 	public void LetterScaleOverride(int _id, float _scale)
 	{
-		m_StringGraphics[_id].Graphic.GlobalScale = 0f;
+		m_StringGraphics[_id].Graphic.GlobalScale = _scale;
 	}
 	
 	public void LetterAlpha(int _id, float _alpha)
