@@ -179,4 +179,74 @@ public class MiscTests
 		Assert.Equal( 0.0f, value.x, 3 );
 		Assert.Equal( 0.0, track.TimeThroughAnim );
 	}
+
+	// A layout in the run's data folder (Resources.Load reads a rooted path as it is), built as
+	// the start builds psd/layout, with the atlas files given from that folder too.
+	static fenrolio.CPSDViewer Layout( string _layers, params string[] _atlases )
+	{
+		Engine.Reset();
+		Parse.ParseClient.Reset();
+		string layout = System.IO.Path.Combine( Harness.DataPath, "layout" );
+		System.IO.File.WriteAllText( layout + ".xml", "<Root><Data><Sheet Width=\"1536\" Height=\"2048\"/><Layers Count=\"2\"/></Data><LayerData>" + _layers + "</LayerData></Root>" );
+		Scene.Build( layout );
+		foreach(string atlas in _atlases)
+		{
+			fenrolio.CAtlasManager.AtlasData data = new fenrolio.CAtlasManager.AtlasData();
+			data.m_AtlasData = (TextAsset)Resources.Load( System.IO.Path.Combine( Harness.DataPath, atlas ), typeof(TextAsset) );
+			data.m_BaseFolder = Harness.DataPath + "/";
+			Component<fenrolio.CAtlasManager>().m_AtlasData.Add( data );
+		}
+		Harness.Run( "wait 60" );
+		return fenrolio.CPSDViewer.Instance;
+	}
+
+	static void Validate( MonoBehaviour _component )
+	{
+		_component.GetType().GetMethod( "OnValidate", BindingFlags.NonPublic | BindingFlags.Instance ).Invoke( _component, null );
+	}
+
+	// A layer that neither the atlas nor a Filename gives a picture has no quad: its group and the
+	// layer itself are shown and hidden past it. Reloads on validate (as the editor's inspector
+	// does) replace the PSD groups and the atlas's sheets instead of adding to them, and the
+	// viewer's materials go with it.
+	[Fact]
+	public void TheLayoutViewerPassesOverLayersWithoutQuadsAndReloadsInPlace()
+	{
+		Harness.Start( 0 );
+		fenrolio.CPSDViewer viewer = Layout( "<GroupStart Name=\"menu\"><Layer Name=\"play\" X=\"568\" Y=\"924\" Width=\"400\" Height=\"200\" Opacity=\"100\" Filename=\"psd/play\"/><Layer Name=\"ghost\" X=\"0\" Y=\"0\" Width=\"10\" Height=\"10\" Opacity=\"100\"/></GroupStart>" );
+		Assert.Null( viewer.GetLayer( "menu", "ghost.png" ).Quad );
+		viewer.EnableGroup( "menu", false );
+		Assert.Equal( 0.0f, viewer.GetLayer( "menu", "play.png" ).Quad.Alpha );
+		viewer.EnableLayer( "menu", "ghost.png", true );
+
+		GameObject root = viewer.GetGroup( "menu" ).transform.parent.gameObject;
+		fenrolio.CAtlasManager atlas = fenrolio.CAtlasManager.Instance;
+		int images = atlas.Filenames.Count;
+		viewer.UpdateOnValidate = true;
+		atlas.UpdateOnValidate = true;
+		Validate( viewer );
+		Validate( atlas );
+		Assert.True( root == null );
+		Assert.Same( GameObject.Find( "UIQuadBatcher" ).transform.Find( "PSD/menu" ).gameObject, viewer.GetGroup( "menu" ) );
+		Assert.Equal( images, atlas.Filenames.Count );
+
+		Material material = viewer.GetLayer( "menu", "play.png" ).Quad.MaterialPtr;
+		UnityEngine.Object.Destroy( viewer.gameObject );
+		Assert.True( material == null );
+	}
+
+	// Layers from two atlas sheets whose texture names nest (nest2 holds nest) each draw with
+	// their own sheet's material and texture.
+	[Fact]
+	public void TheLayoutViewerGivesEachAtlasSheetItsOwnMaterial()
+	{
+		Harness.Start( 0 );
+		string image = "Size=\"2,2\" TrimSize=\"2,2\" TrimPos=\"0,0,2,2\" Rotated=\"0\" Position=\"0,0\" UV=\"0,0,0.5,0.5\"/></Sheet>";
+		System.IO.File.WriteAllText( System.IO.Path.Combine( Harness.DataPath, "nest.xml" ), "<Settings><Sheets Count=\"2\"><Sheet Filename=\"nest2.png\" Size=\"4,4\"><Image Filename=\"nest/a.png\" " + image + "<Sheet Filename=\"nest.png\" Size=\"4,4\"><Image Filename=\"nest/b.png\" " + image + "</Sheets></Settings>" );
+		foreach(string sheet in new[] { "nest2.png", "nest.png" })
+			System.IO.File.Copy( System.IO.Path.Combine( AppContext.BaseDirectory, "Resources", "psd", "play.png" ), System.IO.Path.Combine( Harness.DataPath, sheet ) );
+		fenrolio.CPSDViewer viewer = Layout( "<Layer Name=\"a\" X=\"0\" Y=\"0\" Width=\"2\" Height=\"2\" Opacity=\"100\" reference=\"nest/a.png\"/><Layer Name=\"b\" X=\"0\" Y=\"0\" Width=\"2\" Height=\"2\" Opacity=\"100\" reference=\"nest/b.png\"/>", "nest" );
+		Assert.Equal( "nest2", viewer.GetLayer( "", "a.png" ).Quad.MaterialPtr.mainTexture.name );
+		Assert.Equal( "nest", viewer.GetLayer( "", "b.png" ).Quad.MaterialPtr.mainTexture.name );
+	}
 }

@@ -62,8 +62,8 @@ namespace fenrolio
 
 	  void OnValidate()
 	  {
-		  // Reloading here appends to the sheets and documents already loaded, so repeated reloads
-		  // add duplicates.
+		  // Reloading here first drops the sheets and documents already loaded, so repeated reloads
+		  // add no duplicates.
 		  if( UpdateOnValidate )
   			LoadSheetData();
 	  }
@@ -84,6 +84,8 @@ namespace fenrolio
 	  void LoadSheetData()
 	  {
 		  Instance 					= this;
+		  m_pSheet.Clear();
+		  m_Documents.Clear();
 		  AtlasLoadData pLoadData = new AtlasLoadData();
 		  pLoadData.m_Error 			= false;
 		  pLoadData.m_ImageCount 		= 0;

@@ -297,8 +297,7 @@ namespace fenrolio
 				{
 					Material mat = null;
 					// One material is shared per atlas sheet, keyed by the sheet texture name.
-					// FindMaterial matches by case-insensitive substring, so a name contained in
-					// an earlier stored name reuses that material.
+					// FindMaterial matches the whole name, ignoring case.
 					CPSDViewer.CMaterial matManager = FindMaterial(atlasImage.Sheet.TexturePtr.name);
 
 					if (matManager == null)
@@ -332,12 +331,18 @@ namespace fenrolio
 				}
 				else
 				{
-					Material material = new Material(Shader.Find("Custom/UIShader"));
-
 					// Layers found neither in the atlas nor with a Filename attribute get no quad,
 					// and Quad stays null.
 					if (m_Items[inx].ActualFilename.Length > 0)
 					{
+						// The layer's own material is kept in the list too, so DeleteMaterials
+						// releases it.
+						CPSDViewer.CMaterial newMat = new CMaterial();
+						newMat.Name = m_Items[inx].ActualFilename;
+						newMat.MaterialPtr = new Material(Shader.Find("Custom/UIShader"));
+						m_MaterialList.Add(newMat);
+						Material material = newMat.MaterialPtr;
+
 						m_Items[inx].Quad = Util.BuildQuad(m_Items[inx].Filename, material, (Texture2D)Resources.Load(m_Items[inx].ActualFilename), depth, enums._ORIGIN.Center);
 						if (m_Items[inx].Quad != null)
 						{
@@ -370,9 +375,10 @@ namespace fenrolio
 		void OnDestroy()
 		{
 			// Quads are removed from the manager before the group objects they may sit under are
-			// destroyed.
+			// destroyed, and the materials they drew with last.
 			ClearItemData();
 			DeletePSDData();
+			DeleteMaterials();
 		}
 
 		void DeletePSDData()
@@ -433,7 +439,7 @@ namespace fenrolio
 			{
 				// A match needs the group to appear in item.Group and be the same length. Together
 				// these mean the two are equal ignoring case, not a prefix match.
-				if (item.Group.IndexOf(_group, System.StringComparison.OrdinalIgnoreCase) != -1 && item.Group.Length == _group.Length)
+				if (item.Group.IndexOf(_group, System.StringComparison.OrdinalIgnoreCase) != -1 && item.Group.Length == _group.Length && item.Quad != null)
 				{
 					if (_enable == false)
 					{
@@ -455,7 +461,7 @@ namespace fenrolio
 				{
 					// Filename is compared the same way, and it includes the ".png" appended at
 					// load time.
-					if (item.Filename.IndexOf(_filename, System.StringComparison.OrdinalIgnoreCase) != -1 && item.Filename.Length == _filename.Length)
+					if (item.Filename.IndexOf(_filename, System.StringComparison.OrdinalIgnoreCase) != -1 && item.Filename.Length == _filename.Length && item.Quad != null)
 					{
 						if (_enable == false)
 						{
@@ -493,10 +499,16 @@ namespace fenrolio
 			m_Instance = this;
 
 			// Groups and items from a previous load are discarded before rereading, so reloading
-			// on validate does not duplicate layers.
+			// on validate does not duplicate layers. The old group objects go with their root.
 			m_Groups.Clear();
 
 			ClearItemData();
+
+			if (m_PSDRoot != null)
+			{
+				DestroyImmediate(m_PSDRoot);
+			}
+			m_GameObjectGroup.Clear();
 
 			foreach(CPSDViewer.CPSDDataFile psdData in m_PSDData)
 			{
@@ -691,7 +703,7 @@ namespace fenrolio
 		{
 			foreach (CPSDViewer.CMaterial mat in m_MaterialList)
 			{
-				if (mat.Name.IndexOf(_name, System.StringComparison.OrdinalIgnoreCase) != -1)
+				if (mat.Name.IndexOf(_name, System.StringComparison.OrdinalIgnoreCase) != -1 && mat.Name.Length == _name.Length)
 					return mat;
 			}
 
