@@ -67,6 +67,8 @@ public class Game : MonoBehaviour
 	{
 		if(fenrolio.CAtlasManager.Instance != null)
 			m_InitialisedGameGraphics = true;
+		else
+			return;
 	
 		m_FairyIcon = 
 			Resources.Load<Texture2D>( "textures/fairy/fairy_handup" );

@@ -16,10 +16,11 @@ public class Game_Title
 	}
 	private void HideLogo()
 	{
-		// GameObject.Find returns null when no active object has this name, so SetActive would
-		// then throw.
+		// GameObject.Find returns null when no active object has this name, as on every call after
+		// the first has hidden it; SetActive is then skipped.
 		Game.Instance.LoadingText = GameObject.Find("LoadingText");
-		Game.Instance.LoadingText.SetActive(false);
+		if(Game.Instance.LoadingText != null)
+			Game.Instance.LoadingText.SetActive(false);
 	}
 
 	public void FixedUpdate()

@@ -1,3 +1,4 @@
+using System.Reflection;
 using Xunit;
 
 public class StartTests
@@ -11,5 +12,26 @@ public class StartTests
 		Assert.True( Harness.Logged( "Show Map" ) );
 		Assert.True( Harness.Logged( "Buttons: 25" ) );
 		Assert.False( Harness.Logged( "Exception" ) );
+	}
+
+	// The title step hides the loading text, and goes on once it is hidden; the graphics wait for
+	// the atlas manager instead of throwing without it.
+	[Fact]
+	public void TheTitleStepAndTheGraphicsWaitForWhatTheyNeed()
+	{
+		Harness.Start( 300 );
+		UnityEngine.GameObject text = new UnityEngine.GameObject( "LoadingText" );
+		Game_Title title = new Game_Title();
+		title.FixedUpdate();
+		title.FixedUpdate();
+		Assert.False( text.activeSelf );
+
+		BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
+		fenrolio.CAtlasManager atlas = fenrolio.CAtlasManager.Instance;
+		typeof( Game ).GetField( "m_InitialisedGameGraphics", flags ).SetValue( Game.Instance, false );
+		fenrolio.CAtlasManager.Instance = null;
+		try { typeof( Game ).GetMethod( "InitialiseGraphics", flags ).Invoke( Game.Instance, null ); }
+		finally { fenrolio.CAtlasManager.Instance = atlas; }
+		Assert.False( (bool)typeof( Game ).GetField( "m_InitialisedGameGraphics", flags ).GetValue( Game.Instance ) );
 	}
 }
