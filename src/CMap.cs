@@ -1039,7 +1039,8 @@ public class CMap : CBaseClass
 			check = CParse.Instance.m_CompletePackList[i].GetCorrectTitleFromLanguage();
 			if( title.IndexOf( check, StringComparison.OrdinalIgnoreCase ) != -1 && title.Length == check.Length )
 			{
-				 m_SelectedPack = CParse.Instance.m_CompletePackList[i-1];
+				 // The first pack has no previous one: the selection stays on it.
+				 m_SelectedPack = i > 0 ? CParse.Instance.m_CompletePackList[i-1] : m_SelectedPack;
 				 return;
 			}
 		}
@@ -1672,9 +1673,9 @@ public class CMap : CBaseClass
 		AddLeaf( "dual_leaf.png", new Vector3( 370 , 4570 + _offset, 0), false , 0.9f );
 		AddLeaf( "dual_leaf.png", new Vector3( -304 , 4664 + _offset, 0), true , 0.9f );
 		AddLeaf( "dual_leaf.png", new Vector3( -330 , 5096 + _offset, 0), true , 0.9f );
-		AddLeaf( "dual_leaf.png", new Vector3( 330 , 5216, 0), false , 0.9f );
-		AddLeaf( "dual_leaf.png", new Vector3( 342 , 5660, 0), false , 0.9f );
-		AddLeaf( "dual_leaf.png", new Vector3( -320 , 5770, 0), true , 0.9f );
+		AddLeaf( "dual_leaf.png", new Vector3( 330 , 5216 + _offset, 0), false , 0.9f );
+		AddLeaf( "dual_leaf.png", new Vector3( 342 , 5660 + _offset, 0), false , 0.9f );
+		AddLeaf( "dual_leaf.png", new Vector3( -320 , 5770 + _offset, 0), true , 0.9f );
 	}
 	/// <summary>
 	/// Picks the leaf art for 0, 1, 2 or 3+ stars, with a per-image offset so the art lines up.
@@ -1915,7 +1916,7 @@ public class CMap : CBaseClass
             string texturePlusFilename = "data/packicons/"+m_PackID.ToString();
             // With the icon file present, the pack's own picture is used. Otherwise both pictures
             // fall back to the atlas image "missing.png".
-            if( System.IO.File.Exists( texturePlusFilename ) )
+            if( Resources.Load( texturePlusFilename ) != null )
             {
                 m_Texture = new Texture2D( 4,4, TextureFormat.RGB24, false);
                 m_Texture.wrapMode = TextureWrapMode.Clamp;
