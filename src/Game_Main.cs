@@ -738,7 +738,8 @@ public class Game_Main
             Util.FixedUpdateClass(m_Tutorial);
         }
 
-        if (m_PanelType == CGame_Panels._PanelType.None)
+        // A selected booster is ticked once, further down.
+        if (m_PanelType == CGame_Panels._PanelType.None && m_Boosters.SelectedBooster == CBoosters._Booster.None)
         {
             m_Boosters.FixedUpdate();
         }

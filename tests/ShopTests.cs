@@ -95,10 +95,10 @@ public class ShopTests
 		Assert.Equal( clock, Main.LevelTimer );
 		Run( "tap " + (284 + 240 * (cell % 5)) + " " + (1446 - 240 * (cell / 5)), "wait 2" );
 		Assert.True( Main.Grid.Images[cell].Selected );
-		// Freeze (pack 3) stops the clock for a while, then it runs again.
+		// Freeze (pack 3) stops the clock for its 10 s, then it runs again.
 		Use( 3 );
 		clock = Main.LevelTimer;
-		Run( "wait 120" );
+		Run( "wait 540" );
 		Assert.Equal( clock, Main.LevelTimer );
 		Run( "wait 600" );
 		Assert.True( Main.LevelTimer < clock );
