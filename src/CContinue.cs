@@ -185,7 +185,7 @@ public class CContinue : CBaseClass
 			return;
 
 		// The two checks are not exclusive. If both register in one frame, the later one wins and
-		// the result is PostGame.
+		// the result is the give up button's panel.
 		if (Util.CheckPrevClickState(ref m_ContinueButton, CGame_Controller._STATE.Pressing))
 		{
 			CAudioManager.Instance.Add("audio/ingame/ButtonPress", false, true, 1, CAudioManager._AudioType.SFX, CAudioManager._TimesLoaded.Multiple);
@@ -201,7 +201,8 @@ public class CContinue : CBaseClass
 			
 			m_ModifyPanel = true;
 			m_PanelGroup.State = CGroup._AnimState.SlidingOff;
-			m_NewPanel = CGame_Panels._PanelType.PostGame;
+			// Before the first level is passed the button is labelled map, and goes there.
+			m_NewPanel = CMetaData.Instance.MaxLevelReached > 1 ? CGame_Panels._PanelType.PostGame : CGame_Panels._PanelType.Map;
 		}
 	}
 	//--------------------------------------------------------------

@@ -390,13 +390,13 @@ public class CPostGame : CBaseClass
             ChangeTimeDisplay();
         }
 
-        if (m_ClickTimer <= 0 && Util.CheckPrevClickState(ref m_NextLevelButton, CGame_Controller._STATE.Pressing) == true)
+        if (m_ClickTimer <= 0 && m_ModifyPanel == false && Util.CheckPrevClickState(ref m_NextLevelButton, CGame_Controller._STATE.Pressing) == true)
         {
             Util.Log(this, "RB - next button pressed");
             Game.Instance.Main.m_Map.ShowAdvert();
-            // Packs above 1000 have no next level here. The button then returns to the map, and
-            // Show labels it with STRING_MAP.
-            if ((int)Game.Instance.Main.m_Map.SelectedPack.m_PackID > 1000)
+            // Packs of 1000 and above have no next level here. The button then returns to the map,
+            // and Show labels it with STRING_MAP.
+            if ((int)Game.Instance.Main.m_Map.SelectedPack.m_PackID >= 1000)
             {
                 CAudioManager.Instance.Add("audio/ingame/ButtonPress", false, true, 1f, CAudioManager._AudioType.SFX, CAudioManager._TimesLoaded.Multiple);
 
@@ -463,7 +463,10 @@ public class CPostGame : CBaseClass
                             Util.Log(this, "RB - test 2");
                             m_ModifyPanel = true;
                             m_PanelGroup.State = CGroup._AnimState.SlidingOff;
-                            m_NewPanel = CGame_Panels._PanelType.Map;
+                            // A pack without pictures gets the missing-pack screen, which steps the
+                            // selection back; past the last pack (the blank pack, id -1) Next
+                            // returns to the map.
+                            m_NewPanel = Game.Instance.Main.m_Map.SelectedPack.m_PackID < 0 ? CGame_Panels._PanelType.Map : CGame_Panels._PanelType.MissingPackData;
                             return;
                         }
                     }
@@ -788,6 +791,8 @@ public class CPostGame : CBaseClass
         }
 
         m_ClickTimer = 1f;
+        // A change left pending when the panel was left another way (the back key) is dropped.
+        m_ModifyPanel = false;
 
         // This guard makes sure the leaderboard insert at the end of Show runs only once per Show.
         m_UpdatedHighscores = false;

@@ -216,4 +216,62 @@ public class PlayTests
 		Assert.Equal( CGame_Panels._PanelType.PreGame, Panel );
 		Assert.Contains( CParse.Instance.UserData.Performance, p => p.PackID == 1 && p.Lines == 12 );
 	}
+
+	// Before the first level is passed, the continue panel's give up button is labelled map, and
+	// goes there.
+	[Fact]
+	public void GiveUpOnTheFirstLevelGoesToTheMap()
+	{
+		Harness.Start( 300 );
+		Main.Tutorial.HideTutorial( true );
+		Main.LevelTimer = 0.5f;
+		Harness.Run( "wait 90" );
+		Assert.Equal( CGame_Panels._PanelType.Continue, Panel );
+		Harness.Run( "tap 780 496", "wait 60" );
+		Assert.Equal( CGame_Panels._PanelType.Map, Main.PanelType );
+	}
+
+	// Next (1030,903), tapped twice as the post-game slides off, moves on one pack; when that pack's
+	// pictures are not on the device, the missing-pack panel shows and the pack played stays selected.
+	[Fact]
+	public void NextToAPackNotOnTheDeviceShowsTheMissingPackPanel()
+	{
+		Harness.Start( 300, Harness.NewDevice( "1,2" ) );
+		Harness.Run( "tap 848 956", "wait 120", "tap 768 908", "wait 180" );
+		for(int i = 0; i < 40 && Main.PanelType == CGame_Panels._PanelType.None; i++)
+		{
+			if(Matching() < 0) Harness.Run( "tap 300 170", "wait 5" );
+			else TapCell( Matching() );
+		}
+		Harness.Run( "wait 60", "tap 1030 903", "tap 1030 903", "wait 120" );
+		Assert.Equal( CGame_Panels._PanelType.MissingPackData, Panel );
+		Assert.Equal( 3, Main.m_Map.SelectedPack.m_PackID );
+	}
+
+	// A pack of id 1000 and above is labelled map on the post-game's Next, which goes there.
+	[Fact]
+	public void NextOnAPack1000GoesToTheMap()
+	{
+		PlayFirstLevel();
+		Main.m_Map.SelectedPack.m_PackID = 1000;
+		Harness.Run( "tap 1030 903", "wait 120" );
+		Assert.Equal( CGame_Panels._PanelType.Map, Main.PanelType );
+	}
+
+	// Direct calls on the map: a button's picture is its pack's icon from Resources; the second
+	// vine block has leaves of its own; stepping back from the first pack keeps it.
+	[Fact]
+	public void MapButtonIconLeavesAndSteppingBackFromTheFirstPack()
+	{
+		Harness.Start( 300 );
+		CMap.CLevelButton button = new CMap.CLevelButton();
+		button.Load( CParse.Instance.FindPack( 2 ), 0, 2, "Pack 2", UnityEngine.Vector3.zero );
+		Assert.Equal( "2", button.m_Picture.MaterialPtr.mainTexture.name );
+		System.Collections.Generic.List<UnityEngine.Vector3> leaves = (System.Collections.Generic.List<UnityEngine.Vector3>)typeof( CMap )
+			.GetField( "m_OriginalLeafPosition", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance ).GetValue( Main.m_Map );
+		Assert.Equal( leaves.Count, System.Linq.Enumerable.Count( System.Linq.Enumerable.Distinct( leaves ) ) );
+		Assert.Equal( 1, Main.m_Map.SelectedPack.m_PackID );
+		Main.m_Map.DecrementSelectedLevel();
+		Assert.Equal( 1, Main.m_Map.SelectedPack.m_PackID );
+	}
 }
