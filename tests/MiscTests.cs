@@ -6,11 +6,6 @@ using Xunit;
 
 public class MiscTests
 {
-	static object Field( object _o, string _name )
-	{
-		return _o.GetType().GetField( _name, BindingFlags.NonPublic | BindingFlags.Instance ).GetValue( _o );
-	}
-
 	static T Component<T>() where T : Component
 	{
 		return GameObject.Find( typeof(T).Name ).GetComponent<T>();
@@ -81,15 +76,15 @@ public class MiscTests
 		Harness.Start( 120 );
 		Logging log = Game.Instance.Log;
 		Harness.Run( "key Home", "wait 30", "key End" );
-		int end = (int)Field( log, "m_TextOffset" );
-		Assert.Equal( ((System.Collections.IList)Field( log, "m_LogText" )).Count - 1, end );
+		int end = (int)Harness.Own( log, "m_TextOffset" );
+		Assert.Equal( ((System.Collections.IList)Harness.Own( log, "m_LogText" )).Count - 1, end );
 		Harness.Run( "key PageUp" );
-		Assert.Equal( end - 1, (int)Field( log, "m_TextOffset" ) );
+		Assert.Equal( end - 1, (int)Harness.Own( log, "m_TextOffset" ) );
 		Harness.Run( "key PageDown", "key F1" );
-		Assert.Equal( end, (int)Field( log, "m_TextOffset" ) );
+		Assert.Equal( end, (int)Harness.Own( log, "m_TextOffset" ) );
 		Assert.False( Game.Instance.AllowOnScreenLogging );
 		Assert.True( Game.Instance.DebugInfo.m_QuadBatchesRebuiltPerFrame > 0 );
-		Assert.InRange( (int)Field( Game.Instance, "m_FPS" ), 59, 60 );
+		Assert.InRange( (int)Harness.Own( Game.Instance, "m_FPS" ), 59, 60 );
 		Assert.False( Harness.Logged( "Exception" ) );
 	}
 

@@ -49,7 +49,7 @@ public class QuadTests
 		first.QuadBatch.RecalculateBounds();
 		Assert.Equal( bounds, first.m_RenderBounds );
 		Assert.Equal( bounds2, second.m_RenderBounds );
-		Assert.Equal( 8, ((System.Collections.IList)typeof( fenrolio.CQuadBatch ).GetField( "m_Vertices", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance ).GetValue( first.QuadBatch )).Count );
+		Assert.Equal( 8, ((System.Collections.IList)Harness.Own( first.QuadBatch, "m_Vertices" )).Count );
 	}
 
 	// A batch given another object destroys that one, and its mesh, with it; a mesh collider
