@@ -85,7 +85,7 @@ public class CParse : MonoBehaviour
 
                 foreach (var obj in objects)
                 {
-                    m_ObjectData = obj;
+                    ParseObject m_ObjectData = obj;
                     CPerformance _performance = new CPerformance();
 
                     int _performanceAmount;
@@ -108,7 +108,7 @@ public class CParse : MonoBehaviour
                     m_DownloadIDs.Add(m_CompletePackList[_cnt + CMetaData.Instance.MaxLevelReached].m_PackID.ToString());
                 }
 
-                int _offset = m_CompletePackList[_cnt].m_PackID + 1000;
+                int _offset = m_CompletePackList[_cnt + CMetaData.Instance.MaxLevelReached].m_PackID + 1000;
                 if (!File.Exists(Application.persistentDataPath + "/packs/" + _offset + ".xml") &&
                 _offset >= 0 &&
                 _offset < 2000)
@@ -435,7 +435,8 @@ public class CParse : MonoBehaviour
 		                         .Limit(_maxcount);
 		m_ParseQuery.FindAsync().ContinueWith(t =>
 		                                      {
-			var objects = t.Result;
+			// A failed query (no network) loads no times; the loaded flag below is still set for the screen waiting on it
+			var objects = (t.IsFaulted || t.IsCanceled) ? new List<ParseObject>() : t.Result;
 			
 			string _name = string.Empty;
 			string _firstname = string.Empty;
@@ -445,7 +446,7 @@ public class CParse : MonoBehaviour
 			
 			foreach (var obj in objects)
 			{
-				m_ObjectData = obj;	
+				ParseObject m_ObjectData = obj;	
 				
 				CPerformance _performance = new CPerformance();
 				m_ObjectData.TryGetValue<string>("name", out _name);
@@ -856,6 +857,14 @@ public class CParse : MonoBehaviour
 			.WhereEqualTo("packId", _packid);
 		m_PictureQuery.FindAsync().ContinueWith(temp =>
         {
+			if (temp.IsFaulted || temp.IsCanceled)
+			{
+				// Nothing is saved for the pack, so a later check asks for it again
+				Debug.LogError("Picture query failed for pack: " + _packid);
+				m_HaveWeGotNewOnlinePictures = true;
+				return;
+			}
+
 			IEnumerable<ParseObject> obj = temp.Result;
 			
             if (obj.Count() == 0)
@@ -876,7 +885,7 @@ public class CParse : MonoBehaviour
 			
             foreach (var data in obj)
             {
-				m_ObjectData = data;
+				ParseObject m_ObjectData = data;
 				
 				_en_gb = m_ObjectData.Get<string>("en_gb");
 			 	_level = m_ObjectData.Get<int>("level");
@@ -968,7 +977,8 @@ public class CParse : MonoBehaviour
 			
 		m_ParseQuery.FindAsync().ContinueWith(t =>
 		                                      {
-			var objects = t.Result;
+			// A failed query (no network) loads no times; the loaded flag below is still set for the screen waiting on it
+			var objects = (t.IsFaulted || t.IsCanceled) ? new List<ParseObject>() : t.Result;
 			
 			string _name = string.Empty;
 			string _firstname = string.Empty;
@@ -979,7 +989,7 @@ public class CParse : MonoBehaviour
 			
 			foreach (var obj in objects)
 			{
-				m_ObjectData = obj;	
+				ParseObject m_ObjectData = obj;	
 				
 				CPerformance _performance = new CPerformance();
 				
@@ -1418,7 +1428,7 @@ public class CParse : MonoBehaviour
 			List<CPackData> _newPackList = new List<CPackData>();
 			foreach (var obj in objects)
 			{
-				m_ObjectData = obj;		// Store object locally so its easier and quicker to manage
+				ParseObject m_ObjectData = obj;		// Store object locally so its easier and quicker to manage
 	
 				CPackData _pack = new CPackData();
 				_pack.Error = true;
@@ -1476,7 +1486,7 @@ public class CParse : MonoBehaviour
 			var objects = t.Result;
 			foreach (var obj in objects)
 			{
-				m_ObjectData = obj;		// Store object locally so its easier and quicker to manage
+				ParseObject m_ObjectData = obj;		// Store object locally so its easier and quicker to manage
 				
 				CPackData _pack = FindPack (_packid);
 				
@@ -1647,6 +1657,7 @@ public class CParse : MonoBehaviour
 	
 	private ParseQuery<ParseObject> m_PictureQuery = null;
 	
+	// The query callbacks run on worker threads, several at once, so each keeps its own local of this name
 	private ParseObject m_ObjectData = null;
 
 	// Data
@@ -1772,7 +1783,7 @@ public class CParse : MonoBehaviour
             GetAdID();
 
 			// Register new user automatically using the advertising ID
-			SignUp (m_AutoSignLogin,m_AutoSignLogin,m_AutoSignName);
+			SignUp (m_AutoSignLogin,m_AutoSignPassword,m_AutoSignName);
 		}
 		else if (FB.IsLoggedIn)
         {
@@ -2033,8 +2044,14 @@ public class CParse : MonoBehaviour
 		
 		Debug.Log ("Device Alias: " + m_AutoSignName);
 		
-		// As we are now using the add for login have pasw as same number!
-		m_AutoSignPassword = m_AutoSignLogin;
+		// The password is random, made once and kept on the device: the advertising id that names the user is public
+		m_AutoSignPassword = PlayerPrefs.GetString("AutoSignPassword");
+		if (m_AutoSignPassword == string.Empty)
+		{
+			m_AutoSignPassword = RandomPassword.Generate (8,12);
+			PlayerPrefs.SetString("AutoSignPassword", m_AutoSignPassword);
+			PlayerPrefs.Save();
+		}
 	} 
 
 	void SignUp (string username, string password, string name)
@@ -2470,7 +2487,7 @@ public class CParse : MonoBehaviour
 			var objects = t.Result;
 			foreach (var obj in objects)
 			{
-				m_ObjectData = obj;		// Store object locally so its easier and quicker to manage
+				ParseObject m_ObjectData = obj;		// Store object locally so its easier and quicker to manage
 				
 				CStoreImage _storeImage = new CStoreImage();
 				
@@ -2718,7 +2735,7 @@ public class CParse : MonoBehaviour
 			
 			foreach (var obj in objects)
 			{
-				m_ObjectData = obj;		// Store object locally so its easier and quicker to manage
+				ParseObject m_ObjectData = obj;		// Store object locally so its easier and quicker to manage
 				
 				// Create a new performance objects and populate it
 				CPerformance _performance = new CPerformance();
@@ -2764,7 +2781,7 @@ public class CParse : MonoBehaviour
 	
 			foreach (var obj in objects)
 			{
-				m_ObjectData = obj;		// Store object locally so its easier and quicker to manage
+				ParseObject m_ObjectData = obj;		// Store object locally so its easier and quicker to manage
 				
 				// Create a new performance objects and populate it
 				CPerformance _performance = new CPerformance();

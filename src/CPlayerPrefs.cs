@@ -151,14 +151,14 @@ public class CPlayerPrefs
     }
 
     /// <summary>
-    /// Matches any entry whose label contains _label, ignoring case, so "Score" also finds
-    /// "HighScore". Returns the first match in list order, or null if none matches.
+    /// Matches the entry whose label equals _label, ignoring case, as SetValue does. Returns the
+    /// first match in list order, or null if none matches.
     /// </summary>
     public CUserData GetValue(string _label)
     {
         for (int i = 0; i < m_Data.Count; ++i)
         {
-            if (m_Data[i].ValueLabel.IndexOf(_label, StringComparison.OrdinalIgnoreCase) != -1)
+            if (m_Data[i].ValueLabel.IndexOf(_label, StringComparison.OrdinalIgnoreCase) != -1 && m_Data[i].ValueLabel.Length == _label.Length)
             {
                 return m_Data[i];
             }

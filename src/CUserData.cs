@@ -342,6 +342,14 @@ public class CUserData
             var saveTask = m_ParseUser.SaveAsync();
             if (saveTask != null)
             {
+                // A failed save is logged; the next save sends the whole lists again
+                saveTask.ContinueWith(t =>
+                {
+                    if (t.IsFaulted || t.IsCanceled)
+                    {
+                        Debug.Log("User pack data save failed!");
+                    }
+                });
             }
         }
     }

@@ -179,4 +179,27 @@ public class MiscTests
 		Assert.Equal( 0.0f, value.x, 3 );
 		Assert.Equal( 0.0, track.TimeThroughAnim );
 	}
+
+	// GetValue finds the entry with that very label, as SetValue does, not an earlier one whose label holds it.
+	[Fact]
+	public void PrefsGetValueFindsTheWholeLabel()
+	{
+		Harness.Start( 1 );
+		CPlayerPrefs prefs = new CPlayerPrefs();
+		prefs.AddValue( "HighScore", CPlayerPrefs._Type.eString, "120", CPlayerPrefs._Overwrite.Always );
+		prefs.AddValue( "Score", CPlayerPrefs._Type.eString, "80", CPlayerPrefs._Overwrite.Always );
+		Assert.Equal( "80", prefs.GetValue( "Score" ).Value );
+	}
+
+	// A player at level 5 needs the packs from there on and their offset (1000 +) packs, not the first packs' ones.
+	[Fact]
+	public void TheNeededPackListTakesTheOffsetPacksOfTheLevelReached()
+	{
+		Harness.Start( 1 );
+		CParse.Instance.m_CompletePackList.Clear();
+		for(int id = 1; id <= 20; id++)
+			CParse.Instance.m_CompletePackList.Add( new CPackData { m_PackID = id <= 10 ? id : 990 + id } );
+		CMetaData.Instance.MaxLevelReached = 5;
+		Assert.Equal( "6,1006,7,1007,8,1008,9,1009,10,1010", string.Join( ",", CParse.Instance.BuildNeededPackList() ) );
+	}
 }

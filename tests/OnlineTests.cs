@@ -129,12 +129,7 @@ public class OnlineTests : IDisposable
 		LogInToFacebook();
 		Run( "wait 30", "tap 960 432" );
 		WaitUntil( () => Game.Instance.Main.FriendAboveYou != null );
-		// PreGame sends these queries in one frame and their callbacks share CParse.m_ObjectData, so
-		// they can mix each other's rows; sent again one at a time, the lists are as Parse holds them.
-		CParse.Instance.LoadWorldBestForPack( 1 );
-		WaitUntil( () => CParse.Instance.WorldBestScoresLoaded );
-		CParse.Instance.LoadFastestTimesForPack( false, 1 );
-		WaitUntil( () => CParse.Instance.FriendsBestTimesLoaded );
+		// PreGame sends these queries in one frame; their callbacks each read their own rows.
 		Assert.Equal( "Zoe Quick,Alice Walker,Ben Carter", string.Join( ",", CParse.Instance.WorldsBest.Select( p => p.Name ) ) );
 		Assert.Equal( "Alice Walker,Ben Carter", string.Join( ",", CParse.Instance.FastestFriends.Select( p => p.Name ) ) );
 
@@ -226,5 +221,35 @@ public class OnlineTests : IDisposable
 		Assert.Equal( "1,2", string.Join( ",", ((List<CEdgeStalkFriend>)Own( sideMap, "m_FriendPictures" )).Select( f => f.m_LevelPosition ).OrderBy( l => l ) ) );
 		Run( "wait 30" );
 		Assert.Equal( 600f, strip.position.x );
+	}
+
+	// The device's account is named by its advertising id, which any app can read: that alone does not log in to it.
+	[Fact]
+	public void TheDeviceIdAloneDoesNotLogInToTheDevicesAccount()
+	{
+		StartOnline( Player( "1" ) );
+		WaitUntil( () => LoggedInAfterSignUp( 1 ) );
+		string user = ParseUser.CurrentUser.Username;
+		Assert.True( ParseUser.LogInAsync( user, user ).ContinueWith( t => t.IsFaulted ).Result );
+	}
+
+	// While the network is down the score queries still end and a failed save of the packs is logged;
+	// the refresh's picture queries fail and it goes on to the next pack, saving none, and once the
+	// network is back it brings the packs down.
+	[Fact]
+	public void WhenTheNetworkDropsTheQueriesEndAFailedSaveIsLoggedAndTheRefreshGoesOn()
+	{
+		StartOnline( Player( "1,2,3" ) );
+		LogInToFacebook();
+		Harness.Online( false );
+		CParse.Instance.LoadWorldBestForPack( 1 );
+		CParse.Instance.LoadFastestTimesForPack( true, 1 );
+		CParse.Instance.UserData.SaveUserPackDataOnline();
+		WaitUntil( () => CParse.Instance.WorldBestScoresLoaded && CParse.Instance.UserBestTimesLoaded && Logged( "User pack data save failed!" ) );
+		Run( "tap 900 1964", "wait 600" );
+		WaitUntil( () => Logged( "Picture query failed for pack: 7" ) );
+		Assert.False( File.Exists( Path.Combine( Harness.DataPath, "packs/5.xml" ) ) );
+		Harness.Online( true );
+		WaitUntil( () => File.Exists( Path.Combine( Harness.DataPath, "packs/5.xml" ) ) );
 	}
 }
