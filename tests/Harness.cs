@@ -116,6 +116,14 @@ public static class Harness
 		return _of.GetType().GetField( _field, BindingFlags.NonPublic | BindingFlags.Instance ).GetValue( _of );
 	}
 
+	/// <summary>The quit, with a pop-up shown, frees its large panel's batch.</summary>
+	public static void QuitFreesPanel( object _popup )
+	{
+		fenrolio.CQuadBatch panel = (fenrolio.CQuadBatch)Own( _popup, "m_Panel" );
+		Engine.Quit();
+		Xunit.Assert.DoesNotContain( panel, fenrolio.UIQuadBatcher.Instance.Batches );
+	}
+
 	public static bool Logged( string text )
 	{
 		lock(Lines) return Lines.Exists( l => l != null && l.Contains( text ) );

@@ -245,9 +245,7 @@ public class OnlineTests : IDisposable
 		StartOnline( Player( "1,2,3" ) );
 		Run( "tap 900 1964" );
 		WaitUntil( () => Harness.Own( Game.Instance.GamePanels.UpdatePanel, "m_Panel" ) != null );
-		fenrolio.CQuadBatch panel = (fenrolio.CQuadBatch)Harness.Own( Game.Instance.GamePanels.UpdatePanel, "m_Panel" );
-		Engine.Quit();
-		Assert.DoesNotContain( panel, fenrolio.UIQuadBatcher.Instance.Batches );
+		Harness.QuitFreesPanel( Game.Instance.GamePanels.UpdatePanel );
 	}
 
 	// The device's account is named by its advertising id, which any app can read: that alone does not log in to it.

@@ -268,9 +268,7 @@ public class ShopTests
 		Run( "tap 1329 1611", "wait 90", BoosterIcon, "wait 90" );
 		Assert.Equal( P.BuyBooster, Panel );
 		Assert.Equal( quads, GroupQuads( buy ) );
-		fenrolio.CQuadBatch panel = (fenrolio.CQuadBatch)Harness.Own( buy, "m_Panel" );
-		UnityEngine.Engine.Quit();
-		Assert.DoesNotContain( panel, fenrolio.UIQuadBatcher.Instance.Batches );
+		Harness.QuitFreesPanel( buy );
 	}
 
 	// The back key leaves the booster unlock for the pre-game; shown again it holds one icon; the quit frees its panel's batch.
@@ -290,9 +288,7 @@ public class ShopTests
 		Run( "wait 90", Price, "wait 120" );
 		Assert.Equal( P.BoosterUnlock, Panel );
 		Assert.Equal( quads, GroupQuads( unlock ) );
-		fenrolio.CQuadBatch panel = (fenrolio.CQuadBatch)Harness.Own( unlock, "m_Panel" );
-		UnityEngine.Engine.Quit();
-		Assert.DoesNotContain( panel, fenrolio.UIQuadBatcher.Instance.Batches );
+		Harness.QuitFreesPanel( unlock );
 	}
 
 	// A free-life video tapped before one has loaded plays nothing; the next one watched grants one life.
