@@ -11,18 +11,24 @@ public class MiscTests
 		return GameObject.Find( typeof(T).Name ).GetComponent<T>();
 	}
 
+	/// <summary>Runs _run on a device whose language and country are _culture's.</summary>
+	static void InCulture( string _culture, Action _run )
+	{
+		CultureInfo ui = CultureInfo.CurrentUICulture;
+		try
+		{
+			CultureInfo.CurrentUICulture = new CultureInfo( _culture );
+			_run();
+		}
+		finally { CultureInfo.CurrentUICulture = ui; }
+	}
+
 	// A French device: the pack only in English is left off the map, pack 2 carries its French
 	// title, and strings with French text give it.
 	[Fact]
 	public void AFrenchDeviceGetsFrenchTitlesAndTextsAndOnlyThePacksAvailableInFrench()
 	{
-		CultureInfo ui = CultureInfo.CurrentUICulture;
-		try
-		{
-			CultureInfo.CurrentUICulture = new CultureInfo( "fr-FR" );
-			Harness.Start( 300 );
-		}
-		finally { CultureInfo.CurrentUICulture = ui; }
+		InCulture( "fr-FR", () => Harness.Start( 300 ) );
 		Assert.True( Harness.Logged( "Current Language: French" ) );
 		Assert.True( Harness.Logged( "Buttons: 24" ) );
 		Assert.Null( CParse.Instance.FindPack( 6 ) );
@@ -179,13 +185,7 @@ public class MiscTests
 	[Fact]
 	public void AUSDeviceLeavesOutThePicturesExcludedForTheUS()
 	{
-		CultureInfo ui = CultureInfo.CurrentUICulture;
-		try
-		{
-			CultureInfo.CurrentUICulture = new CultureInfo( "en-US" );
-			Harness.Start( 300 );
-		}
-		finally { CultureInfo.CurrentUICulture = ui; }
+		InCulture( "en-US", () => Harness.Start( 300 ) );
 		Assert.Equal( "en-us", CLocalization.Instance.CurrentCode );
 		string pack = System.IO.File.ReadAllText( System.IO.Path.Combine( AppContext.BaseDirectory, "Resources/data/1.xml" ) );
 		pack = new System.Text.RegularExpressions.Regex( "en_us=\"\"" ).Replace( pack, "en_us=\"+\"", 5 );
@@ -202,15 +202,12 @@ public class MiscTests
 	[Fact]
 	public void ABritishDeviceIsFoundAndAForcedLanguageOffTheListKeepsItsCode()
 	{
-		CultureInfo ui = CultureInfo.CurrentUICulture;
-		try
+		InCulture( "en-GB", () =>
 		{
-			CultureInfo.CurrentUICulture = new CultureInfo( "en-GB" );
 			Harness.Start( 0 );
 			Component<CLocalization>().m_ForcedLanguage = SystemLanguage.Japanese;
 			Harness.Run( "wait 300" );
-		}
-		finally { CultureInfo.CurrentUICulture = ui; }
+		} );
 		Assert.True( Harness.Logged( "[ ACTUALSYSTEMLANGUAGE ] : UK English" ) );
 		Assert.Equal( "Japanese", CLocalization.Instance.CurrentLanguage );
 		Assert.Equal( "en", CLocalization.Instance.CurrentCode );
