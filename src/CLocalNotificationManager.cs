@@ -349,7 +349,7 @@ public class CLocalNotificationManager : MonoBehaviour
 			{
 				string[] _splitnotification = _data.Value.Split(',');
 				string[] _splitdelaytype = _splitnotification[1].Split(':');
-				int _delaytype = (int)(int.Parse(_splitdelaytype[1]));
+				int _delaytype = int.Parse(_splitdelaytype[1]);
 				if(_delaytype == _id)
 				{
 					_count++;
