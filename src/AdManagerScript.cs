@@ -260,10 +260,10 @@ public class AdManagerScript : MonoBehaviour
         {
             // The first term is the width in inches. If Screen.dpi reports 0, the float division
             // gives infinity and the device counts as a tablet.
-            float _diagonal = Screen.width / Screen.dpi;
+            float _width = Screen.width / Screen.dpi;
             float _height = Screen.height / Screen.dpi;
             double _screen_inches = Mathf.Sqrt(
-                Mathf.Pow(_diagonal, 2) +
+                Mathf.Pow(_width, 2) +
                 Mathf.Pow(_height, 2)
             );
 
