@@ -102,9 +102,7 @@ public class CUserData
         {
             if (!PlayerPrefs.HasKey("BlockBannersShow"))
             {
-                DateTime time1 = new DateTime();
-                time1 = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, 23, 59, 59);
-                BlockBannersShow = time1;
+                BlockBannersShow = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, 23, 59, 59);
             }
             DateTime time;
             DateTime.TryParse(PlayerPrefs.GetString("BlockBannersShow"), out time);
