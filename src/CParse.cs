@@ -2028,10 +2028,7 @@ public class CParse : MonoBehaviour
 
 		if (m_AutoSignLogin == null || m_AutoSignLogin == string.Empty) 
 		{
-			System.Guid g;
-			g = System.Guid.NewGuid();
-			
-			m_AutoSignLogin = g.ToString();
+			m_AutoSignLogin = System.Guid.NewGuid().ToString();
 		}
 		
 		Debug.Log ("ADID retrieved");
