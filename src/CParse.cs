@@ -2915,13 +2915,13 @@ public class CParse : MonoBehaviour
 
 		bool _pass = true;
 		// Check Level Time Data
-		for (int _onlineCnt = 0; _onlineCnt < m_LocalPerformanceData.Count; _onlineCnt++)
+		for (int _localCnt = 0; _localCnt < m_LocalPerformanceData.Count; _localCnt++)
 		{
 			_pass = true;
 			for (int _deviceCnt = 0; _deviceCnt < m_OnlinePerformanceDataDeviceID.Count; _deviceCnt++)
 			{
-				if (m_OnlinePerformanceDataDeviceID[_deviceCnt].PackID == m_LocalPerformanceData[_onlineCnt].PackID &&
-				    m_OnlinePerformanceDataDeviceID[_deviceCnt].AttemptNumber == m_LocalPerformanceData[_onlineCnt].AttemptNumber)
+				if (m_OnlinePerformanceDataDeviceID[_deviceCnt].PackID == m_LocalPerformanceData[_localCnt].PackID &&
+				    m_OnlinePerformanceDataDeviceID[_deviceCnt].AttemptNumber == m_LocalPerformanceData[_localCnt].AttemptNumber)
 				{
 					_pass = false;
 				}
@@ -2929,7 +2929,7 @@ public class CParse : MonoBehaviour
 
 			if (_pass)
 			{
-				m_PerformanceDataNeedsUploading.Add (m_LocalPerformanceData[_onlineCnt]);
+				m_PerformanceDataNeedsUploading.Add (m_LocalPerformanceData[_localCnt]);
 			}
 		}
 		
