@@ -540,20 +540,20 @@ public class CGrid : CBaseClass
             m_LineData.Add(false);
         }
 
-        for(int i = 0; i < 5; ++i)
+        for(int i = 0; i < ROW_COUNT; ++i)
         {
             m_Lines[i].Position  =new Vector3(768.0f, 602.0f + (i * 240.0f), 0.0f);
             m_Lines[i].RotationAngle = 0.0f;
             m_Lines[i].Hide();
         }
 
-        for (int i = 0; i < 5; ++i)
+        for (int i = 0; i < COLUMN_COUNT; ++i)
         {
             // Column lines are centred at y 1077, the middle row (602 + 2 * 240), and rotated to
             // vertical.
-            m_Lines[i + 5].Position = new Vector3(284 + (i * 240.0f), 1077.0f, 0.0f);
-            m_Lines[i + 5].RotationAngle = 90.0f;
-            m_Lines[i + 5].Hide();
+            m_Lines[i + ROW_COUNT].Position = new Vector3(284 + (i * 240.0f), 1077.0f, 0.0f);
+            m_Lines[i + ROW_COUNT].RotationAngle = 90.0f;
+            m_Lines[i + ROW_COUNT].Hide();
         }
 
         m_Lines[10].Position = new Vector3(768.0f, 1077.0f, 0.0f);
