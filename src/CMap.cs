@@ -1145,8 +1145,8 @@ public class CMap : CBaseClass
 	private void CalculatePercentageComplete()
 	{
 		// complete pack list
-		int id = CParse.Instance.m_CompletePackList.Count * 3;
-		float fraction = 100.0f / id;
+		int medals = CParse.Instance.m_CompletePackList.Count * 3;
+		float fraction = 100.0f / medals;
 		float result = 0f;
 
 		int goldpacks 	= CParse.Instance.UserData.GoldPackCount();
@@ -1394,10 +1394,10 @@ public class CMap : CBaseClass
 
 	private void UpdateButtonPositions()
 	{
-		float opo 			= 6144f;
+		float wrapHeight 			= 6144f;
 		// The vine repeats every 6144 units (24 stalks, 256 apart), so only the remainder of the
 		// scroll is applied; e.g. a scroll of -7000 gives -856.
-		float offsetofstalks= (int)(m_ScrollOffset % opo); // modulo for second set
+		float offsetofstalks= (int)(m_ScrollOffset % wrapHeight); // modulo for second set
 		CPackData packdata  = null;
 		Vector2 	offsetpos	= Vector2.zero;
 
@@ -1408,7 +1408,7 @@ public class CMap : CBaseClass
 		for(int i = 0 ; i < m_ButtonPositionCount; ++i)
 		{
 				m_TempButton = m_ButtonPositions[tempappliedheight];
-				float pagej 	= Mathf.Abs( (int)(m_ScrollOffset/opo) );
+				float pagej 	= Mathf.Abs( (int)(m_ScrollOffset/wrapHeight) );
 				// Each 6144-unit page of the vine holds 22 buttons, so the pack index moves on by
 				// 22 per page; e.g. LabelOffsetID 3 on page 2 reads pack 3 + 2 * 22 = 47.
 				int packj	= m_TempButton.LabelOffsetID + (int)( pagej ) * 22;
@@ -1711,11 +1711,11 @@ public class CMap : CBaseClass
 	{
 		// 24 stalks * 512 gives 12288, so the remainder only resets after two full 6144 blocks;
 		// the -6144 test below handles the wrap inside that range.
-		float opo 			= m_Stalks.Length * 512;
-		float offsetx 		= (int)(m_ScrollOffset % opo); // 512 is the offset of each stalk image approximate amount
+		float wrapHeight 			= m_Stalks.Length * 512;
+		float offsety 		= (int)(m_ScrollOffset % wrapHeight); // 512 is the offset of each stalk image approximate amount
 		
 		m_OffsetPosition 	= m_OriginalLeafPosition[0];
-		m_OffsetPosition.y 	= m_OriginalLeafPosition[0].y + offsetx;
+		m_OffsetPosition.y 	= m_OriginalLeafPosition[0].y + offsety;
 		
 		// Once the first leaf has scrolled a whole block down, every leaf is lifted by 6144 so the
 		// second copy of the vine takes the place of the first.
@@ -1724,7 +1724,7 @@ public class CMap : CBaseClass
 			for(int i = 0 ; i < m_LeafPositions.Count; ++i)
 			{	
 				m_OffsetPosition.x = m_OriginalLeafPosition[i].x;
-				m_OffsetPosition.y = m_OriginalLeafPosition[i].y + offsetx; 
+				m_OffsetPosition.y = m_OriginalLeafPosition[i].y + offsety; 
 				
 				// connected to the less than zero point so once below zero then go back
 				// upto the top by actually adding the modulo offset for each image
@@ -1744,7 +1744,7 @@ public class CMap : CBaseClass
 			for(int i = 0 ; i < m_LeafPositions.Count; ++i)
 			{
 				m_OffsetPosition.x = m_OriginalLeafPosition[i].x;
-				m_OffsetPosition.y = m_OriginalLeafPosition[i].y + offsetx;
+				m_OffsetPosition.y = m_OriginalLeafPosition[i].y + offsety;
 
 				m_TempPosition	= m_LeafPositions[i].OffsetPosition;
 				if( m_LeafPositions[i].Flipped )
@@ -1783,11 +1783,11 @@ public class CMap : CBaseClass
 	{
 		if( m_Dragging || CSwiper.Instance.DragState == CSwiper._DragState.CalcInertia )
 		{
-			float opo 			= m_Stalks.Length * 512;
-			float offsetx 		= (int)(m_ScrollOffset % opo);
+			float wrapHeight 			= m_Stalks.Length * 512;
+			float offsety 		= (int)(m_ScrollOffset % wrapHeight);
 		
 			m_StartPosition.x 	= m_StalkPosition[0].x + OFFSETS[0];
-			m_StartPosition.y 	= m_StalkPosition[0].y + offsetx; 
+			m_StartPosition.y 	= m_StalkPosition[0].y + offsety; 
 
 			// The same wrap as for the leaves. The stalks and leaves must use the same 6144 step
 			// or they drift apart while scrolling.
@@ -1796,7 +1796,7 @@ public class CMap : CBaseClass
 				for(int i = 0 ; i < m_Stalks.Length; ++i)
 				{	
 					m_StartPosition.x = m_StalkPosition[i].x + OFFSETS[i];
-					m_StartPosition.y = m_StalkPosition[i].y + offsetx; 
+					m_StartPosition.y = m_StalkPosition[i].y + offsety; 
 
 					m_StartPosition.y += 6144;
 
@@ -1807,7 +1807,7 @@ public class CMap : CBaseClass
 				for(int i = 0 ; i < m_Stalks.Length; ++i)
 				{
 					m_StartPosition.x = m_StalkPosition[i].x + OFFSETS[i];
-					m_StartPosition.y = m_StalkPosition[i].y + offsetx; 
+					m_StartPosition.y = m_StalkPosition[i].y + offsety; 
 
 					m_Stalks[i].QuadBatch.ObjectPtr.transform.localPosition = m_StartPosition;
 					CheckAndHideMapObject( m_Stalks[i], true );
