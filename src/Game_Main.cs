@@ -478,7 +478,7 @@ public class Game_Main
 
         Game.Instance.Main.FaceTexture = new Texture2D(256, 256, TextureFormat.RGB24, false);
         m_FriendMaterial = (Material)Resources.Load("materials/FriendsImage");
-        Game.Instance.Main.FriendMaterial.SetTexture("_MainTex",(Texture)Game.Instance.Main.FaceTexture);
+        Game.Instance.Main.FriendMaterial.SetTexture("_MainTex",Game.Instance.Main.FaceTexture);
         Game.Instance.Main.FriendMaterial.SetTexture("_MaskTex", (Texture)Resources.Load("textures/friendcutout"));
 
         m_FaceOverlay = Util.BuildUniqueQuad(Game.Instance.Main.FriendMaterial, ref Game.Instance.Main.m_FriendImagePanel, -15.0f, new Vector3(407.0f, 980.0f, 0.0f), enums._ORIGIN.Center);
