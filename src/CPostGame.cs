@@ -396,7 +396,7 @@ public class CPostGame : CBaseClass
             Game.Instance.Main.m_Map.ShowAdvert();
             // Packs of 1000 and above have no next level here. The button then returns to the map,
             // and Show labels it with STRING_MAP.
-            if ((int)Game.Instance.Main.m_Map.SelectedPack.m_PackID >= 1000)
+            if (Game.Instance.Main.m_Map.SelectedPack.m_PackID >= 1000)
             {
                 CAudioManager.Instance.Add("audio/ingame/ButtonPress", false, true, 1f, CAudioManager._AudioType.SFX, CAudioManager._TimesLoaded.Multiple);
 
@@ -416,7 +416,7 @@ public class CPostGame : CBaseClass
                     // silver or gold flag, or at least the silver line count.
                     if ((Game.Instance.Main.SilverStarFlag == true ||
                          Game.Instance.Main.GoldStarFlag == true) ||
-                         Game.Instance.Main.Grid.TotalLines >= (int)CMetaData.Instance.LinesForSilverStar)
+                         Game.Instance.Main.Grid.TotalLines >= CMetaData.Instance.LinesForSilverStar)
                     {
                         b_CanProceedToNextLevel = true;
                     }
@@ -784,7 +784,7 @@ public class CPostGame : CBaseClass
         // are then forced back to full alpha.
         m_NextLevelButton.Alpha = 0.25f;
         m_NextText.SetAlpha(0.25f);
-        if (Game.Instance.Main.SilverStarFlag == true || Game.Instance.Main.GoldStarFlag == true || Game.Instance.Main.Grid.TotalLines >= (int)CMetaData.Instance.LinesForSilverStar)
+        if (Game.Instance.Main.SilverStarFlag == true || Game.Instance.Main.GoldStarFlag == true || Game.Instance.Main.Grid.TotalLines >= CMetaData.Instance.LinesForSilverStar)
         {
             m_NextLevelButton.Alpha = 1f;
             m_NextText.SetAlpha(1f);
@@ -822,7 +822,7 @@ public class CPostGame : CBaseClass
 
         Game.Instance.GamePanels.PostGamePanel.WellDoneText.Text(CLocalizedStrings.Instance.Get("STRING_WELL_DONE"), true);
 
-        if ((int)Game.Instance.Main.m_Map.SelectedPack.m_PackID < 1000)
+        if (Game.Instance.Main.m_Map.SelectedPack.m_PackID < 1000)
         {
             m_NextText.Text(CLocalizedStrings.Instance.Get("STRING_NEXT_LEVEL"), true);
         }
@@ -964,7 +964,7 @@ public class CPostGame : CBaseClass
             }
             // Keeps lives within 0 to MaxLives + 1, so a count already at zero never goes
             // negative.
-            CMetaData.Instance.Lives = Mathf.Clamp(CMetaData.Instance.Lives, 0, (int)(CMetaData.Instance.MaxLives + 1));
+            CMetaData.Instance.Lives = Mathf.Clamp(CMetaData.Instance.Lives, 0, CMetaData.Instance.MaxLives + 1);
             // Lives are kept in player prefs as a string and saved at once, so the deduction
             // persists even if the app closes on this panel.
             Game.Instance.PlayerPrefsClass.SetValue("lives", CPlayerPrefs._Type.eString, CMetaData.Instance.Lives.ToString());
@@ -974,7 +974,7 @@ public class CPostGame : CBaseClass
         Game.Instance.GamePanels.PostGamePanel.WellDoneText.Text(CLocalizedStrings.Instance.Get("STRING_BADLUCK"), true);
 
         // With no lives left, the pack title is handed to the local notification manager.
-        if ((int)CMetaData.Instance.Lives <= 0)
+        if (CMetaData.Instance.Lives <= 0)
         {
             CLocalNotificationManager.Instance.m_PackTitle = Game.Instance.Main.m_Map.SelectedPack.GetCorrectTitleFromLanguage();
         }
