@@ -89,7 +89,7 @@ public class CPostGame : CBaseClass
         // CREATE - Log into facebook top of Highscores.
         m_FacebookLogin = new CLargeBitmapFont();
         m_FacebookLogin.Reference(CFontManager.Instance.Find("72TartineBlack"), false);
-        m_FacebookLogin.Colour = new Color(((float)0xAD) / 255f, ((float)0x44) / 255f, ((float)0x90) / 255f, 1.0f);
+        m_FacebookLogin.Colour = new Color(0xAD / 255f, 0x44 / 255f, 0x90 / 255f, 1.0f);
         string text = CLocalizedStrings.Instance.Get("STRING_LOGINTOSAVE");
         m_FacebookLogin.SetDetails(text, new Vector2(620, 1380), 0.85f, 1f, CLargeBitmapFont._Alignment.CENTER, -317);
         m_FacebookLogin.m_MaxWordWrapWidth = 440;
@@ -144,7 +144,7 @@ public class CPostGame : CBaseClass
 
         m_LineTextLabel = new CLargeBitmapFont();
         m_LineTextLabel.Reference(CFontManager.Instance.Find("128BerlinSansFB"), false);
-        m_LineTextLabel.Colour = new Color(((float)0xAD) / 255f, ((float)0x44) / 255f, ((float)0x90) / 255f, 1.0f);
+        m_LineTextLabel.Colour = new Color(0xAD / 255f, 0x44 / 255f, 0x90 / 255f, 1.0f);
         m_LineTextLabel.SetDetails("You got 0 lines!", new Vector2(974, 316), 0.5f, 1f, CLargeBitmapFont._Alignment.CENTER, -301);
         m_LineTextLabel.m_ForceSingleLineWidth = 540;
         m_LineTextLabel.ForceUpdate(true);
@@ -177,7 +177,7 @@ public class CPostGame : CBaseClass
 
         m_NextText = new CLargeBitmapFont();
         m_NextText.Reference(CFontManager.Instance.Find("72TartineBlack"), false);
-        m_NextText.Colour = new Color(((float)0xD8) / 255f, ((float)0x52) / 255f, ((float)0x8B) / 255f, 1.0f);
+        m_NextText.Colour = new Color(0xD8 / 255f, 0x52 / 255f, 0x8B / 255f, 1.0f);
         m_NextText.SetDetails(CLocalizedStrings.Instance.Get("STRING_NEXT_LEVEL"), new Vector2(1018, 1154), 1.15f, 0f, CLargeBitmapFont._Alignment.CENTER, -301);
         m_NextText.m_ForceSingleLineWidth = 425;
         m_NextText.ForceUpdate(true);
@@ -185,7 +185,7 @@ public class CPostGame : CBaseClass
 
         m_PlayAgainText = new CLargeBitmapFont();
         m_PlayAgainText.Reference(CFontManager.Instance.Find("72TartineBlack"), false);
-        m_PlayAgainText.Colour = new Color(((float)0xD8) / 255f, ((float)0x52) / 255f, ((float)0x8B) / 255f, 1.0f);
+        m_PlayAgainText.Colour = new Color(0xD8 / 255f, 0x52 / 255f, 0x8B / 255f, 1.0f);
         m_PlayAgainText.SetDetails(CLocalizedStrings.Instance.Get("STRING_REPLAY"), new Vector2(472, 1154), 1.15f, 0f, CLargeBitmapFont._Alignment.CENTER, -301);
         m_PlayAgainText.m_ForceSingleLineWidth = 425;
         m_PlayAgainText.ForceUpdate(true);
@@ -193,13 +193,13 @@ public class CPostGame : CBaseClass
 
         m_WellDoneText = new CLargeBitmapFont();
         m_WellDoneText.Reference(CFontManager.Instance.Find("72TartineBlack"), false);
-        m_WellDoneText.Colour = new Color(((float)0xD8) / 255f, ((float)0x52) / 255f, ((float)0x8B) / 255f, 1.0f);
+        m_WellDoneText.Colour = new Color(0xD8 / 255f, 0x52 / 255f, 0x8B / 255f, 1.0f);
         m_WellDoneText.SetDetails(CLocalizedStrings.Instance.Get(" "), new Vector2(768, 952), 1.85f, 0f, CLargeBitmapFont._Alignment.CENTER, -301);
         m_PanelGroup.Add(m_WellDoneText);
 
         m_WorldBestText = new CLargeBitmapFont();
         m_WorldBestText.Reference(CFontManager.Instance.Find("128BerlinSansFB"), false);
-        m_WorldBestText.Colour = new Color(((float)0xD8) / 255f, ((float)0x52) / 255f, ((float)0x8B) / 255f, 1.0f);
+        m_WorldBestText.Colour = new Color(0xD8 / 255f, 0x52 / 255f, 0x8B / 255f, 1.0f);
         m_WorldBestText.SetDetails(" ", new Vector2(480, 1514), 0.5f, 0f, CLargeBitmapFont._Alignment.CENTER, -306);
         m_WorldBestText.m_ForceSingleLineWidth = 500;
         m_WorldBestText.ForceUpdate(true);
@@ -207,7 +207,7 @@ public class CPostGame : CBaseClass
 
         m_MonthlyBestText = new CLargeBitmapFont();
         m_MonthlyBestText.Reference(CFontManager.Instance.Find("128BerlinSansFB"), false);
-        m_MonthlyBestText.Colour = new Color(((float)0xD8) / 255f, ((float)0x52) / 255f, ((float)0x8B) / 255f, 1.0f);
+        m_MonthlyBestText.Colour = new Color(0xD8 / 255f, 0x52 / 255f, 0x8B / 255f, 1.0f);
         m_MonthlyBestText.SetDetails(" ", new Vector2(1052, 1514), 0.5f, 0f, CLargeBitmapFont._Alignment.CENTER, -306);
         m_MonthlyBestText.m_ForceSingleLineWidth = 500;
         m_MonthlyBestText.ForceUpdate(true);
@@ -242,7 +242,7 @@ public class CPostGame : CBaseClass
         {   
             m_WorldsBestName[i].Name = new CLargeBitmapFont();
             m_WorldsBestName[i].Name.Reference(CFontManager.Instance.Find("128BerlinSansFB"), false);
-            m_WorldsBestName[i].Name.Colour=new Color(((float)0xAD)/255f, ((float)0x44) /255f, ((float)0x90) /255f, 1.0f);
+            m_WorldsBestName[i].Name.Colour=new Color(0xAD/255f, 0x44 /255f, 0x90 /255f, 1.0f);
             m_WorldsBestName[i].Name.ZOverride = -310;
             // Rows are 64 units apart starting at 1625, so the fifth row sits at 1881.
             m_WorldsBestName[i].Name.SetDetails("-", new Vector2(240, 1625 + i * 64), 0.3f, 1f, CLargeBitmapFont._Alignment.LEFT, -305);
@@ -250,7 +250,7 @@ public class CPostGame : CBaseClass
 
             m_WorldsBestName[i].Time = new CLargeBitmapFont();
             m_WorldsBestName[i].Time.Reference(CFontManager.Instance.Find("128BerlinSansFB"), false);
-            m_WorldsBestName[i].Time.Colour = new Color(((float)0xAD) / 255f, ((float)0x44) / 255f, ((float)0x90) / 255f, 1.0f);
+            m_WorldsBestName[i].Time.Colour = new Color(0xAD / 255f, 0x44 / 255f, 0x90 / 255f, 1.0f);
             m_WorldsBestName[i].Time.ZOverride = -310;
             m_WorldsBestName[i].Time.SetDetails("---.--", new Vector2(722, 1625 + i * 64), 0.3f, 1f, CLargeBitmapFont._Alignment.RIGHT, -305);
             m_PanelGroup.Add(m_WorldsBestName[i].Time);
@@ -263,14 +263,14 @@ public class CPostGame : CBaseClass
         {
             m_MonthlyBestName[i].Name = new CLargeBitmapFont();
             m_MonthlyBestName[i].Name.Reference(CFontManager.Instance.Find("128BerlinSansFB"), false);
-            m_MonthlyBestName[i].Name.Colour = new Color(((float)0xAD) / 255f, ((float)0x44) / 255f, ((float)0x90) / 255f, 1.0f);
+            m_MonthlyBestName[i].Name.Colour = new Color(0xAD / 255f, 0x44 / 255f, 0x90 / 255f, 1.0f);
             m_MonthlyBestName[i].Name.ZOverride = -310;
             m_MonthlyBestName[i].Name.SetDetails("-", new Vector2(816, 1625 + i * 64), 0.3f, 1f, CLargeBitmapFont._Alignment.LEFT, -305);
             m_PanelGroup.Add(m_MonthlyBestName[i].Name);
 
             m_MonthlyBestName[i].Time = new CLargeBitmapFont();
             m_MonthlyBestName[i].Time.Reference(CFontManager.Instance.Find("128BerlinSansFB"), false);
-            m_MonthlyBestName[i].Time.Colour = new Color(((float)0xAD) / 255f, ((float)0x44) / 255f, ((float)0x90) / 255f, 1.0f);
+            m_MonthlyBestName[i].Time.Colour = new Color(0xAD / 255f, 0x44 / 255f, 0x90 / 255f, 1.0f);
             m_MonthlyBestName[i].Time.ZOverride = -310;
             m_MonthlyBestName[i].Time.SetDetails("---.--", new Vector2(1290, 1625 + i * 64), 0.3f, 1f, CLargeBitmapFont._Alignment.RIGHT, -305);
             m_PanelGroup.Add(m_MonthlyBestName[i].Time);
