@@ -90,8 +90,7 @@ public class CPostGame : CBaseClass
         m_FacebookLogin = new CLargeBitmapFont();
         m_FacebookLogin.Reference(CFontManager.Instance.Find("72TartineBlack"), false);
         m_FacebookLogin.Colour = new Color(0xAD / 255f, 0x44 / 255f, 0x90 / 255f, 1.0f);
-        string text = CLocalizedStrings.Instance.Get("STRING_LOGINTOSAVE");
-        m_FacebookLogin.SetDetails(text, new Vector2(620, 1380), 0.85f, 1f, CLargeBitmapFont._Alignment.CENTER, -317);
+        m_FacebookLogin.SetDetails(CLocalizedStrings.Instance.Get("STRING_LOGINTOSAVE"), new Vector2(620, 1380), 0.85f, 1f, CLargeBitmapFont._Alignment.CENTER, -317);
         m_FacebookLogin.m_MaxWordWrapWidth = 440;
         m_FacebookLogin.m_HeightGap = 28;
         m_FacebookLogin.ForceUpdate(true);

@@ -267,8 +267,7 @@ public class CPreGame : CBaseClass
 		m_FacebookLogin = new CLargeBitmapFont();
 		m_FacebookLogin.Reference(CFontManager.Instance.Find(("72TartineBlack")));
 		m_FacebookLogin.Colour = new Color(0.678f, 0.2666f, 0.5647f);
-		string _FacebookText = CLocalizedStrings.Instance.Get("STRING_LOGINTOSAVE");
-		m_FacebookLogin.SetDetails(_FacebookText, new Vector2(620.0f, 1380.0f), 0.85f, 1.0f, CLargeBitmapFont._Alignment.CENTER, -317.0f);
+		m_FacebookLogin.SetDetails(CLocalizedStrings.Instance.Get("STRING_LOGINTOSAVE"), new Vector2(620.0f, 1380.0f), 0.85f, 1.0f, CLargeBitmapFont._Alignment.CENTER, -317.0f);
 		m_FacebookLogin.m_MaxWordWrapWidth = 440.0f;
 		m_FacebookLogin.m_HeightGap = 28.0f;
 		m_FacebookLogin.ForceUpdate();
@@ -1029,8 +1028,7 @@ public class CPreGame : CBaseClass
 		//update the title
 		if (CParse.Instance.m_CompletePackList.Count > 0 && Game.Instance.Main.m_Map.SelectedPack != null)
 		{
-			string _localizedTitle = Game.Instance.Main.m_Map.SelectedPack.GetCorrectTitleFromLanguage();
-			m_Title.Text(_localizedTitle, true);
+			m_Title.Text(Game.Instance.Main.m_Map.SelectedPack.GetCorrectTitleFromLanguage(), true);
 		}
 
 		m_HaveWeCheckUserAboveYou = false;
