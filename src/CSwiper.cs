@@ -61,8 +61,7 @@ public class CSwiper : MonoBehaviour {
 
   void FixedUpdate()
   {
-    _DragState state = m_DragState;
-    switch (state)
+    switch (m_DragState)
     {
       case _DragState.CalcInertia:
         {
