@@ -602,8 +602,8 @@ namespace fenrolio
 				{
 					Vector2 size = Vector2.zero;
 					// Width, Height and Count must be present and integer text, or parsing throws.
-					size.x = int.Parse((string)psdItem.Attributes["Width"].InnerText);
-					size.y = int.Parse((string)psdItem.Attributes["Height"].InnerText);
+					size.x = int.Parse(psdItem.Attributes["Width"].InnerText);
+					size.y = int.Parse(psdItem.Attributes["Height"].InnerText);
 
 					// update size
 					_psdfile.PSDSize = size;
@@ -626,11 +626,11 @@ namespace fenrolio
 				if (layerItem.Name == "GroupStart")
 				{
 					// dont add hte group at all
-					if (((string)layerItem.Attributes["Name"].InnerText).IndexOf("*_", System.StringComparison.OrdinalIgnoreCase) == -1)
+					if (layerItem.Attributes["Name"].InnerText.IndexOf("*_", System.StringComparison.OrdinalIgnoreCase) == -1)
 					{
 						// do normal stuff when encountering a group here
 						// used to break out PSD images
-						_psdfile.Groups.Add((string)layerItem.Attributes["Name"].InnerText);
+						_psdfile.Groups.Add(layerItem.Attributes["Name"].InnerText);
 
 						// Joins the current group stack into a full path, so the stack ["A","B"]
 						// becomes "A/B".
@@ -657,28 +657,28 @@ namespace fenrolio
 				else if (layerItem.Name == "Layer")
 				{
 					// skip layers with *_ in the name (dont show it + dont load it)
-					if (((string)layerItem.Attributes["Name"].InnerText).IndexOf("*_", System.StringComparison.OrdinalIgnoreCase) == -1)
+					if (layerItem.Attributes["Name"].InnerText.IndexOf("*_", System.StringComparison.OrdinalIgnoreCase) == -1)
 					{
 						CPSDViewer.CLayerItem newItem = new CLayerItem();
 
-						newItem.Filename = ((string)layerItem.Attributes["Name"].InnerText) + ".png";
+						newItem.Filename = layerItem.Attributes["Name"].InnerText + ".png";
 						if (layerItem.Attributes["reference"] != null)
-							newItem.Reference = (string)layerItem.Attributes["reference"].InnerText;
+							newItem.Reference = layerItem.Attributes["reference"].InnerText;
 
 						if (layerItem.Attributes["Filename"] != null)
-							newItem.ActualFilename = (string)layerItem.Attributes["Filename"].InnerText;
+							newItem.ActualFilename = layerItem.Attributes["Filename"].InnerText;
 
 						// Opacity is read as an integer value.
-						newItem.Opacity = int.Parse((string)layerItem.Attributes["Opacity"].InnerText);
+						newItem.Opacity = int.Parse(layerItem.Attributes["Opacity"].InnerText);
 
 						Vector2 position = Vector2.zero;
-						position.x = int.Parse((string)layerItem.Attributes["X"].InnerText);
-						position.y = int.Parse((string)layerItem.Attributes["Y"].InnerText);
+						position.x = int.Parse(layerItem.Attributes["X"].InnerText);
+						position.y = int.Parse(layerItem.Attributes["Y"].InnerText);
 						newItem.Position = position;
 
 						Vector2 size = Vector2.zero;
-						size.x = int.Parse((string)layerItem.Attributes["Width"].InnerText);
-						size.y = int.Parse((string)layerItem.Attributes["Height"].InnerText);
+						size.x = int.Parse(layerItem.Attributes["Width"].InnerText);
+						size.y = int.Parse(layerItem.Attributes["Height"].InnerText);
 						newItem.Size = size;
 
 						foreach (string val in _psdfile.Groups)
