@@ -428,18 +428,18 @@ public class CLargeBitmapFont : Baseitem
 				// Multiplying by 2 and dividing by 2 cancel out, so this is the full width, not
 				// half.
 				float f = ((m_LetterData[0].m_Size.x*2f) / 2f + m_Padding) * m_Scale * m_SizeScale.x;
-				stringwidth += (float)m_Direction.x * f;
+				stringwidth += m_Direction.x * f;
 			}
 			else
 			{
-				val = FindLetter((char)(_text[j]));
+				val = FindLetter(_text[j]);
 				if (m_DefaultLetterWidth != -1)
 				{
 					width = m_DefaultLetterWidth;
 				}
 				else if (val != null)
 				{
-					width = (float)val.Size.x;
+					width = val.Size.x;
 				}
 				else
 				{
@@ -463,7 +463,7 @@ public class CLargeBitmapFont : Baseitem
 					}
 				}
 				
-				stringwidth += (float)m_Direction.x * farea;
+				stringwidth += m_Direction.x * farea;
 			}
 		}
 		
@@ -523,11 +523,11 @@ public class CLargeBitmapFont : Baseitem
 					}
 
 					float f = ((m_LetterData[0].m_Size.x*2f) / 2f + m_Padding) * scale_reset * m_SizeScale.x;
-					stringwidth += (float)m_Direction.x * f;
+					stringwidth += m_Direction.x * f;
 				}
 				else
 				{
-					val = FindLetter((char)(m_TextString[i]));
+					val = FindLetter(m_TextString[i]);
 
 					if (m_DefaultLetterWidth != -1)
 					{
@@ -535,7 +535,7 @@ public class CLargeBitmapFont : Baseitem
 					}
 					else if (val != null)
 					{
-						width = (float)val.Size.x;
+						width = val.Size.x;
 					}
 					else
 					{
@@ -556,7 +556,7 @@ public class CLargeBitmapFont : Baseitem
 						}
 					}
 
-					stringwidth += (float)m_Direction.x * farea;
+					stringwidth += m_Direction.x * farea;
 					stringwidth_tot += width;
 				}
 
@@ -702,7 +702,7 @@ public class CLargeBitmapFont : Baseitem
 			}
 			else if (m_Alignment == _Alignment.RIGHT)
 			{
-				lPos.x -= ((float)m_Strings[count].m_PixelWidth);
+				lPos.x -= m_Strings[count].m_PixelWidth;
 			}
 			// Each line after the first moves down by the letter height plus the line gap. This
 			// uses m_DefaultLetterHeight, not the real glyph heights.
@@ -713,7 +713,7 @@ public class CLargeBitmapFont : Baseitem
 				if (m_Dirty)
 				{
 					old_graphic = new Letter();
-					bmLetter = FindLetter((char)m_Strings[count].m_Text[i]);
+					bmLetter = FindLetter(m_Strings[count].m_Text[i]);
 				}
 				else
 				{
@@ -736,7 +736,7 @@ public class CLargeBitmapFont : Baseitem
 				}
 				else if (bmLetter != null)
 				{
-					width = (float)bmLetter.Size.x;
+					width = bmLetter.Size.x;
 				}
 				
 				// Without the font image (a missing one is only logged at load) no letter quad
@@ -746,8 +746,8 @@ public class CLargeBitmapFont : Baseitem
 				if (m_Strings[count].m_Text[i] == ' ')
 				{
 					float fadvance = ((m_LetterData[0].m_Size.x*2f) / 2f + m_Padding) * m_Scale * m_SizeScale.x;
-					lPos.x += (float)m_Direction.x * fadvance;
-					lPos.y += (float)m_Direction.y * fadvance;
+					lPos.x += m_Direction.x * fadvance;
+					lPos.y += m_Direction.y * fadvance;
 				}
 				else
 				{
@@ -757,8 +757,8 @@ public class CLargeBitmapFont : Baseitem
 						// second half-advance uses the previous letter, so the spacing between
 						// centres is (half of previous + half of current + 2×padding) × scale.
 						float fadvance = (width / 2f + m_Padding) * m_Scale * m_SizeScale.x;
-						lPos.x += (float)m_Direction.x * fadvance;
-						lPos.y += (float)m_Direction.y * fadvance;
+						lPos.x += m_Direction.x * fadvance;
+						lPos.y += m_Direction.y * fadvance;
 					}
 					catch
 					{
@@ -788,15 +788,15 @@ public class CLargeBitmapFont : Baseitem
 							old_graphic.Size = bmLetter.Size;
 						}
 						
-						old_graphic.m_Left = (float)bmLetter.Left;
-						old_graphic.m_Right = (float)bmLetter.Right;
-						old_graphic.m_Top = (float)bmLetter.Top;
-						old_graphic.m_Bottom = (float)bmLetter.Bottom;
+						old_graphic.m_Left = bmLetter.Left;
+						old_graphic.m_Right = bmLetter.Right;
+						old_graphic.m_Top = bmLetter.Top;
+						old_graphic.m_Bottom = bmLetter.Bottom;
 
 						// Extend by padding..
 						float xpadfactor = 1f / (float)m_FontTexture.width;
 						float ypadfactor = 1f / (float)m_FontTexture.height;
-						old_graphic.Graphic.SetUV((float)(bmLetter.Left - (m_PadSize.xMin * xpadfactor)), (float)(bmLetter.Top - (m_PadSize.yMin * ypadfactor)), (float)(bmLetter.Right + (m_PadSize.width * xpadfactor)), (float)(bmLetter.Bottom + (m_PadSize.height * ypadfactor)));
+						old_graphic.Graphic.SetUV(bmLetter.Left - (m_PadSize.xMin * xpadfactor), bmLetter.Top - (m_PadSize.yMin * ypadfactor), bmLetter.Right + (m_PadSize.width * xpadfactor), bmLetter.Bottom + (m_PadSize.height * ypadfactor));
 						
 						old_graphic.Graphic.Origin = m_LetterOrigin;
 						
@@ -814,12 +814,12 @@ public class CLargeBitmapFont : Baseitem
 				{
 					if (oldLetter != null)
 					{
-						fadvance2 = (((float)oldLetter.Size.x) / 2f + m_Padding) * m_Scale * m_SizeScale.x;
+						fadvance2 = (oldLetter.Size.x / 2f + m_Padding) * m_Scale * m_SizeScale.x;
 					}
 				}
 				
-				lPos.x += (float)m_Direction.x * fadvance2;
-				lPos.y += (float)m_Direction.y * fadvance2;
+				lPos.x += m_Direction.x * fadvance2;
+				lPos.y += m_Direction.y * fadvance2;
 				
 				if (!m_Dirty)
 				{
